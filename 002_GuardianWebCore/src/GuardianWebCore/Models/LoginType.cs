@@ -1,0 +1,9 @@
+namespace GuardianWebCore.Models
+{
+    public enum LoginType
+    {
+        Forms, 
+        MitID,
+        MitIDErhverv
+    }
+}

@@ -1,0 +1,9 @@
+namespace GuardianWebCore.Scrive.Models
+{
+    public enum MitIdLanguage
+    {
+        Da,
+        En,
+        Kl
+    }
+}

@@ -1,0 +1,7 @@
+namespace GuardianWebCore.Scrive.Models
+{
+    public enum Provider
+    {
+        dkMitID
+    }
+}

@@ -1,0 +1,10 @@
+namespace GuardianWebCore.Scrive.Models
+{
+    public enum Status
+    {
+        New,
+        Started,
+        Failed,
+        Complete
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.Net.Http.Headers;
+
+namespace GuardianWebCore.Utils
+{
+    public class NoCacheAttribute : ActionFilterAttribute
+    {
+        public override void OnResultExecuting(ResultExecutingContext context)
+        {
+            var headers = context.HttpContext.Response.GetTypedHeaders();
+            headers.CacheControl = new CacheControlHeaderValue
+            {
+                NoStore = true,
+                NoCache = true,
+                MustRevalidate = true
+            };
+            headers.Expires = DateTimeOffset.UtcNow.AddDays(-1);
+            base.OnResultExecuting(context);
+        }
+    }
+}

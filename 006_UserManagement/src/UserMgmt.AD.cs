@@ -1,0 +1,20 @@
+using System;
+using System.Security.Principal;
+using System.DirectoryServices;
+using System.DirectoryServices.ActiveDirectory;
+using System.Net.Mail;
+using UMS.Data.Models.Net5;
+using UMS.Common.Net5;
+using Utilities.Net5;
+
+namespace UserManagement
+{
+	public class AD_Attribute
+	{
+		public string Name = "";
+		public string Value = "";
+		public string DBField = "";
+		public bool Append = false;
+		public DateTime DateTimeValue = DateTime.MinValue;
+	}
+}
