@@ -147,7 +147,7 @@ namespace Graph.API
             {
                 throw new ArgumentNullException(paramName: "newImmutableId", message: "Cannot be null");
             }
-            var user = await GetUserAsync(Id: id);
+            var user = await GetUserAsync(id: id);
             var itemToUpdate = new User()
             {
                 Id = user.Id,
@@ -166,7 +166,7 @@ namespace Graph.API
                 throw new ArgumentNullException(paramName: "newImmutableId", message: "Cannot be null");
             }
 
-            User currentUser = await GetUserAsync(Id: id);
+            User currentUser = await GetUserAsync(id: id);
             User appendDomainToUPN = new User
             {
                 Id = currentUser.Id,
@@ -205,7 +205,7 @@ namespace Graph.API
             }
             else if (!String.IsNullOrWhiteSpace(id))
             {
-                usr = await GetUserAsync(Id: id, properties: properties);
+                usr = await GetUserAsync(id: id, properties: properties);
             }
             return usr.AccountEnabled ?? true;
         }
@@ -227,7 +227,7 @@ namespace Graph.API
                 }
                 else if (!String.IsNullOrWhiteSpace(id))
                 {
-                    await GetUserAsync(Id: id);
+                    await GetUserAsync(id: id);
                 }
                 return true;
             }
@@ -546,7 +546,7 @@ namespace Graph.API
                 using (var request = new HttpRequestMessage(HttpMethod.Put, Common.GetBaseURL(graphClient) + action))
                 {
                     request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", authenticationResult.AccessToken);
-                    Image img = Image.FromFile(filePath);
+                    System.Drawing.Image img = System.Drawing.Image.FromFile(filePath);
                     byte[] imageData;
                     using (MemoryStream ms = new MemoryStream())
                     {
