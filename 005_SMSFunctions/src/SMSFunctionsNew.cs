@@ -31,6 +31,7 @@ namespace SMSFunctions
         public string SQLUser = "";
         public string SQLPassword = "";
         public bool SQLConnectionEncryption = false;
+        public bool SQLConnectionTrustServerCertificate = false;
         public string ConnectionString = "";
 
         private bool Encryption = false;
@@ -47,13 +48,14 @@ namespace SMSFunctions
             this.ConnectionString = ConnectionString;
         }
 
-        public SMSFunctionsNew(string Server, string DataBaseName, string User, string Password, bool Encrypt, bool SMSGateWayServer)
+        public SMSFunctionsNew(string Server, string DataBaseName, string User, string Password, bool Encrypt, bool SMSGateWayServer, bool TrustServerCertificate = false)
         {
             SQLServer = Server;
             SQLDataBaseName = DataBaseName;
             SQLUser = User;
             SQLPassword = Password;
             SQLConnectionEncryption = Encrypt;
+            SQLConnectionTrustServerCertificate = TrustServerCertificate;
             try
             {
                 if (!EventLog.SourceExists("SMS Functions"))
@@ -234,7 +236,7 @@ Else
                     using (SqlDataReader myReader = await SQLCmd.ExecuteReaderAsync())
                     {
                         myReader.Read();
-                        Encryption = (bool)myReader["EncryptLogins"];
+                        Encryption = Convert.ToBoolean(myReader["EncryptLogins"]);
                         SaltBytes = Encoding.UTF8.GetBytes(myReader["EncryptionSalt"].ToString());
                         myReader.Close();
                     }
@@ -293,7 +295,7 @@ Else
                     throw new Exception("SQL Server or SQl database name is blank");
                 }
 
-                SQLStr = "Server=tcp:" + SQLServer + ";Database=" + SQLDataBaseName + ";MultipleActiveResultSets=True;Encrypt=" + SQLConnectionEncryption.ToString() + ";Connection Timeout=30";
+                SQLStr = "Server=tcp:" + SQLServer + ";Database=" + SQLDataBaseName + ";MultipleActiveResultSets=True;Encrypt=" + SQLConnectionEncryption.ToString() + ";TrustServerCertificate=" + SQLConnectionTrustServerCertificate.ToString() + ";Connection Timeout=30";
                 if (SQLUser != "")
                     SQLStr += ";UID='" + SQLUser.Replace("'", "''") + "';PWD='" + SQLPassword.Replace("'", "''") + "'";
                 else
