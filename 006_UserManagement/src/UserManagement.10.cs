@@ -723,7 +723,7 @@ Order By Students.StudieNr
                         // UPN
                         if (UPNInStr)
                         {
-                            if (User != null)
+                            if (User != null && User.Properties["userPrincipalName"].Count > 0)
                             {
                                 UPN = User.Properties["userPrincipalName"][0].ToString();
                                 SMSCodeDummy = SMSCodeDummy.Replace("<UPN>", UPN);

@@ -546,13 +546,13 @@ If @@RowCount = 0
 			if (Column == "IDFromAdministrativeSystem" && !string.IsNullOrWhiteSpace(IDFromAdministrativeSystem))
                 return IDFromAdministrativeSystem;
 
-			var item = valuesFromTable.FirstOrDefault(x => x.Column == Column && x.UseStudents_Before_Criteria == UseStudents_Before_Criteria && (UserType == null || x.UserType == UserType) && x.Ascending == Ascending && x.Template == Template);
+			var item = valuesFromTable.FirstOrDefault(x => x.Column == Column && x.UseStudents_Before_Criteria == UseStudents_Before_Criteria && x.UserType == UserType && x.Ascending == Ascending && x.Template == Template);
             if (item == null)
 			{
 				await GetValueFromStudentsTableAsyncLock.WaitAsync();
 				try
 				{
-					item = valuesFromTable.FirstOrDefault(x => x.Column == Column && x.UseStudents_Before_Criteria == UseStudents_Before_Criteria && (UserType == null || x.UserType == UserType) && x.Ascending == Ascending && x.Template == Template);
+					item = valuesFromTable.FirstOrDefault(x => x.Column == Column && x.UseStudents_Before_Criteria == UseStudents_Before_Criteria && x.UserType == UserType && x.Ascending == Ascending && x.Template == Template);
 					if (item == null)
 					{
 						List<string> ColumnList = [Column ?? "", UseStudents_Before_Criteria ? "CPR" : "StudieNr"];

@@ -437,7 +437,7 @@ namespace UserManagement
                     return ExchangeSetting.Exchange2013_Private_Mail;
                 case "exchange 2013 - remote mailbox":
                     return ExchangeSetting.Exchange2013_Remote_Mailbox;
-                case "Office 365":
+                case "office 365":
                     return ExchangeSetting.Office365;
                 case "exchange 2016":
                     return ExchangeSetting.Exchange2016;

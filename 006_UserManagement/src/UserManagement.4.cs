@@ -75,7 +75,7 @@ namespace UserManagement
             TimeSpan Elapsed = EndTime.Subtract(StartTime);
 
             // Format and display the TimeSpan value.
-            string ElapsedTime = string.Format("{0:00}:{1:00}:{2:00}", Convert.ToInt32(Elapsed.TotalHours), Convert.ToInt32(Elapsed.TotalMinutes) % 60, Convert.ToInt32(Elapsed.TotalSeconds) % 60);
+            string ElapsedTime = string.Format("{0:00}:{1:00}:{2:00}", (int)Elapsed.TotalHours, (int)Elapsed.TotalMinutes % 60, (int)Elapsed.TotalSeconds % 60);
             return ElapsedTime;
         }
 

@@ -19,8 +19,6 @@ using UMS;
 using UMS.Common;
 using UMS.Data.Models.Helpers;
 
-using static UMS.Data.Models.Helpers.CryptographyHelper;
-using static UMS.Data.Utilities.IDesignUsersSoap;
 
 namespace UserManagement {
     public partial class UserManagement {
@@ -200,7 +198,7 @@ And ((SlutDato Is Null) Or (Convert(Date, SlutDato, 105) >= DateAdd(Day, -IsNull
             foreach (string Pair in IniLines) {
                 if (!string.IsNullOrWhiteSpace(Pair)) {
                     if (Pair.Contains("=".ToString())) {
-                        string[] Part = Pair.Split(new string[] { "=" }, StringSplitOptions.None);
+                        string[] Part = Pair.Split(new string[] { "=" }, 2, StringSplitOptions.None);
 
                         string Key = Part[0].Trim();
                         string Value = Part[1].Trim();
@@ -237,8 +235,8 @@ And ((SlutDato Is Null) Or (Convert(Date, SlutDato, 105) >= DateAdd(Day, -IsNull
                     WriteIniFile(StudentsServer, StudentsServerDataBaseName, StudentsServerUser, StudentsServerPassword, SQLConnectionEncryption, SQLConnectionTrustServerCertificate);
                     break;
                 case "1":
-                    StudentsServerUser = DeCryptPasswordFromDBString(StudentsServerUser).Replace("'", "''");
-                    StudentsServerPassword = DeCryptPasswordFromDBString(StudentsServerPassword).Replace("'", "''");
+                    StudentsServerUser = DeCryptPasswordFromDBString(StudentsServerUser);
+                    StudentsServerPassword = DeCryptPasswordFromDBString(StudentsServerPassword);
                     break;
             }
         }
@@ -543,7 +541,7 @@ Insert Into JobLogs (ProgramName, RunDate, RunStart, RunEnd, ElapsedSeconds, Log
 
         public StreamWriter LogFile = null;
         private readonly SemaphoreSlim Write2LogFileAsyncLock = new(1);
-        public async Task Write2LogFileAsync(string StrHeader, string Str, bool SetError) {
+        public async Task Write2LogFileAsync(string StrHeader, string Str = "", bool SetError = false) {
             if (!UseLogFile) {
                 if (SetError && !string.IsNullOrWhiteSpace(Str)) {
                     GlobalProgramErrorMailBody = GlobalProgramErrorMailBody + StrHeader + "\t\t\t" + Str + Environment.NewLine;
@@ -585,7 +583,7 @@ Insert Into JobLogs (ProgramName, RunDate, RunStart, RunEnd, ElapsedSeconds, Log
             LogFile = null;
         }
 
-        public void Write2LogFile(string StrHeader, string Str, bool SetError) {
+        public void Write2LogFile(string StrHeader, string Str = "", bool SetError = false) {
             Task task = Task.Run(async () => await Write2LogFileAsync(StrHeader, Str, SetError));
             task.GetAwaiter().GetResult();
         }

@@ -618,7 +618,7 @@ Order By Students.StudieNr
                                     if (string.IsNullOrWhiteSpace(Row["FQDNAddUser"].ToString()) == false)
                                         if (UserOldDomain != Row["FQDNAddUser"].ToString())
                                         {
-                                            DomainAccount LocalServiceAccount = DomainAccounts.First(x => x.Domain == Row["FQDNAddUser"].ToString());
+                                            DomainAccount LocalServiceAccount = DomainAccounts.First(x => x.Domain.Equals(Row["FQDNAddUser"].ToString(), StringComparison.OrdinalIgnoreCase));
                                             Entry = new DirectoryEntry("LDAP://" + LocalServiceAccount.Domain, LocalServiceAccount.Domain + "\\" + LocalServiceAccount.Username, LocalServiceAccount.Password);
                                             UserOldDomain = Row["FQDNAddUser"].ToString();
                                         }

@@ -103,7 +103,7 @@ Order By StudieNr, PrimaryTemplate
             }
             if(UserNames.Count == 1)
             {
-                throw new Exception("No record exists in students table where PrimaryTemplate = Template for this user.");
+                throw new UMSException("No record exists in students table where PrimaryTemplate = Template for this user.", UMSExceptionCode.NoUserInStudents);
             }
             return Context.Passwords;
         }
@@ -661,6 +661,7 @@ SELECT Convert(int, SCOPE_IDENTITY()) As ID
     /// </summary>   
     public void RunProgramWithOutputToLog(string Path, string Filename, List<string> arguments)
     {
+        ProgramErrorString = "";
         var myProcess = new System.Diagnostics.ProcessStartInfo
         {
             FileName = Path + "\\" + Filename,

@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.Management;
 using System.Net;
 using System.Net.Mail;
+using LinkedResource = System.Net.Mail.LinkedResource;
 using UMS.Common;
 
 namespace UserManagement

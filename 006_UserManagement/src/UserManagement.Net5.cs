@@ -5,7 +5,6 @@ using System;
 using Microsoft.Data.SqlClient;
 using UMS.Common;
 using System.Data;
-using Utilities.Net5;
 using System.Diagnostics.Eventing.Reader;
 using System.Linq;
 using System.Threading.Tasks;
@@ -551,7 +550,7 @@ Order By Priority
 
                     if (Value is not null)
                     {
-                        if (ColumnName.Equals(IncreaseIDWithStr, StringComparison.OrdinalIgnoreCase) && IncreaseIDWith != "0" )
+                        if (ColumnName.Equals(IncreaseIDWithStr, StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(IncreaseIDWith) && IncreaseIDWith != "0" )
                         {
                             Value = IncreaseIDWith + "_" + Value;                            
                         }

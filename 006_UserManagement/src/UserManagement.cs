@@ -17,12 +17,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Win32;
 using X509CertificateCollection = System.Security.Cryptography.X509Certificates.X509Certificate2Collection;
-using UMS.Data.Controllers.Net5;
-using UMS.Data.Models.Net5;
 using Microsoft.Graph;
 using UMS.Common;
 using System.Collections.Concurrent;
-using Utilities.Net5;
 
 namespace UserManagement
 {
@@ -122,7 +119,7 @@ And (Students.TemplateNumber = Students.PrimaryTemplateNumber)
                                 if (DBFieldValue.Length > 0) DBFieldValue = DBFieldValue.Substring(1);
                                 break;
                         }
-                        StudentsTable.Close();
+                        StudentsTable?.Close();
                     }
                     switch (myReader["ADAttributeTypeName"].ToString().ToLower())
                     {
@@ -387,6 +384,7 @@ And (Students.StudieNr  = @ToUser)
                     myReader.Close();
                     return;
                 }
+                myReader.Read();
                 LocalServiceAccount = DomainAccounts.First(x=> x.ID == (int)myReader["DomainAccounts_ID"]);
             }
             if (!ToUser.Contains('@'))

@@ -3,9 +3,6 @@ using System.Security.Principal;
 using System.DirectoryServices;
 using System.DirectoryServices.ActiveDirectory;
 using System.Net.Mail;
-using UMS.Data.Models.Net5;
-using UMS.Common.Net5;
-using Utilities.Net5;
 
 namespace UserManagement
 {

@@ -14,14 +14,13 @@ namespace AspNetCoreGeneratedDocument
     using GuardianWebCore.ViewModels;
     using GuardianWebCore.Providers;
     using Kendo.Mvc.UI;
-    using Kendo.Mvc.UI.Fluent;
+    using UMS.Data.Models.Absence;
     using X.PagedList;
     using Microsoft.AspNetCore.Razor.TagHelpers;
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.AspNetCore.Http;
 
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Student/Index.cshtml")]
-    [global::System.Runtime.CompilerServices.CreateNewOnMetadataUpdateAttribute]
     internal sealed partial class Views_Student_Index : global::Microsoft.AspNetCore.Mvc.Razor.RazorPage<GuardianWebCore.ViewModels.StudentViewModel>
     {
         #pragma warning disable 1998
@@ -276,7 +275,7 @@ namespace AspNetCoreGeneratedDocument
             // Pairs every ReportIntervalEnum member's integer value with its string value from
             // Enumeration.GetStringValue. The query is deferred, so each consumer enumerates the
             // enum again.
-            var reportIntervals = Enum.GetValues(typeof(UMS.Data.Models.Absence.ReportIntervalEnum)).Cast<UMS.Data.Models.Absence.ReportIntervalEnum>()
+            var reportIntervals = Enum.GetValues(typeof(UMS.Data.Models.Absence.ReportIntervalEnum)).Cast<UMS.Data.Models.Absence.ReportIntervalEnum>().Distinct()
                 .Select(s => new
                 {
                     ID = (int)s,
@@ -289,7 +288,7 @@ namespace AspNetCoreGeneratedDocument
             // whose ID is 4. The integer becomes the option value and the name becomes the text,
             // and the list passes through LanguageHelper.TranslateReportIntervalEnum before
             // rendering.
-            SelectList selectListValues = LanguageHelper.TranslateReportIntervalEnum(new SelectList(reportIntervals.Where(x => x.Name != "Mixed" && x.ID != 4).ToList(), "ID", "Name"));
+            SelectList selectListValues = LanguageHelper.TranslateReportIntervalEnum(new SelectList(reportIntervals.Where(x => x.Name != "Mixed" && x.ID != 4).ToList(), "ID", "Name"), UMS.Common.LanguageTypes.Danish);
 
             WriteLiteral("                        <div class=\"col-xs-12 col-sm-12 nopadding\">\r\n       " +
 "                     <label for=\"ReportInterval\">Rapportinterval</label>\r\n     " +
@@ -350,7 +349,7 @@ namespace AspNetCoreGeneratedDocument
             // ViewBag.IntervalFromDate must hold a DateTime, because the unboxing cast throws on
             // null or any other type. It is written as dd-MM-yyyy, so day and month always get two
             // digits with dashes between.
-            __Kendo_Mvc_TagHelpers_DatePickerTagHelper.Value = ((DateTime)ViewBag.IntervalFromDate).ToString("dd-MM-yyyy");
+            __Kendo_Mvc_TagHelpers_DatePickerTagHelper.Value = (DateTime)ViewBag.IntervalFromDate;
             __tagHelperExecutionContext.AddTagHelperAttribute("value", __Kendo_Mvc_TagHelpers_DatePickerTagHelper.Value, global::Microsoft.AspNetCore.Razor.TagHelpers.HtmlAttributeValueStyle.DoubleQuotes);
             // If the helper leaves the content untouched, SetOutputContentAsync renders it from
             // the scope callback before the finished element is written.
@@ -394,7 +393,7 @@ namespace AspNetCoreGeneratedDocument
             __tagHelperExecutionContext.AddHtmlAttribute(__tagHelperAttribute_4);
             // ViewBag.IntervalToDate has the same precondition as the from date: it must hold a
             // DateTime, or the cast throws.
-            __Kendo_Mvc_TagHelpers_DatePickerTagHelper.Value = ((DateTime)ViewBag.IntervalToDate).ToString("dd-MM-yyyy");
+            __Kendo_Mvc_TagHelpers_DatePickerTagHelper.Value = (DateTime)ViewBag.IntervalToDate;
             __tagHelperExecutionContext.AddTagHelperAttribute("value", __Kendo_Mvc_TagHelpers_DatePickerTagHelper.Value, global::Microsoft.AspNetCore.Razor.TagHelpers.HtmlAttributeValueStyle.DoubleQuotes);
             await __tagHelperRunner.RunAsync(__tagHelperExecutionContext);
             if (!__tagHelperExecutionContext.Output.IsContentModified)

@@ -7,7 +7,6 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Razor.TagHelpers;
 
     [Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Student/Index.cshtml")]
-    [global::System.Runtime.CompilerServices.CreateNewOnMetadataUpdateAttribute]
     internal sealed partial class Views_Student_Index : Microsoft.AspNetCore.Mvc.Razor.RazorPage<GuardianWebCore.ViewModels.StudentViewModel>
     {
         private sealed partial class eb

@@ -27,38 +27,23 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Razor.Runtime.TagHelpers;
     using System.Collections;
     using GuardianWebCore;
-    using GuardianWebCore.Helpers;
     using UMS.Data.Models.Absence;
     using UMS.Common;
     using GuardianWebCore.Models;
     using GuardianWebCore.Controllers;
     using GuardianWebCore.Providers;
-    using GuardianWebCore.Providers.Utilities;
     using UMS.Data.Controllers;
-    using UMS.Data.Providers.Utilities;
-    using UMS.Data.RestModels;
     using UMS.Data.Models;
-    using GuardianWebCore.Providers.Timetable;
-    using UMS.Data.Providers.EF;
     using X.PagedList;
-    using UMS.Data.Providers.Repositories;
     using Telerik.Documents.Flow.FormatProviders.Pdf;
     using Telerik.Documents.Flow.Model;
-    using Telerik.Documents.Flow.Model.Styles;
     using Telerik.Documents.Primitives;
     using Microsoft.AspNetCore.Http;
     using System.Data;
-    using UMS.Data.Providers;
-    using GuardianWebCore.Security.Entities.Models;
     using System.Threading;
     using System.Net.Http.Headers;
-    using UMS.Data.Models.LogEntities;
-    using UMS.Data.Providers.ADScan;
-    using UMS.Data.RestModels.LoginCode;
     using Kendo.Mvc.UI;
-    using Kendo.Mvc.UI.Fluent;
     using Kendo.Mvc.Extensions;
-    using GuardianWebCore.Providers.Files;
     using System.Text.Json;
     using Telerik.Documents.Primitives;
 
@@ -94,12 +79,10 @@ using GuardianWebCore.Providers;
 #line default
 #line hidden
 #line 6 "C:\\Repositories\\guardian_web.net5\\GuardianWebCore\\Views\\DayToDayOverview\\Index.cshtml"
-using GuardianWebCore.Providers.Utilities;
 
 #line default
 #line hidden
 #line 7 "C:\\Repositories\\guardian_web.net5\\GuardianWebCore\\Views\\DayToDayOverview\\Index.cshtml"
-using UMS.Data.Providers.EF;
 
 #line default
 #line hidden
@@ -114,27 +97,22 @@ using UMS.Data.Controllers;
 #line default
 #line hidden
 #line 10 "C:\\Repositories\\guardian_web.net5\\GuardianWebCore\\Views\\DayToDayOverview\\Index.cshtml"
-using UMS.Data.Providers.Utilities;
 
 #line default
 #line hidden
 #line 11 "C:\\Repositories\\guardian_web.net5\\GuardianWebCore\\Views\\DayToDayOverview\\Index.cshtml"
-using UMS.Data.RestModels;
 
 #line default
 #line hidden
 #line 12 "C:\\Repositories\\guardian_web.net5\\GuardianWebCore\\Views\\DayToDayOverview\\Index.cshtml"
-using GuardianWebCore.Providers.Timetable;
 
 #line default
 #line hidden
 #line 13 "C:\\Repositories\\guardian_web.net5\\GuardianWebCore\\Views\\DayToDayOverview\\Index.cshtml"
-using GuardianWebCore.BusinessLogic.Applications;
 
 #line default
 #line hidden
 #line 14 "C:\\Repositories\\guardian_web.net5\\GuardianWebCore\\Views\\DayToDayOverview\\Index.cshtml"
-using Telerik.Documents.Flow.Model.Styles;
 
 #line default
 #line hidden
@@ -419,13 +397,13 @@ WriteAttributeValue("", 410, Url.Content("https://localhost:3000/static/js/bundl
                     // Lists every ReportIntervalEnum member with its integer value as ID and
                     // GetStringValue text as Name, then drops the member whose text is "Mixed", so
                     // it cannot be picked here.
-                    SelectList truncatedReportInterval = new SelectList(Enum.GetValues(typeof(ReportIntervalEnum)).Cast<ReportIntervalEnum>()
+                    SelectList truncatedReportInterval = new SelectList(Enum.GetValues(typeof(ReportIntervalEnum)).Cast<ReportIntervalEnum>().Distinct()
                       .Select(s => new { ID = Convert.ToInt32(s), Name = s.GetStringValue() }).ToList().Where(x => x.Name != "Mixed"),
                           "ID", "Name");
 
                     // The translated list is what is rendered; its option values stay the integers
                     // that onReportIntervalChange compares against.
-                    var reportIntervalList = LanguageHelper.TranslateReportIntervalEnum(truncatedReportInterval);
+                    var reportIntervalList = LanguageHelper.TranslateReportIntervalEnum(truncatedReportInterval, UMS.Common.LanguageTypes.Danish);
 
 #line default
 #line hidden

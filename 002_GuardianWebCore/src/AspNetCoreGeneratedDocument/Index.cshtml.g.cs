@@ -43,7 +43,6 @@ using Microsoft.AspNetCore.Mvc.ViewFeatures;
 #line default
 #line hidden
 	#line 8 "D:\guardian-repo2\Guardian\GuardianWebCore\Views\_ViewImports.cshtml"
-using GuardianWebCore.State.Net9.GuardianDBManagement;
 
 #line default
 #line hidden
@@ -270,7 +269,7 @@ WriteAttributeValue("", 410, Url.Content("https://localhost:3000/static/js/bundl
 #line 94 "D:\guardian-repo2\Guardian\GuardianWebCore\Views\Reports\Index.cshtml"
 
                     var mixedValue = @ReportIntervalEnum.Mixed.GetStringValue();
-                    var reportIntervalItemList = Enum.GetValues(typeof(ReportIntervalEnum)).Cast<ReportIntervalEnum>().Select(s => new { ID = (int)s, Name = s.GetStringValue() });
+                    var reportIntervalItemList = Enum.GetValues(typeof(ReportIntervalEnum)).Cast<ReportIntervalEnum>().Distinct().Select(s => new { ID = (int)s, Name = s.GetStringValue() });
                     var ddlTotalReportInterval = new SelectList(reportIntervalItemList, "ID", "Name");
                     var ddlReportIntervalIntervalToUse = new SelectList(reportIntervalItemList.Where(x => x.Name != "Mixed").ToList(), "ID", "Name");
                     SelectList useddl = GuardianWebCore.Providers.LanguageHelper.TranslateReportIntervalEnum(ddlReportIntervalIntervalToUse, UMS.Common.LanguageTypes.English);

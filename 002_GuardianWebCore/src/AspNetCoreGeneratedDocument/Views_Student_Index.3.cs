@@ -40,7 +40,6 @@ namespace AspNetCoreGeneratedDocument
     #nullable disable
     #nullable restore
     #line 4 "/Views/Student/Index.cshtml"
-    using Kendo.Mvc.UI.Fluent;
 
     #line default
     #line hidden

@@ -15,20 +15,15 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.AspNetCore.Mvc.Rendering;
     using Microsoft.AspNetCore.Mvc.TagHelpers;
-    using Microsoft.AspNetCore.SystemWebAdapters;
     using Kendo.Mvc;
     using Kendo.Mvc.UI;
-    using Kendo.Mvc.Export;
-    using Kendo.Mvc.UI.Fluent;
     using GuardianWebCore;
     using GuardianWebCore.Models;
     using GuardianWebCore.ViewModels;
     using Microsoft.AspNetCore.Http;
-    using GuardianWebCore.Classes;
     #nullable restore
   
     using System.Security.Claims;
-    using UMS.Common.Net5;
 
 #line default
 #line hidden

@@ -9,7 +9,6 @@ using GuardianWebCore.Providers;
 using X.PagedList;
 using System.Security.Cryptography;
 using Kendo.Mvc.UI;
-using UMS.Data.Models.Absence.StudentDays;
 using System.ComponentModel.DataAnnotations;
 using Kendo.Mvc.Extensions;
 

@@ -23,7 +23,6 @@ using GuardianWebCore.Utils;
 using UMS.Data.Controllers.Absence.Generators;
 using Color = Telerik.Documents.Fixed.Model.ColorSpaces.RgbColor;
 using System.Text.RegularExpressions;
-using UMS.Data.Models.SMS;
 using System.IO;
 using System.IO.Compression;
 using Telerik.Documents.Fixed.Model.Data;

@@ -23,7 +23,6 @@ using Kendo.Mvc.Extensions;
 using System.Net.Http;
 using System.Data.Common;
 using UMS.Common;
-using UMS.Data.Models.TimeTables;
 using System.Net.Http.Headers;
 using GuardianWebCore.Models.Scheduler;
 using UMS.Data.Models;

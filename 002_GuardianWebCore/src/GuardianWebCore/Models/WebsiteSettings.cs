@@ -2,7 +2,6 @@ using System.Data;
 using Microsoft.Data.SqlClient;
 using GuardianWebCore.Providers;
 using GuardianWebCore.Scrive;
-using GuardianWebCore.Settings;
 using UMS.Common.Absence;
 using UMS.Data.Controllers;
 using UMS.Data.Controllers.Absence.Generators;
@@ -211,7 +210,7 @@ public class WebsiteSettings
         {
             sqlReader.Read();
             item.Scrive_Enviroment = (int)sqlReader["Enviroment"];
-            item.Scrive_AccessToken = UserManagement.GetDecryptedValue(sqlReader["AccessToken"].ToString()!);
+            item.Scrive_AccessToken = GuardianWebCore.Settings.UserManagement.GetDecryptedValue(sqlReader["AccessToken"].ToString()!);
             item.Scrive_dkMitID = (bool)sqlReader["dkMitID"];
             item.Scrive_dkMitIDErhverv = (bool)sqlReader["dkMitIDErhverv"];
             sqlReader.Close();

@@ -13,7 +13,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Web;
 using UMS.Data.Controllers.Absence.Generators.ReportsGenerator;
-using static UMS.Common.Absence;
+using UMS.Common.Absence;
 
 namespace GuardianWebCore.Utils
 {

@@ -1,0 +1,8 @@
+namespace UMS.Common
+{
+    /// <summary>The product a program runs as.</summary>
+    public enum Product
+    {
+        None
+    }
+}

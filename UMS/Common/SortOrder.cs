@@ -1,0 +1,10 @@
+namespace UMS.Common
+{
+    /// <summary>The order users are listed in on merge letters.</summary>
+    public enum SortOrder
+    {
+        NameSorted,
+        FullNameSorted,
+        SLI_IDSorted
+    }
+}
