@@ -86,7 +86,8 @@ namespace dalleFen.Helper.Setup
             // Not disposed; each call creates a new client.
             var client = new HttpClient();
 
-            var response = await client.GetAsync(DotNetReleaseURL);
+            // The environment variable RELEASES_INDEX_URL points the check at another copy of the index.
+            var response = await client.GetAsync(Environment.GetEnvironmentVariable("RELEASES_INDEX_URL") ?? DotNetReleaseURL);
 
             var responseContent = await response.Content.ReadAsStringAsync();
 

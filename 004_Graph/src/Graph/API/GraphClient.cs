@@ -11,6 +11,8 @@ namespace Graph.API
         public string ClientSecret { get; set; }
         public string CertificateFile { get; set; }
         public string CertificatePassword { get; set; }
+        /// <summary>Graph base URL ending in /v1.0 (e.g. a stand-in on this machine); null: Graph's own</summary>
+        public string BaseUrl { get; set; }
     }
     public class GraphClient
     {
@@ -32,7 +34,7 @@ namespace Graph.API
             if (string.IsNullOrWhiteSpace(connection.ClientSecret)) throw new ArgumentNullException(nameof(connection.ClientSecret), "Cannot be null");
 
             var clientSecretCredential = new ClientSecretCredential(connection.TenantId, connection.ClientId, connection.ClientSecret);
-            graphClient = new GraphServiceClient(clientSecretCredential);
+            graphClient = new GraphServiceClient(clientSecretCredential, null, connection.BaseUrl);
         }
     }
 }

@@ -35,7 +35,7 @@ namespace Graph.API
                 {
                     //Single-tenant.
                     var credentials = new Azure.Identity.ClientSecretCredential(connectionSettings.TenantId, connectionSettings.ClientId, connectionSettings.ClientSecret);
-                    this.graphClient = new(credentials, null, baseUrl: "https://graph.microsoft.com/beta");
+                    this.graphClient = new(credentials, null, baseUrl: connectionSettings.BaseUrl?.Replace("/v1.0", "/beta") ?? "https://graph.microsoft.com/beta");
                 }
             }
         }

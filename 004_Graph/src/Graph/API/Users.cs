@@ -80,11 +80,11 @@ namespace Graph.API
 
             var result = await graphClient.Users[ID].GetMemberGroups.PostAsGetMemberGroupsPostResponseAsync(GMGPostBody);
 
-            while (AllGroups.Count < result.Value.Count)
+            for (int Asked = 0; Asked < result.Value.Count; Asked += 15)
             {
                 //At the time of writing this, Graph only allows 15 clauses for $filter. https://docs.microsoft.com/en-us/graph/query-parameters#filter-parameter
 
-                var Filter = String.Join(" or ", result.Value.Skip(AllGroups.Count).Take(15).Select(x => "Id eq '" + x + "'").ToArray());
+                var Filter = String.Join(" or ", result.Value.Skip(Asked).Take(15).Select(x => "Id eq '" + x + "'").ToArray());
                 var response = await graphClient.Groups.GetAsync(r =>
                 {
                     r.QueryParameters.Filter = Filter;
@@ -846,7 +846,7 @@ namespace Graph.API
                             var body2 = @"
 {
     ""dateFormat"": """ + dateFormat + @""",
-    ""timeFormat"": """ + timeFormat + @""",
+    ""timeFormat"": """ + timeFormat + @"""
 }
 ";
                             try
