@@ -136,8 +136,8 @@ CREATE TABLE PAP_Users (
 	SurName nvarchar(200) NULL,
 	IsAdmin bit NOT NULL DEFAULT (0),
 	Comment nvarchar(max) NULL,
-	rfKey nvarchar(200) NULL,
-	rfSalt nvarchar(200) NULL,
+	rfKey varbinary(max) NULL,
+	rfSalt varbinary(max) NULL,
 	MitID uniqueidentifier NULL,
 	CivilRegistrationNumber nvarchar(20) NULL
 )
