@@ -23,6 +23,12 @@ namespace EnterpriseApplications.Tests
             {
                 if (batch.Trim().Length > 0) Sql.Execute(batch);
             }
+            // The site's SMS sender is made once per process, from the SQL settings of the first site: each site here has its own database.
+            GuardianWebCore.Providers.SQLFunctions.SQLServer = Sql.Server;
+            GuardianWebCore.Providers.SQLFunctions.SQLServerDataBaseName = Sql.Database;
+            GuardianWebCore.Providers.SQLFunctions.SQLServerUser = Sql.User;
+            GuardianWebCore.Providers.SQLFunctions.SQLServerPassword = Sql.Password;
+            GuardianWebCore.Providers.SMSProvider.SMS = new SMSFunctions.SMSFunctionsNew(Sql.Server, Sql.Database, Sql.User, Sql.Password, false, false, true);
             Factory = new WebApplicationFactory<Program>();
         }
 

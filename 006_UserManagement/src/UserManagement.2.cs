@@ -540,6 +540,11 @@ Create Table dbo.{TableName} (
                     break;
             }
 
+            if (TableName == "")
+            {
+                return;
+            }
+
             String SQLStr = "Delete " + TableName + " Where (WhenRemoved < GetDate() - 180)";
             SqlCommand SQLCmd = new SqlCommand(SQLStr, this.SQLDBConnection) { CommandTimeout = this.CommandTimeOut };
             await SQLCmd.ExecuteNonQueryAsync();

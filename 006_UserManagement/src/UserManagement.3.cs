@@ -188,7 +188,7 @@ namespace UserManagement
                 Ktr = (Ktr + 2) % flen;
 
                 iText = Text[i];
-                iKey = Key[Ktr + 1];
+                iKey = Key[(Ktr + 1) % flen];
 
                 CryptChar = (char)(iText ^ iKey);
 

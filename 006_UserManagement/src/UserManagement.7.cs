@@ -237,7 +237,7 @@ And (Students.Aktivitet = '" + Aktivitet.Replace("'", "''") + @"')
 
                 TableStr = DummyStr.Substring(DummyStr.IndexOf(">") + 1, DummyStr.IndexOf("</Labels>") + 1 - (DummyStr.IndexOf(">") + 1 + 1));
                 if (HTMLCode.IndexOf("<Labels Rows=") + 1 == 1)
-                    HTMLCode = HTMLCode.Substring(0, HTMLCode.IndexOf("<Labels Rows=") + 1) + HTMLCode.Substring(HTMLCode.LastIndexOf("</Labels>") + 1 + 8);
+                    HTMLCode = "<TableInStr>" + HTMLCode.Substring(HTMLCode.LastIndexOf("</Labels>") + 1 + 8);
                 else
                     HTMLCode = HTMLCode.Substring(0, HTMLCode.IndexOf("<Labels Rows=")) + "<TableInStr>" + HTMLCode.Substring(HTMLCode.LastIndexOf("</Labels>") + 1 + 8);
 
@@ -261,7 +261,7 @@ And (Students.Aktivitet = '" + Aktivitet.Replace("'", "''") + @"')
                 ListStr = ListStr.Replace("</List>", "");
 
                 if (HTMLCode.IndexOf("<List Rows=") + 1 == 1)
-                    HTMLCode = HTMLCode.Substring(0, HTMLCode.IndexOf("<List Rows=") + 1) + HTMLCode.Substring(HTMLCode.LastIndexOf("</List>") + 1 + 6);
+                    HTMLCode = "<ListInStr>" + HTMLCode.Substring(HTMLCode.LastIndexOf("</List>") + 1 + 6);
                 else
                     HTMLCode = HTMLCode.Substring(0, HTMLCode.IndexOf("<List Rows=")) + "<ListInStr>" + HTMLCode.Substring(HTMLCode.LastIndexOf("</List>") + 1 + 6);
 

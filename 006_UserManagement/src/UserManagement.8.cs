@@ -294,6 +294,15 @@ Where
                 }
                 break;
             default:
+                string Column = Settings["PasswordComboBox"].ToString();
+                if (!Table.Columns.Contains(Column))
+                {
+                    // The users' rows hold only Username and InitialPassword: the rule's column (e.g. CPR) is read from Students.
+                    var ColumnCmd = new SqlCommand($"Select Top 1 [{Column.Replace("]", "]]")}] From Students Where (StudieNr = @UserName) And (TemplateNumber = PrimaryTemplateNumber)", LocalSQLDBConnection) { CommandTimeout = this.CommandTimeOut };
+                    ColumnCmd.Parameters.Add("@UserName", SqlDbType.NVarChar).Value = Table.Rows[0]["Username"].ToString();
+                    Table.Columns.Add(Column, typeof(object));
+                    Table.Rows[0][Column] = await ColumnCmd.ExecuteScalarAsync() ?? DBNull.Value;
+                }
                 Password = Settings["PasswordPreTextBox"].ToString() + Table.Rows[0][Settings["PasswordComboBox"].ToString()]?.ToString() + Settings["PasswordPostTextBox"].ToString();
                 break;
         }

@@ -69,15 +69,6 @@ namespace UserManagement
                 await ConnectionLock.WaitAsync();
                 try
                 {
-                    string Column = Settings["PasswordComboBox"].ToString();
-                    if (Column != "" && !Column.Equals("password generator", StringComparison.OrdinalIgnoreCase) && !Table.Columns.Contains(Column))
-                    {
-                        // A password made from a column of the user (e.g. CPR): the user's rows hold no such column, so it is read from Students.
-                        SqlCommand SQLCmd = new($"Select Top 1 [{Column.Replace("]", "]]")}] From Students Where (StudieNr = @UserName) And (TemplateNumber = PrimaryTemplateNumber)", LocalSQLDBConnection2) { CommandTimeout = Owner.CommandTimeOut };
-                        SQLCmd.Parameters.AddWithValue("@UserName", Row["Username"].ToString());
-                        Table.Columns.Add(Column, typeof(object));
-                        Table.Rows[0][Column] = await SQLCmd.ExecuteScalarAsync() ?? DBNull.Value;
-                    }
                     Password = await Owner.CreatePassword(Settings, Table, ResetPassword, LocalSQLDBConnection2);
                 }
                 finally

@@ -1,5 +1,5 @@
 // SQL Server stand-in: runs T-SQL batches, procedures and sp_executesql on an SQLite database file.
-// Control flow (DECLARE, SET, IF, BEGIN … END, EXEC, RETURN, transactions) is run here; every other
+// Control flow (DECLARE, SET, IF, BEGIN … END, EXEC, RETURN, transactions, cursors) is run here; every other
 // statement is rewritten to SQLite (Rewriter.cs) and its results are sent back as TDS tokens with the
 // column types declared in the schema. What cannot be run comes back as an SQL error.
 using System.Globalization;
@@ -19,6 +19,15 @@ public class Scope
 	public readonly Dictionary<string, Var> Vars = new(StringComparer.OrdinalIgnoreCase);
 	public bool InProc;
 	public string ProcName = "";
+	public readonly Dictionary<string, Cursor> Cursors = new(StringComparer.OrdinalIgnoreCase);
+}
+
+/// <summary>A cursor: its query, and once opened its rows (read at OPEN) and the next row to fetch.</summary>
+public class Cursor
+{
+	public List<Tok> Query;
+	public List<object[]> Rows;
+	public int Pos;
 }
 
 public partial class Engine : IDisposable
@@ -43,6 +52,7 @@ public partial class Engine : IDisposable
 		Exec("PRAGMA journal_mode=WAL; PRAGMA busy_timeout=30000;");
 		Exec("CREATE TABLE IF NOT EXISTS _stub_procedures (name TEXT PRIMARY KEY COLLATE NOCASE, definition TEXT)");
 		Exec("CREATE TABLE IF NOT EXISTS _stub_types (name TEXT PRIMARY KEY COLLATE NOCASE, columns TEXT)");
+		Exec("CREATE TABLE IF NOT EXISTS _stub_created (name TEXT PRIMARY KEY COLLATE NOCASE, create_date datetime)");
 		Exec(SqlServerStandIn.Functions.CatalogViews);
 	}
 
@@ -284,6 +294,7 @@ public partial class Engine : IDisposable
 				c.ExecuteNonQuery();
 				break;
 			}
+			case CursorStmt cs: RunCursor(cs, scope); break;
 			case CreateTypeStmt ct:
 			{
 				var cols = Parser.SplitComma(ct.Columns).Where(x => x.Count > 0 && !x[0].Is("PRIMARY") && !x[0].Is("UNIQUE") && !x[0].Is("INDEX")).Select(x => x[0].S);
@@ -293,6 +304,38 @@ public partial class Engine : IDisposable
 				c.ExecuteNonQuery();
 				break;
 			}
+		}
+	}
+
+	void RunCursor(CursorStmt cs, Scope scope)
+	{
+		if (cs.Kind == "DECLARE") { scope.Cursors[cs.Name] = new Cursor { Query = cs.Query }; return; }
+		if (!scope.Cursors.TryGetValue(cs.Name, out var cur)) throw new SqlError(16916, $"A cursor with the name '{cs.Name}' does not exist.");
+		switch (cs.Kind)
+		{
+			case "OPEN":
+			{
+				var ctx = new RewriteCtx(scope);
+				using var c = Command(RewriteStatement(cur.Query, ctx), ctx);
+				using var r = c.ExecuteReader();
+				cur.Rows = new List<object[]>(); cur.Pos = 0;
+				while (r.Read()) { var row = new object[r.FieldCount]; r.GetValues(row); cur.Rows.Add(row); }
+				break;
+			}
+			case "FETCH":
+			{
+				if (cur.Rows == null) throw new SqlError(16917, $"Cursor '{cs.Name}' is not open.");
+				bool found = cur.Pos < cur.Rows.Count;
+				if (found)
+				{
+					var row = cur.Rows[cur.Pos++];
+					for (int i = 0; i < cs.Into.Count; i++) { var v = GetVar(scope, cs.Into[i]); v.Value = Coerce(i < row.Length ? row[i] : DBNull.Value, v.Type); }
+				}
+				scope.Vars["@@FETCH_STATUS"] = new Var { Type = ColType.Of(Kind.Int), Value = found ? 0L : -1L };
+				break;
+			}
+			case "CLOSE": cur.Rows = null; break;
+			case "DEALLOCATE": scope.Cursors.Remove(cs.Name); break;
 		}
 	}
 
@@ -467,7 +510,7 @@ public partial class Engine : IDisposable
 		string first = t[0].K == TK.Word ? t[0].Upper : "";
 		int curCmd = CurCmd(t);
 		byte done = scope.InProc ? (byte)0xFF : (byte)0xFD;
-		if (first == "SELECT" && t.Count > 2 && t[1].K == TK.Var && !t[1].S.StartsWith("@@") && (t[2].IsOp("=") || t[2].IsOp("+=")))
+		if (first == "SELECT" && AssignStart(t) > 0)
 		{
 			AssignSelect(t, scope);
 			return;
@@ -516,18 +559,26 @@ public partial class Engine : IDisposable
 		return 0xC1;
 	}
 
+	/// <summary>Where the variables of SELECT [TOP n] @a = … begin; -1 when it is no assignment.</summary>
+	static int AssignStart(List<Tok> t)
+	{
+		int k = 1;
+		if (t.Count > 2 && t[1].Is("TOP")) k = t[2].IsOp("(") ? Close(t, 2) + 1 : 3;
+		return k + 1 < t.Count && t[k].K == TK.Var && !t[k].S.StartsWith("@@") && (t[k + 1].IsOp("=") || t[k + 1].IsOp("+=")) ? k : -1;
+	}
+
 	void AssignSelect(List<Tok> t, Scope scope)
 	{
 		// SELECT @a = expr, @b = expr FROM … : the last row's values go into the variables.
-		int end = 1, depth = 0;
+		int start = AssignStart(t), end = start, depth = 0;
 		for (; end < t.Count; end++)
 		{
 			if (t[end].IsOp("(")) depth++; else if (t[end].IsOp(")")) depth--;
 			else if (depth == 0 && (t[end].Is("FROM") || t[end].Is("WHERE") || t[end].Is("ORDER") || t[end].Is("GROUP"))) break;
 		}
-		var items = Parser.SplitComma(t.GetRange(1, end - 1));
+		var items = Parser.SplitComma(t.GetRange(start, end - start));
 		var vars = items.Select(i => GetVar(scope, i[0].S)).ToList();
-		var sel = new List<Tok> { new(TK.Word, "SELECT") };
+		var sel = t.Take(start).ToList();
 		for (int i = 0; i < items.Count; i++)
 		{
 			if (i > 0) sel.Add(new Tok(TK.Op, ","));
@@ -535,6 +586,22 @@ public partial class Engine : IDisposable
 			sel.AddRange(items[i].Skip(2));
 		}
 		sel.AddRange(t.Skip(end));
+		if (items.Any(i => i[1].IsOp("+=") || i.Skip(2).Any(x => x.K == TK.Var && scope.Vars.TryGetValue(x.S, out var xv) && vars.Contains(xv))))
+		{
+			// SELECT @v = @v + … FROM …: each row sees the value the row before left, so the rows are read one at a time.
+			long k = 0;
+			while (true)
+			{
+				var cx = new RewriteCtx(scope);
+				using var c1 = Command($"SELECT * FROM ({RewriteStatement(sel, cx)}) LIMIT 1 OFFSET {k}", cx);
+				using var r1 = c1.ExecuteReader();
+				if (!r1.Read()) break;
+				for (int i = 0; i < vars.Count; i++) vars[i].Value = Coerce(r1.GetValue(i), vars[i].Type);
+				k++;
+			}
+			rowCount = k;
+			return;
+		}
 		var ctx = new RewriteCtx(scope);
 		using var c = Command(RewriteStatement(sel, ctx), ctx);
 		using var r = c.ExecuteReader();

@@ -1,6 +1,7 @@
 // SQL Server stand-in: T-SQL built-in functions registered as SQLite functions (GETDATE, CONVERT with
 // date styles, DATEADD, DATEDIFF, FORMAT, SWITCHOFFSET, CHARINDEX, LEFT, …), and the catalog views
-// (sys.tables, sys.columns, sys.objects, INFORMATION_SCHEMA.TABLES/COLUMNS) built on SQLite's own.
+// (sys.tables, sys.columns, sys.objects, sys.indexes, sys.sysobjects/syscolumns, INFORMATION_SCHEMA.TABLES/COLUMNS/
+// TABLE_CONSTRAINTS) built on SQLite's own; sys.stats is empty, as SQLite keeps no statistics objects.
 using System.Globalization;
 using Microsoft.Data.Sqlite;
 
@@ -14,13 +15,25 @@ public static class Functions
 		         CASE type WHEN 'table' THEN 'USER_TABLE' ELSE 'VIEW' END AS type_desc
 		  FROM main.sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlite!_%' ESCAPE '!' AND name NOT LIKE '!_stub!_%' ESCAPE '!'
 		  UNION ALL SELECT 1000000 + rowid, name, 'P', 1, 'SQL_STORED_PROCEDURE' FROM main._stub_procedures;
-		CREATE TEMP VIEW IF NOT EXISTS sys_tables AS SELECT object_id, name, schema_id, type, type_desc FROM sys_objects WHERE type = 'U';
+		CREATE TEMP VIEW IF NOT EXISTS sys_tables AS SELECT object_id, name, schema_id, type, type_desc, 0 AS is_ms_shipped,
+		  (SELECT c.create_date FROM main._stub_created c WHERE c.name = sys_objects.name) AS create_date FROM sys_objects WHERE type = 'U';
 		CREATE TEMP VIEW IF NOT EXISTS sys_views AS SELECT object_id, name, schema_id, type, type_desc FROM sys_objects WHERE type = 'V';
 		CREATE TEMP VIEW IF NOT EXISTS sys_procedures AS SELECT object_id, name, schema_id, type, type_desc FROM sys_objects WHERE type = 'P';
 		CREATE TEMP VIEW IF NOT EXISTS sys_schemas AS SELECT 1 AS schema_id, 'dbo' AS name;
 		CREATE TEMP VIEW IF NOT EXISTS sys_columns AS
-		  SELECT o.object_id, p.name, p.cid + 1 AS column_id, CASE WHEN p."notnull" THEN 0 ELSE 1 END AS is_nullable, p.type AS type_name
+		  SELECT o.object_id, p.name, p.cid + 1 AS column_id, CASE WHEN p."notnull" THEN 0 ELSE 1 END AS is_nullable, p.type AS type_name,
+		         CASE WHEN p.pk = 1 AND upper(p.type) = 'INTEGER' AND (SELECT m.sql FROM main.sqlite_master m WHERE m.name = o.name) LIKE '%AUTOINCREMENT%' THEN 1 ELSE 0 END AS is_identity
 		  FROM sys_objects o JOIN pragma_table_info(o.name) p WHERE o.type IN ('U', 'V');
+		CREATE TEMP VIEW IF NOT EXISTS sys_sysobjects AS SELECT object_id AS id, name, type AS xtype, type FROM sys_objects;
+		CREATE TEMP VIEW IF NOT EXISTS sys_syscolumns AS SELECT object_id AS id, name, column_id AS colid FROM sys_columns;
+		CREATE TEMP VIEW IF NOT EXISTS sys_indexes AS
+		  SELECT t.object_id, i.name, 2 AS type, 'NONCLUSTERED' AS type_desc, 0 AS is_primary_key, CASE WHEN i.sql LIKE 'CREATE UNIQUE%' THEN 1 ELSE 0 END AS is_unique
+		  FROM main.sqlite_master i JOIN sys_objects t ON t.name = i.tbl_name AND t.type = 'U' WHERE i.type = 'index' AND i.sql IS NOT NULL;
+		CREATE TEMP VIEW IF NOT EXISTS sys_stats AS SELECT 0 AS object_id, 0 AS stats_id, '' AS name WHERE 0;
+		CREATE TEMP VIEW IF NOT EXISTS sys_stats_columns AS SELECT 0 AS object_id, 0 AS stats_id, 0 AS column_id WHERE 0;
+		CREATE TEMP VIEW IF NOT EXISTS information_schema_table_constraints AS
+		  SELECT 'main' AS CONSTRAINT_CATALOG, 'dbo' AS CONSTRAINT_SCHEMA, 'FK_' || o.name || '_' || f.id AS CONSTRAINT_NAME, 'dbo' AS TABLE_SCHEMA, o.name AS TABLE_NAME, 'FOREIGN KEY' AS CONSTRAINT_TYPE
+		  FROM sys_objects o JOIN pragma_foreign_key_list(o.name) f WHERE o.type = 'U' AND f.seq = 0;
 		CREATE TEMP VIEW IF NOT EXISTS information_schema_tables AS
 		  SELECT 'main' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME, CASE type WHEN 'U' THEN 'BASE TABLE' ELSE 'VIEW' END AS TABLE_TYPE
 		  FROM sys_objects WHERE type IN ('U', 'V');

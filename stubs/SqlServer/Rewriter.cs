@@ -33,7 +33,8 @@ public partial class Engine
 			int open = t.FindIndex(x => x.IsOp("("));
 			string name = TableName(t.GetRange(2, open - 2), out bool temp);
 			int close = Close(t, open);
-			return $"CREATE {(temp ? "TEMP " : "")}TABLE {name} ({ColumnDefs(t.GetRange(open + 1, close - open - 1), out _)})";
+			string created = temp ? "" : $"; INSERT OR REPLACE INTO _stub_created (name, create_date) VALUES ('{name[1..^1].Replace("\"\"", "\"").Replace("'", "''")}', getdate())";
+			return $"CREATE {(temp ? "TEMP " : "")}TABLE {name} ({ColumnDefs(t.GetRange(open + 1, close - open - 1), out _)}){created}";
 		}
 		if (a == "CREATE" && t.Any(x => x.Is("INDEX")))
 		{
@@ -58,6 +59,7 @@ public partial class Engine
 			ctx.Params.Add(("$n", t.Last().S));
 			return "DELETE FROM _stub_procedures WHERE name = $n";
 		}
+		if (a == "DROP" && b == "INDEX") { ctx.Ddl = true; return "DROP INDEX " + t[2].Sql; }   // DROP INDEX name ON table
 		if (a == "DROP") ctx.Ddl = true;
 		if (a == "TRUNCATE") return "DELETE FROM " + TableName(t.Skip(2).ToList(), out _);
 		if (a == "CREATE" && b == "VIEW")
@@ -215,8 +217,10 @@ public partial class Engine
 		// DELETE t WHERE → DELETE FROM t; INSERT t → INSERT INTO t
 		if (t.Count > 1 && t[0].Is("DELETE") && !t[1].Is("FROM")) t.Insert(1, new Tok(TK.Word, "FROM"));
 		if (t.Count > 1 && t[0].Is("INSERT") && !t[1].Is("INTO")) t.Insert(1, new Tok(TK.Word, "INTO"));
+		UpdateFrom(t);
 		Top(t);
 		OffsetFetch(t);
+		SelectAliases(t);
 		Output(t);
 		Functions(t);
 		Plus(t, ctx.Scope);
@@ -225,7 +229,9 @@ public partial class Engine
 		for (int i = 0; i < t.Count; i++)
 		{
 			var x = t[i];
-			if (x.K == TK.Var) sb.Append(VarSql(x.S, ctx));
+			if (x.K == TK.Var && i >= 2 && t[i - 1].IsOp("=") && t[i - 2].IsName && ColumnType(t[i - 2].S)?.Kind == Kind.Bit)
+				sb.Append($"(CASE lower({VarSql(x.S, ctx)}) WHEN 'true' THEN 1 WHEN 'false' THEN 0 ELSE {VarSql(x.S, ctx)} END)");   // 'True'/'False' values against bit columns
+			else if (x.K == TK.Var) sb.Append(VarSql(x.S, ctx));
 			else if (x.K == TK.Num && x.S.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) sb.Append("X'").Append(x.S.Substring(2)).Append('\'');
 			else if (x.Is("COLLATE") && i + 1 < t.Count) { sb.Append("COLLATE NOCASE"); i++; }
 			else sb.Append(x.Sql);
@@ -360,6 +366,34 @@ public partial class Engine
 				t.InsertRange(i, repl);
 				continue;
 			}
+			if (f is "COLUMNPROPERTY" or "OBJECTPROPERTY" or "IDENT_SEED")
+			{
+				// answered from the catalog views; only the properties the project asks for
+				int c = Close(t, i + 1);
+				var args = Parser.SplitComma(t.GetRange(i + 2, c - i - 2));
+				string prop = f != "IDENT_SEED" && args[^1].Count == 1 && args[^1][0].K == TK.Str ? args[^1][0].S.ToLowerInvariant() : "";
+				List<Tok> Q(string a, List<Tok> x, string b, List<Tok> y = null, string z = "") =>
+					TSql.Tokenize(a).Concat(x).Concat(TSql.Tokenize(b)).Concat(y ?? new List<Tok>()).Concat(TSql.Tokenize(z)).ToList();
+				var repl = f switch
+				{
+					"COLUMNPROPERTY" when prop == "isidentity" => Q("(SELECT is_identity FROM sys_columns WHERE object_id = (", args[0], ") AND name = (", args[1], ") COLLATE NOCASE)"),
+					"OBJECTPROPERTY" when prop == "istable" => Q("(SELECT CASE WHEN type = 'U' THEN 1 ELSE 0 END FROM sys_objects WHERE object_id = (", args[0], "))"),
+					"IDENT_SEED" => Q("(SELECT CASE WHEN max(c.is_identity) = 1 THEN 1 END FROM sys_columns c JOIN sys_objects o ON o.object_id = c.object_id WHERE o.name = tsql_objname(", args[0], ") COLLATE NOCASE)"),
+					_ => throw new SqlError(40000, $"{f} with this property is not supported by the stand-in.")
+				};
+				t.RemoveRange(i, c - i + 1);
+				t.InsertRange(i, repl);
+				continue;
+			}
+			if (f is "GETDATE" or "GETUTCDATE" && i + 4 < t.Count && t[i + 2].IsOp(")") && (t[i + 3].IsOp("-") || t[i + 3].IsOp("+")) && (t[i + 4].K == TK.Num || t[i + 4].IsName))
+			{
+				// GETDATE() - n: a number (or a column, t.column) added to a datetime counts days
+				int n = t[i + 4].IsName && i + 6 < t.Count && t[i + 5].IsOp(".") && t[i + 6].IsName ? 3 : 1;
+				var repl = TSql.Tokenize($"dateadd('day', {(t[i + 3].S == "-" ? "-" : "")}({string.Join("", t.GetRange(i + 4, n).Select(x => x.Sql))}), {f.ToLowerInvariant()}())");
+				t.RemoveRange(i, 4 + n);
+				t.InsertRange(i, repl);
+				continue;
+			}
 			if (Renamed.TryGetValue(f, out var nn)) t[i] = new Tok(TK.Word, nn);
 		}
 	}
@@ -443,6 +477,65 @@ public partial class Engine
 		if (name is "tsql_convert" or "tsql_tryconvert") { var ct = ColType.Parse(t[f + 2].S); return ct != null && ct.Kind == Kind.String; }
 		if (name.Equals("ifnull", StringComparison.OrdinalIgnoreCase) || name.Equals("COALESCE", StringComparison.OrdinalIgnoreCase)) return Stringy(t, f + 2, true, scope);
 		return false;
+	}
+
+	/// <summary>UPDATE t SET … FROM t [INNER] JOIN a ON c … [WHERE w]: SQLite's UPDATE … FROM takes neither the target
+	/// nor join conditions on it, so UPDATE t SET … FROM a, … WHERE (c) AND … AND (w). Other joins stay as written.</summary>
+	static void UpdateFrom(List<Tok> t)
+	{
+		if (t.Count < 4 || !t[0].Is("UPDATE") || !t[1].IsName) return;
+		int depth = 0, from = -1, where = t.Count;
+		for (int i = 2; i < t.Count; i++)
+		{
+			if (t[i].IsOp("(")) depth++; else if (t[i].IsOp(")")) depth--;
+			else if (depth == 0 && from < 0 && t[i].Is("FROM")) from = i;
+			else if (depth == 0 && from > 0 && t[i].Is("WHERE")) { where = i; break; }
+		}
+		if (from < 0 || from + 1 >= t.Count || !t[from + 1].S.Equals(t[1].S, StringComparison.OrdinalIgnoreCase)) return;
+		var items = new List<List<Tok>>(); var conds = new List<List<Tok>>();
+		List<Tok> cur = null;
+		depth = 0;
+		for (int i = from + 2; i < where; i++)
+		{
+			if (depth == 0 && (t[i].Is("LEFT") || t[i].Is("RIGHT") || t[i].Is("FULL") || t[i].Is("CROSS") || t[i].Is("OUTER") || t[i].IsOp(",") || (cur == null && !t[i].Is("JOIN") && !t[i].Is("INNER")))) return;
+			if (t[i].IsOp("(")) depth++; else if (t[i].IsOp(")")) depth--;
+			if (depth == 0 && t[i].Is("INNER")) continue;
+			if (depth == 0 && t[i].Is("JOIN")) { items.Add(cur = new List<Tok>()); continue; }
+			if (depth == 0 && t[i].Is("ON")) { conds.Add(cur = new List<Tok>()); continue; }
+			cur.Add(t[i]);
+		}
+		if (where < t.Count) conds.Add(t.GetRange(where + 1, t.Count - where - 1));
+		var r = t.GetRange(0, from);
+		for (int i = 0; i < items.Count; i++) { r.Add(i == 0 ? new Tok(TK.Word, "FROM") : new Tok(TK.Op, ",")); r.AddRange(items[i]); }
+		for (int i = 0; i < conds.Count; i++) { r.Add(new Tok(TK.Word, i == 0 ? "WHERE" : "AND")); r.Add(new Tok(TK.Op, "(")); r.AddRange(conds[i]); r.Add(new Tok(TK.Op, ")")); }
+		t.Clear(); t.AddRange(r);
+	}
+
+	/// <summary>Select items written "alias = expression": expression AS alias.</summary>
+	static void SelectAliases(List<Tok> t)
+	{
+		for (int s = 0; s < t.Count; s++)
+		{
+			if (!t[s].Is("SELECT")) continue;
+			int depth = 0, start = s + 1 < t.Count && t[s + 1].Is("DISTINCT") ? s + 2 : s + 1;
+			for (int i = start; i <= t.Count; i++)
+			{
+				bool end = i == t.Count || (depth == 0 && (t[i].Is("FROM") || t[i].Is("INTO") || t[i].Is("WHERE") || t[i].Is("UNION") || t[i].Is("ORDER") || t[i].Is("GROUP") || t[i].IsOp(")") || t[i].IsOp(";")));
+				if (!end && t[i].IsOp("(")) { depth++; continue; }
+				if (!end && t[i].IsOp(")")) { depth--; continue; }
+				if (!end && (depth > 0 || !t[i].IsOp(","))) continue;
+				if (i - start > 2 && t[start].IsName && t[start + 1].IsOp("="))
+				{
+					var alias = new Tok(TK.Ident, t[start].S);
+					t.RemoveRange(start, 2);
+					i -= 2;
+					t.InsertRange(i, new[] { new Tok(TK.Word, "AS"), alias });
+					i += 2;
+				}
+				if (end) break;
+				start = i + 1;
+			}
+		}
 	}
 
 	/// <summary>'True'/'False' literals: 1/0, as SQL Server converts them for bit columns.</summary>
@@ -569,9 +662,10 @@ public partial class Engine
 		string T = Rewrite(baseTable, ctx), A = $"\"{alias}\"", S = $"\"{srcAlias}\"";
 		string src = "ms_" + Interlocked.Increment(ref tempCounter);
 		string F = filter == null ? "1" : Rewrite(filter, ctx);
-		string inTarget = $"{A}.rowid IN (SELECT rowid FROM {T} WHERE {F})";
+		// The target rows as they stand before any action, so that one clause's change does not decide another's match.
+		string inTarget = $"{A}.rowid IN (SELECT r FROM \"{src}_t\")";
 		string onSql = Rewrite(on, ctx);
-		var sqls = new List<string> { $"CREATE TEMP TABLE \"{src}\" AS {RewriteStatement(source, ctx)}" };
+		var sqls = new List<string> { $"CREATE TEMP TABLE \"{src}\" AS {RewriteStatement(source, ctx)}", $"CREATE TEMP TABLE \"{src}_t\" AS SELECT rowid AS r FROM {T} WHERE {F}" };
 		long count = 0;
 		var counted = new List<int>();
 		i = w0;
@@ -626,7 +720,7 @@ public partial class Engine
 				if (counted.Contains(k)) count += n;
 			}
 		}
-		finally { Exec($"DROP TABLE IF EXISTS temp.\"{src}\""); }
+		finally { Exec($"DROP TABLE IF EXISTS temp.\"{src}\""); Exec($"DROP TABLE IF EXISTS temp.\"{src}_t\""); }
 		return count;
 	}
 }

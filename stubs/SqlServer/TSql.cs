@@ -47,6 +47,7 @@ public class TryStmt : Stmt { public BlockStmt Try, Catch; }
 public class CreateProcStmt : Stmt { public string Name; public List<(string Name, string Type, List<Tok> Default, bool Output)> Params = new(); public List<Stmt> Body; public string Text; }
 public class CreateTypeStmt : Stmt { public string Name; public List<Tok> Columns; }
 public class NoOpStmt : Stmt { }
+public class CursorStmt : Stmt { public string Kind, Name; public List<Tok> Query; public List<string> Into = new(); }
 
 public static class TSql
 {
@@ -139,7 +140,8 @@ public class Parser
 	static readonly HashSet<string> Starters = new(StringComparer.OrdinalIgnoreCase)
 	{
 		"SELECT", "INSERT", "UPDATE", "DELETE", "MERGE", "WITH", "DECLARE", "SET", "IF", "ELSE", "BEGIN", "END", "RETURN", "EXEC", "EXECUTE",
-		"CREATE", "ALTER", "DROP", "TRUNCATE", "PRINT", "RAISERROR", "THROW", "WHILE", "BREAK", "CONTINUE", "USE", "COMMIT", "ROLLBACK", "SAVE", "GRANT", "GO"
+		"CREATE", "ALTER", "DROP", "TRUNCATE", "PRINT", "RAISERROR", "THROW", "WHILE", "BREAK", "CONTINUE", "USE", "COMMIT", "ROLLBACK", "SAVE", "GRANT", "GO",
+		"OPEN", "FETCH", "CLOSE", "DEALLOCATE"
 	};
 
 	readonly List<Tok> t;
@@ -193,6 +195,15 @@ public class Parser
 			case "DECLARE":
 			{
 				i++;
+				if (Peek() != null && Peek().K == TK.Word && Peek(1) != null && Peek(1).Is("CURSOR"))
+				{
+					// DECLARE name CURSOR [LOCAL FAST_FORWARD …] FOR SELECT …
+					var dc = new CursorStmt { Kind = "DECLARE", Name = Peek().S };
+					while (!AtEnd && !Peek().Is("FOR")) i++;
+					i++;
+					dc.Query = ((SqlStmt)Generic()).T;
+					return dc;
+				}
 				var d = new DeclareStmt();
 				while (true)
 				{
@@ -205,7 +216,7 @@ public class Parser
 						string type = TypeName();
 						List<Tok> init = null;
 						if (Peek() != null && Peek().IsOp("=")) { i++; init = Until(stopAtComma: true); }
-						d.Vars.Add((v.S, type, init, null));
+						if (!type.Equals("CURSOR", StringComparison.OrdinalIgnoreCase)) d.Vars.Add((v.S, type, init, null));
 					}
 					if (Peek() != null && Peek().IsOp(",")) { i++; continue; }
 					break;
@@ -252,6 +263,16 @@ public class Parser
 				return new TranStmt { Kind = k };
 			}
 			case "PRINT": { i++; return new PrintStmt { Expr = Until() }; }
+			case "OPEN": case "CLOSE": case "DEALLOCATE": { i += 2; return new CursorStmt { Kind = k, Name = t[i - 1].S }; }
+			case "FETCH":
+			{
+				// FETCH NEXT FROM name INTO @a, @b
+				if (!Peek(1).Is("NEXT") || !Peek(2).Is("FROM")) throw new SqlError(40000, "Only FETCH NEXT FROM is supported by the stand-in.");
+				var f = new CursorStmt { Kind = k, Name = Peek(3).S };
+				i += 4;
+				if (Peek() != null && Peek().Is("INTO")) { i++; f.Into = SplitComma(Until()).Select(x => x[0].S).ToList(); }
+				return f;
+			}
 			case "RAISERROR": { i++; var g = Group(); return new RaiseStmt { Args = SplitComma(g) }; }
 			case "THROW": { i++; return new RaiseStmt { Args = SplitComma(Until()), Throw = true }; }
 			case "USE": i += 2; return new NoOpStmt();
@@ -417,6 +438,7 @@ public class Parser
 				else if (main == "" && u is "SELECT" or "INSERT" or "UPDATE" or "DELETE" or "MERGE") { part = true; main = u; }
 				else if (u == "SET" && main == "UPDATE" && !seenSet) { part = true; seenSet = true; }
 				else if (u == "WITH" && Peek(1) != null && Peek(1).IsOp("(")) part = true;
+				else if (u == "FETCH" && (prev.Is("ROWS") || prev.Is("ROW"))) part = true;   // OFFSET n ROWS FETCH NEXT m ROWS ONLY
 				if (!part) break;
 			}
 			r.Add(x); i++;

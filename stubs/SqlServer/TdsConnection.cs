@@ -1,6 +1,6 @@
 // SQL Server stand-in: one client connection on the wire. Pre-login (no encryption), LOGIN7, MARS (SMP)
 // sessions, SQL batches, RPC requests (sp_executesql, procedures by name, table-valued parameters),
-// transaction manager requests and attention; the statements go to Engine.
+// transaction manager requests, attention and bulk loads (BulkLoad.cs); the statements go to Engine.
 using System.Buffers.Binary;
 using System.Net.Sockets;
 using System.Text;
@@ -25,7 +25,7 @@ public class Tvp
 	public List<object[]> Rows = new();
 }
 
-public class TdsConnection
+public partial class TdsConnection
 {
 	const int PacketSize = 4096;
 	readonly NetworkStream stream;
@@ -177,11 +177,13 @@ public class TdsConnection
 			case 0x01:
 			{
 				int skip = BinaryPrimitives.ReadInt32LittleEndian(msg);
-				engine.RunBatch(Encoding.Unicode.GetString(msg, skip, msg.Length - skip), w);
+				string batch = Encoding.Unicode.GetString(msg, skip, msg.Length - skip);
+				if (!BulkBatch(batch, w)) engine.RunBatch(batch, w);
 				break;
 			}
 			case 0x03: Rpc(msg, w); break;
 			case 0x06: w.Done(0xFD, 0x20, 0, 0); break;
+			case 0x07: BulkLoad(msg, w); break;
 			case 0x0E:
 			{
 				int skip = BinaryPrimitives.ReadInt32LittleEndian(msg);

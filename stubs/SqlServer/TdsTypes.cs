@@ -46,7 +46,7 @@ public class ColType
 			case "datetimeoffset": return Of(Kind.DateTimeOffset, 10);
 			case "uniqueidentifier": return Of(Kind.Guid, 16);
 			case "nvarchar": case "varchar": case "nchar": case "char": case "sysname": case "text": case "ntext": case "xml":
-				return Of(Kind.String, name is "text" or "ntext" or "xml" ? -1 : Arg(0, 30));
+				return Of(Kind.String, name is "text" or "ntext" or "xml" ? -1 : Arg(0, name == "sysname" ? 128 : 30));
 			case "varbinary": case "binary": case "image": case "blob": case "rowversion": case "timestamp":
 				return Of(Kind.Binary, name == "image" ? -1 : Arg(0, 30));
 		}
@@ -95,12 +95,12 @@ public class TokenWriter
 		Byte(0xE3); U16((int)t.Buf.Length); Bytes(t.Buf.ToArray());
 	}
 
-	public void ColMetadata(IList<string> names, IList<ColType> types)
+	public void ColMetadata(IList<string> names, IList<ColType> types, IList<bool> identity = null)
 	{
 		Byte(0x81); U16(names.Count);
 		for (int i = 0; i < names.Count; i++)
 		{
-			I32(0); U16(0x0001);
+			I32(0); U16(identity != null && identity[i] ? 0x0010 : 0x0001);
 			TypeInfo(types[i]);
 			BVarChar(names[i]);
 		}

@@ -1,7 +1,6 @@
 // Stand-in for Telerik Document Processing (not served here): a fixed document (pages on which text
 // blocks, tables and lines are drawn at given positions) and its PDF export. The drawing calls record
-// what is drawn where; measuring text and writing the PDF need font metrics and a PDF writer, which
-// this stand-in does not have yet (they throw NotImplementedException).
+// what is drawn where; the export lays the text out in Helvetica (PdfWriter.cs) and writes the pages.
 using Telerik.Documents.Core.Fonts;
 using Telerik.Documents.Fixed.Model.ColorSpaces;
 using Telerik.Documents.Fixed.Model.Data;
@@ -264,7 +263,28 @@ namespace Telerik.Documents.Fixed.Model.Editing
         /// <summary>Lays the text out within availableSize and gives the size it takes (also kept in ActualSize).</summary>
         public Size Measure(Size availableSize, CancellationToken cancellationToken)
         {
-            throw new NotImplementedException("Measuring text needs font metrics; they come with the PDF rendering.");
+            lines = Telerik.Documents.Pdf.TextLayout.Wrap(Runs.Select(r => new Telerik.Documents.Pdf.TextRun { Text = r.Text, Bold = r.FontWeight.Weight >= 600, FontSize = r.FontSize }),
+                availableSize.Width - LeftIndent - RightIndent);
+            IsMeasured = true;
+            ActualSize = new Size(lines.Max(l => l.Width) + LeftIndent + RightIndent, lines.Sum(l => l.Height));
+            return ActualSize;
+        }
+
+        private List<Telerik.Documents.Pdf.TextLine> lines;
+
+        /// <summary>Writes the measured lines from (x, y), aligned within the width given.</summary>
+        internal void Draw(Telerik.Documents.Pdf.PdfWriter writer, double x, double y, double width)
+        {
+            foreach (var line in lines)
+            {
+                double free = width - LeftIndent - RightIndent - line.Width;
+                double start = x + LeftIndent + (HorizontalAlignment == HorizontalAlignment.Center ? free / 2 : HorizontalAlignment == HorizontalAlignment.Right ? free : 0);
+                foreach (var piece in line.Pieces)
+                {
+                    writer.Text(start + piece.X, y, piece.Text, piece.Bold, piece.FontSize);
+                }
+                y += line.Height;
+            }
         }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for Telerik Document Processing (not served here): HTML imported into a flow document
 // (sections with page size, orientation and margins; linked style sheets fetched through the
-// LoadStyleSheetFromUri event) and its PDF export. Laying out and writing the PDF comes later: that
-// export throws NotImplementedException for now.
+// LoadStyleSheetFromUri event) and its PDF export: the HTML's headings, paragraphs, line breaks, lists and
+// tables flow onto the section's pages (HtmlLayout.cs), written by PdfWriter.cs.
 using System.Text.RegularExpressions;
 using Telerik.Documents.Flow.Model;
 using Telerik.Documents.Model;
@@ -108,7 +108,7 @@ namespace Telerik.Documents.Flow.FormatProviders.Pdf
         /// <summary>Lays the document out on its sections' pages and gives the PDF bytes.</summary>
         public byte[] Export(RadFlowDocument document, TimeSpan timeout)
         {
-            throw new NotImplementedException("Writing PDF comes with the PDF rendering.");
+            return Telerik.Documents.Flow.Layout.HtmlLayout.Render(document);
         }
     }
 }

@@ -452,7 +452,7 @@ namespace AspNetCoreGeneratedDocument
             // history inside it is shown only to admins.
             if (GuardianWebCore.Settings.WebSettings[0].LanguageCenterFeatures)
             {
-                await Html.PartialAsync("_ModuleTestsTable", Model.ModuleTests);
+                Write(await Html.PartialAsync("_ModuleTestsTable", Model.ModuleTests));
 
                 bool showStudentTabAdmin = false;
                 // The admin check uses ViewBag.OriginalUser when it is set and ViewBag.User
@@ -618,12 +618,12 @@ namespace AspNetCoreGeneratedDocument
                         WriteLiteral("\r\n                                            </td>\r\n                   " +
 "                         <td>\r\n                                                <" +
 "i href=\"#\" data-href=\"");
-                        // The delete address is the DeleteNote action URL carrying slId, followed
+                        // The delete address is the DeleteNote action URL carrying SLI_ID, followed
                         // by "&id=" and the note id, for example
-                        // .../student/DeleteNote?slId=7&id=42. The appended "&" relies on slId
+                        // .../student/DeleteNote?SLI_ID=7&id=42. The appended "&" relies on SLI_ID
                         // already being in the query string. The icon itself only opens the
                         // #confirm-delete dialog, with the address held in data-href.
-                        Write(Url.Action("DeleteNote", "student", new { slId = Model.Student.SLI_ID }));
+                        Write(Url.Action("DeleteNote", "student", new { SLI_ID = Model.Student.SLI_ID }));
                         WriteLiteral("&id=");
                         Write(item.Id);
                         WriteLiteral("\" style=\"cursor:pointer;\" data-toggle=\"modal\" data-target=\"#confirm-delete\"" +

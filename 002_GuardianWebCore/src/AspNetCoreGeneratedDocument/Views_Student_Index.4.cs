@@ -41,22 +41,22 @@ namespace AspNetCoreGeneratedDocument
             WriteLiteral(JavaScriptEncoder.Default.Encode(fileName ?? string.Empty));
             WriteLiteral("';\r\n\r\n            var parameters = {\r\n                startTime: dateToMvcDateFormat(startTime),\r\n                endTime: dateToMvcDateFormat(endTime),\r\n                filename: _filename\r\n            };\r\n\r\n            var url = baseUrl + \"&\" + $.param(parameters);\r\n            return url;\r\n        }\r\n\r\n        function loadAbsenceTableHtml() {\r\n            var baseUrl = \"");
             // The script appends every further parameter with &, relying on this action URL
-            // already having a query part that holds sliId.
-            Write(Url.Action("AbsenceTableHtml", new { sliId = student.SLI_ID }));
+            // already having a query part that holds SLI_ID.
+            Write(Url.Action("AbsenceTableHtml", new { SLI_ID = student.SLI_ID }));
             // loadAbsenceTableHtml first copies the loadingdiv markup into the container, then
             // jQuery load replaces it with the fetched HTML; it sends dates and activityType but
             // no filename, unlike the requests built by getFromToUrl.
-            WriteLiteral("\";\r\n            var startTime = $(\"#startTime\").data(\"kendoDatePicker\").value();\r\n            var endTime = $(\"#endTime\").data(\"kendoDatePicker\").value();\r\n\r\n            var parameters = {\r\n                startTime: dateToMvcDateFormat(startTime),\r\n                endTime: dateToMvcDateFormat(endTime)\r\n            };\r\n\r\n            var url = baseUrl + \"&\" + $.param(parameters);\r\n            var activityType = document.getElementById(\"ActivityType\").value;\r\n            url += \"&activityType=\" + activityType;\r\n            $(\"#absencetablecontainer\").html($(\"#loadingdiv\").html());\r\n            $(\"#absencetablecontainer\").load(url);\r\n        }\r\n\r\n        function absenceEventsDownloadPdfFile() {\r\n            var baseUrl = \"");
-            Write(Url.Action("AbsenceEventsDownloadPdf", new { sliId = student.SLI_ID }));
+            WriteLiteral("\";\r\n            var startTime = $(\"#startTime\").data(\"kendoDatePicker\").value();\r\n            var endTime = $(\"#endTime\").data(\"kendoDatePicker\").value();\r\n\r\n            var parameters = {\r\n                startTime: dateToMvcDateFormat(startTime),\r\n                endTime: dateToMvcDateFormat(endTime)\r\n            };\r\n\r\n            var url = baseUrl + \"&\" + $.param(parameters);\r\n            var activityType = $(\"#ActivityType\").val() || \"All\";\r\n            url += \"&activityType=\" + activityType;\r\n            $(\"#absencetablecontainer\").html($(\"#loadingdiv\").html());\r\n            $(\"#absencetablecontainer\").load(url);\r\n        }\r\n\r\n        function absenceEventsDownloadPdfFile() {\r\n            var baseUrl = \"");
+            Write(Url.Action("AbsenceEventsDownloadPdf", new { SLI_ID = student.SLI_ID }));
             // The absence PDF and the CSV add activityType after getFromToUrl, while the module
             // test and extended MA PDFs send only dates and filename.
-            WriteLiteral("\";\r\n            var url = getFromToUrl(baseUrl);\r\n            var activityType = document.getElementById(\"ActivityType\").value;\r\n            url += \"&activityType=\" + activityType;\r\n            window.open(url, \"_blank\");\r\n        }\r\n\r\n        function moduleTestsDownloadPdfFile() {\r\n            var baseUrl = \"");
-            Write(Url.Action("ModuleTestsDownloadPdf", new { sliId = student.SLI_ID }));
+            WriteLiteral("\";\r\n            var url = getFromToUrl(baseUrl);\r\n            var activityType = $(\"#ActivityType\").val() || \"All\";\r\n            url += \"&activityType=\" + activityType;\r\n            window.open(url, \"_blank\");\r\n        }\r\n\r\n        function moduleTestsDownloadPdfFile() {\r\n            var baseUrl = \"");
+            Write(Url.Action("ModuleTestsDownloadPdf", new { SLI_ID = student.SLI_ID }));
             WriteLiteral("\";\r\n            var url = getFromToUrl(baseUrl);\r\n            window.open(url, \"_blank\");\r\n        }\r\n\r\n        function extendedMADownloadPdfFile(){\r\n            var baseUrl = \"");
-            Write(Url.Action("ExtendedMaDownloadPdf", new { sliId = student.SLI_ID }));
+            Write(Url.Action("ExtendedMaDownloadPdf", new { SLI_ID = student.SLI_ID }));
             WriteLiteral("\";\r\n            var url = getFromToUrl(baseUrl);\r\n            window.open(url, \"_blank\");\r\n        }\r\n\r\n        function downloadCsvFile() {\r\n            var baseUrl = \"");
-            Write(Url.Action("DownloadCsv", new { sliId = student.SLI_ID }));
-            WriteLiteral("\";\r\n            var url = getFromToUrl(baseUrl);\r\n            var activityType = document.getElementById(\"ActivityType\").value;\r\n            url += \"&activityType=\" + activityType;\r\n            window.open(url, \"_blank\");\r\n        }\r\n\r\n        function sendCulture() {\r\n            return {\r\n                culture: \"");
+            Write(Url.Action("DownloadCsv", new { SLI_ID = student.SLI_ID }));
+            WriteLiteral("\";\r\n            var url = getFromToUrl(baseUrl);\r\n            var activityType = $(\"#ActivityType\").val() || \"All\";\r\n            url += \"&activityType=\" + activityType;\r\n            window.open(url, \"_blank\");\r\n        }\r\n\r\n        function sendCulture() {\r\n            return {\r\n                culture: \"");
             // The culture is encoded for a double-quoted JavaScript literal; null becomes an empty
             // culture.
             WriteLiteral(JavaScriptEncoder.Default.Encode(culture ?? string.Empty));
@@ -78,12 +78,12 @@ namespace AspNetCoreGeneratedDocument
             // The note actions receive the activity type that was selected when the page was
             // rendered, read from ViewBag.
             object createActivityType = ViewBag.SelectedActivityType;
-            Write(Url.Action("CreateNote", "student", new { sliId = student.SLI_ID, activityType = createActivityType }));
-            WriteLiteral("' + '&message=' + text.value;\r\n                } else {\r\n                    $(\"#NoteCreateWarning\").show();\r\n                }\r\n            } else {\r\n                $(\"#NoteCreateError\").show();\r\n            }\r\n        }\r\n\r\n        function DeleteNote(id) {\r\n            if (id) {\r\n                location.href = '");
+            WriteLiteral(Url.Action("CreateNote", "student", new { SLI_ID = student.SLI_ID, activityType = createActivityType }));
+            WriteLiteral("' + '&message=' + encodeURIComponent(text.value);\r\n                } else {\r\n                    $(\"#NoteCreateWarning\").show();\r\n                }\r\n            } else {\r\n                $(\"#NoteCreateError\").show();\r\n            }\r\n        }\r\n\r\n        function DeleteNote(id) {\r\n            if (id) {\r\n                location.href = '");
             // DeleteNote navigates only for a truthy id, so an id of 0 or an empty string does
             // nothing.
             object deleteActivityType = ViewBag.SelectedActivityType;
-            Write(Url.Action("DeleteNote", "student", new { sliId = student.SLI_ID, activityType = deleteActivityType }));
+            WriteLiteral(Url.Action("DeleteNote", "student", new { SLI_ID = student.SLI_ID, activityType = deleteActivityType }));
             // When the confirm-delete modal opens, its OK button takes the data-href of the
             // element that opened it, and the debug-url element shows that address.
             WriteLiteral("' + '&id=' + id;\r\n            }\r\n        }\r\n\r\n        $('#confirm-delete').on('show.bs.modal', function (e) {\r\n            $(this).find('.btn-ok').attr('href', $(e.relatedTarget).data('href'));\r\n\r\n            $('.debug-url').html('Delete URL: <strong>' + $(this).find('.btn-ok').attr('href') + '</strong>');\r\n        });\r\n    ");

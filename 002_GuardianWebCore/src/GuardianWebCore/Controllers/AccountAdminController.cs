@@ -242,7 +242,7 @@ PAP_Users.ID = @Id
             }
             catch (Exception ex)
             {
-                TempData["Error"] = string.Join("<br />", ex);
+                TempData["Error"] = string.Join("<br />", ex.Message);
                 _logger.LogError("An error occurred: {ExceptionMessage}", ex.Message);
                 return RedirectToAction("Create");
             }
@@ -424,7 +424,7 @@ PAP_Users.ID = @Id
             bool IsAdded = false;
             string sql = "Select * From PAP_Users_Xref_PAP_GroupingCodes Where PAP_Users_ID = @PapID and PAP_GroupingCodes_ID = @GroupID And Automatic = 'False'";
 
-            await SqlUtil.ReadSql<Task>(
+            await await SqlUtil.ReadSql<Task>(
                 sql,
                 new { PapID = id, groupID = GroupingID },
                 async (SqlDataReader Reader) =>
@@ -644,7 +644,7 @@ PAP_Users.ID = @Id
         [Authorize]
         public async Task<JsonResult> ConnectStudentToPAP_User(string SLI_ID, int PAP_UserID)
         {
-            User user = await SqlUtil.GetUser(this);
+            User user = await PAPUserProvider.GetPAPUserByID(PAP_UserID);
             int newID = await PAPUserProvider.ConnectStudentToPAPUser(SLI_ID, PAP_UserID);
 
             // clear cache after update
@@ -666,7 +666,7 @@ PAP_Users.ID = @Id
         [Authorize]
         public async Task<JsonResult> DeleteConnectedStudent(int PAP_UserID, int SLI_ID)
         {
-            User user = await SqlUtil.GetUser(this);
+            User user = await PAPUserProvider.GetPAPUserByID(PAP_UserID);
             int deleted = await PAPUserProvider.DeleteConnectedStudent(PAP_UserID, SLI_ID);
 
             // clear cache after update

@@ -63,10 +63,8 @@ public class HomeController : Controller
         int pageNumber = page ?? 1;
         int pageSize = pagesize ?? 25;
         bool fetchOnlyActive = showingOptions == "0" || showingOptions == "1";
-        List<Student> _myList = await GetStudents(user, showingOptions is not (null or "0" or "2"), fetchOnlyActive, activityType, _reportInterval, true, pageNumber - 1, pageSize);
-        List<Student> allStudents = await GetStudents(user, showingOptions is not (null or "0" or "2"), fetchOnlyActive, activityType, _reportInterval, false, 0, int.MaxValue);
-        int totalUserCount = allStudents.Count;
-        IQueryable<Student> queryableStudents = _myList.AsQueryable();
+        List<Student> allStudents = await GetStudents(user, showingOptions is not (null or "0" or "2"), fetchOnlyActive, activityType, _reportInterval, true, 0, int.MaxValue);
+        IQueryable<Student> queryableStudents = allStudents.AsQueryable();
 
 
 
@@ -84,11 +82,11 @@ public class HomeController : Controller
             "absence asc" => queryableStudents.OrderBy(p => p.AbsencePercent),
             "absence desc" => queryableStudents.OrderByDescending(p => p.AbsencePercent),
 
-            "name asc" => queryableStudents.OrderByDescending(p => p.LastName),
-            "name desc" => queryableStudents.OrderBy(p => p.LastName),
+            "name asc" => queryableStudents.OrderBy(p => p.LastName),
+            "name desc" => queryableStudents.OrderByDescending(p => p.LastName),
 
-            "firstnames asc" => queryableStudents.OrderByDescending(p => p.FirstName),
-            "firstnames desc" => queryableStudents.OrderBy(p => p.FirstName),
+            "firstnames asc" => queryableStudents.OrderBy(p => p.FirstName),
+            "firstnames desc" => queryableStudents.OrderByDescending(p => p.FirstName),
 
             "username asc" => queryableStudents.OrderBy(p => p.STUDIENR),
             "username desc" => queryableStudents.OrderByDescending(p => p.STUDIENR),
@@ -104,7 +102,8 @@ public class HomeController : Controller
 
             _ => queryableStudents,
         };
-        IPagedList<Student> pList = new StaticPagedList<Student>(queryableStudents, pageNumber, pageSize, totalUserCount);
+        int totalUserCount = queryableStudents.Count();
+        IPagedList<Student> pList = new StaticPagedList<Student>(queryableStudents.Skip((pageNumber - 1) * pageSize).Take(pageSize), pageNumber, pageSize, totalUserCount);
         ViewBag.OnePageOfProducts = pList;
         ViewBag.SortString = sortString;
         ViewBag.ShowingOptions = showingOptions;

@@ -888,7 +888,7 @@ And SLI_ID =  @SLI_ID
                 return Json(new List<TimetableItemWrapper>().ToDataSourceResult(request));
             }
 
-            string sql = $"SkemaBrikker_Students.SLI_ID = ${SLI_ID}";
+            string sql = $"SkemaBrikker_Students.SLI_ID = {SLI_ID}";
 
             // Handle filter for certain work type
             if (!string.IsNullOrWhiteSpace(activityType) && !activityType.Equals("all", StringComparison.OrdinalIgnoreCase))

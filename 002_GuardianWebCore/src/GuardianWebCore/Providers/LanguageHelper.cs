@@ -18,12 +18,12 @@ namespace GuardianWebCore.Providers
             // Translation dictionary
             var translations = new Dictionary<UMS.Data.Models.Absence.ReportIntervalEnum, string>
     {
-        { UMS.Data.Models.Absence.ReportIntervalEnum.Custom     , "Alt" },
+        { UMS.Data.Models.Absence.ReportIntervalEnum.EverythineFromStartOfLearningPeriod, "Alt" },
         { UMS.Data.Models.Absence.ReportIntervalEnum.Last30Days , "Sidste 30 dage" },
         { UMS.Data.Models.Absence.ReportIntervalEnum.Last7Days  , "Sidste 7 dage" },
         { UMS.Data.Models.Absence.ReportIntervalEnum.Last2Months, "Sidste 2 måneder" },
         { UMS.Data.Models.Absence.ReportIntervalEnum.LastMonth  , "Sidste måned" },
-        { UMS.Data.Models.Absence.ReportIntervalEnum.Current    , "Valgfri periode" },
+        { UMS.Data.Models.Absence.ReportIntervalEnum.Custom     , "Valgfri periode" },
         { UMS.Data.Models.Absence.ReportIntervalEnum.Forløb     , "Skoleforløb" },
         { UMS.Data.Models.Absence.ReportIntervalEnum.UddannelsesForløb, "Uddannelsesforløb" },
         { UMS.Data.Models.Absence.ReportIntervalEnum.ThisMonth  , "Denne måned" },
@@ -38,8 +38,8 @@ namespace GuardianWebCore.Providers
                     Value = item.Value,
                     Text = language == UMS.Common.LanguageTypes.Danish &&
                            Enum.TryParse<UMS.Data.Models.Absence.ReportIntervalEnum>(item.Value, out var enumValue)
-                               ? (translations.TryGetValue(enumValue, out var danishText) ? danishText : item.Value)
-                               : item.Value
+                               ? (translations.TryGetValue(enumValue, out var danishText) ? danishText : item.Text)
+                               : item.Text
                 }).ToList();
 
             // Return brand new SelectList
@@ -152,6 +152,11 @@ namespace GuardianWebCore.Providers
                     return LanguageHelper.GetTranslationText(@"legal_label", UMS.Common.GlobalUMSVariables.Convert_LanguageTypes_To_LanguageCodes(languageType));
                 case UMS.Common.Absence.AbsenceCodes.Illegal:
                     return LanguageHelper.GetTranslationText(@"illegal_label", UMS.Common.GlobalUMSVariables.Convert_LanguageTypes_To_LanguageCodes(languageType));
+                case UMS.Common.Absence.AbsenceCodes.Absence:
+                case UMS.Common.Absence.AbsenceCodes.Company:
+                case UMS.Common.Absence.AbsenceCodes.Sick:
+                case UMS.Common.Absence.AbsenceCodes.SickWithMedicalCertificate:
+                    return LanguageHelper.GetTranslationText(AbsenceStatus.ToString().ToLowerInvariant() + "_label", UMS.Common.GlobalUMSVariables.Convert_LanguageTypes_To_LanguageCodes(languageType));
                 default:
                     throw new ArgumentOutOfRangeException(nameof(AbsenceStatus), AbsenceStatus, null);
             }

@@ -25,6 +25,8 @@ namespace GuardianWebCore.Scrive
             {
                 BaseUrl = "https://testbed-eid.scrive.com";
             }
+            // SCRIVE_BASE_URL, when set, points the service at another address (the stand-in in stubs/Scrive).
+            BaseUrl = Environment.GetEnvironmentVariable("SCRIVE_BASE_URL") ?? BaseUrl;
 
             Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Token);
         }

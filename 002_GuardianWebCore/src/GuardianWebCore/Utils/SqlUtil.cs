@@ -103,7 +103,7 @@ namespace GuardianWebCore.Utils
                 case AbsenceCodes.SickWithMedicalCertificate:
                     return LanguageHelper.GetAbsenceStatusName(AbsenceCodes.SickWithMedicalCertificate, UMS.Common.LanguageTypes.DA);
                 default:
-                    return "";
+                    return LanguageHelper.GetAbsenceStatusName(code, UMS.Common.LanguageTypes.DA);
             }
         }
 

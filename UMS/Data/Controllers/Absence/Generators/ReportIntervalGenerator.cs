@@ -24,21 +24,56 @@ namespace UMS.Data.Controllers.Absence.Generators
 
         public static ReportInterval Last8Weeks => Make(DateTime.Today.AddDays(-7 * 8), DateTime.Today, ReportIntervalEnum.Last8Weeks);
 
-        /// <summary>The education period of the learning group of the user with this mobile phone.</summary>
+        /// <summary>
+        /// The education period of the learning group of the user with this mobile phone: the period (ReportPeriods,
+        /// type EducationPeriodLearninggroup) of one of the user's grouping codes, else the school's, that covers today.
+        /// </summary>
         public static ReportInterval EducationPeriod(DbConnection connection, string user)
         {
-            throw new NotImplementedException("The education period is not yet read from the database.");
+            return FromDatabase(connection, ReportIntervalEnum.EducationPeriodLearninggroup, user);
         }
 
-        /// <summary>The school period of the user with this mobile phone.</summary>
+        /// <summary>The school period of the user with this mobile phone, found as the education period is.</summary>
         public static ReportInterval SchoolPeriod(DbConnection connection, string user)
         {
-            throw new NotImplementedException("The school period is not yet read from the database.");
+            return FromDatabase(connection, ReportIntervalEnum.SchoolPeriod, user);
         }
 
+        /// <summary>The school's semester that covers today.</summary>
         public static ReportInterval CurrentSemester(DbConnection connection)
         {
-            throw new NotImplementedException("The current semester is not yet read from the database.");
+            return FromDatabase(connection, ReportIntervalEnum.CurrentSemester, null);
+        }
+
+        /// <summary>
+        /// The period of this type that covers today, a period of the user's grouping codes before the school's
+        /// (no grouping code), from its first day until today. Without one: the last 30 days.
+        /// </summary>
+        private static ReportInterval FromDatabase(DbConnection connection, ReportIntervalEnum type, string user)
+        {
+            using DbCommand command = connection.CreateCommand();
+            command.CommandText = @"
+Select Top 1 ReportPeriods.StartDate
+From ReportPeriods
+Where ReportPeriods.PeriodType = @PeriodType
+And ReportPeriods.StartDate <= @Today And ReportPeriods.EndDate >= @Today
+And (ReportPeriods.PAP_GroupingCodes_ID Is Null Or ReportPeriods.PAP_GroupingCodes_ID In (
+	Select PAP_Users_Xref_PAP_GroupingCodes.PAP_GroupingCodes_ID
+	From PAP_Users_Xref_PAP_GroupingCodes
+	Join PAP_Users On PAP_Users.ID = PAP_Users_Xref_PAP_GroupingCodes.PAP_Users_ID
+	Where PAP_Users.MobilePhone = @User
+))
+Order By (Case When ReportPeriods.PAP_GroupingCodes_ID Is Null Then 1 Else 0 End), ReportPeriods.StartDate Desc
+";
+            GradesGenerator.AddParameter(command, "@PeriodType", (int)type);
+            GradesGenerator.AddParameter(command, "@Today", DateTime.Today);
+            GradesGenerator.AddParameter(command, "@User", string.IsNullOrEmpty(user) ? null : user);
+            using DbDataReader reader = command.ExecuteReader();
+            if (!reader.Read())
+            {
+                return Last30Days;
+            }
+            return Make(Convert.ToDateTime(reader["StartDate"]).Date, DateTime.Today, type);
         }
 
         private static DateTime FirstOfMonth(DateTime day) => new DateTime(day.Year, day.Month, 1);
