@@ -120,7 +120,7 @@ namespace EnterpriseApplications.Tests
 
             Assert.Equal("Mor", Scalar("SELECT Comment FROM PAP_Users WHERE ID = @p0", id));
             Assert.Equal(2, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM PAP_Users_LoginOptions WHERE PAP_Users_ID = @p0", id)));
-            Assert.Equal(Guid.Parse("0b6f1c52-7d1e-4d55-9a43-2f6b1d2f4e11"), Scalar("SELECT ExternalId FROM PAP_Users_LoginOptions WHERE PAP_Users_ID = @p0 AND LoginOption = 1", id));
+            Assert.Equal("0b6f1c52-7d1e-4d55-9a43-2f6b1d2f4e11", Scalar("SELECT ExternalId FROM PAP_Users_LoginOptions WHERE PAP_Users_ID = @p0 AND LoginOption = 1", id).ToString().ToLower());
             Assert.Contains("value=\"0b6f1c52-7d1e-4d55-9a43-2f6b1d2f4e11\"", await client.GetStringAsync($"/AccountAdmin/Edit/{id}"));
             Assert.Equal(HttpStatusCode.Redirect, (await WebSiteFixture.LoginAsync(site.NewClient(), "edited", "new")).StatusCode);
             Assert.Equal(HttpStatusCode.OK, (await WebSiteFixture.LoginAsync(site.NewClient(), "edited", "old")).StatusCode);

@@ -334,7 +334,7 @@ Else
                         HttpRequestMessage Request = new()
                         {
                             Method = HttpMethod.Get,
-                            RequestUri = new Uri($"https://us.sms.api.sinch.com/xms/v1/{SMSSettings.SMSGatewayPassword}/batches/{SMS_ID}/delivery_report")
+                            RequestUri = new Uri($"{Environment.GetEnvironmentVariable("SINCH_BASE_URL") ?? "https://us.sms.api.sinch.com"}/xms/v1/{SMSSettings.SMSGatewayPassword}/batches/{SMS_ID}/delivery_report")
                         };
                         Request.Headers.Add("Authorization", "Bearer " + SMSSettings.ApiToken);
                         string resultStr = await MakeHttpClientCall(Request, SMSSettings.ModemType);
@@ -379,10 +379,10 @@ Else
                         switch (SMSSettings.Region)
                         {
                             case 0:
-                                Request_EU.RequestUri = new Uri("https://gatewayapi.com/rest/mtsms/" + SMS_ID);
+                                Request_EU.RequestUri = new Uri((Environment.GetEnvironmentVariable("GATEWAYAPI_BASE_URL") ?? "https://gatewayapi.com") + "/rest/mtsms/" + SMS_ID);
                                 break;
                             case 1:
-                                Request_EU.RequestUri = new Uri("https://gatewayapi.eu/rest/mtsms/" + SMS_ID);
+                                Request_EU.RequestUri = new Uri((Environment.GetEnvironmentVariable("GATEWAYAPI_BASE_URL") ?? "https://gatewayapi.eu") + "/rest/mtsms/" + SMS_ID);
                                 break;
                         }
                         Request_EU.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(SMSSettings.ApiToken + ":")));
@@ -450,7 +450,7 @@ Else
                         try
                         {
                             result = await client.SendAsync(request);
-                            if (!result.ReasonPhrase.Equals("ok", StringComparison.OrdinalIgnoreCase))
+                            if (result.ReasonPhrase != null && !result.ReasonPhrase.Equals("ok", StringComparison.OrdinalIgnoreCase))
                             {
                                 throw new Exception(result.ReasonPhrase);
                             }
@@ -579,7 +579,7 @@ Else
                         HttpRequestMessage Request = new()
                         {
                             Method = HttpMethod.Post,
-                            RequestUri = new Uri("https://us.sms.api.sinch.com/xms/v1/" + SMSSettings.SMSGatewayPassword + "/batches")
+                            RequestUri = new Uri((Environment.GetEnvironmentVariable("SINCH_BASE_URL") ?? "https://us.sms.api.sinch.com") + "/xms/v1/" + SMSSettings.SMSGatewayPassword + "/batches")
                         };
                         Request.Headers.Add("Authorization", "Bearer " + SMSSettings.ApiToken);
                         {
@@ -632,10 +632,10 @@ Else
                         switch (SMSSettings.Region)
                         {
                             case 0:
-                                Request_EU.RequestUri = new Uri("https://gatewayapi.com/rest/mtsms");
+                                Request_EU.RequestUri = new Uri((Environment.GetEnvironmentVariable("GATEWAYAPI_BASE_URL") ?? "https://gatewayapi.com") + "/rest/mtsms");
                                 break;
                             case 1:
-                                Request_EU.RequestUri = new Uri("https://gatewayapi.eu/rest/mtsms");
+                                Request_EU.RequestUri = new Uri((Environment.GetEnvironmentVariable("GATEWAYAPI_BASE_URL") ?? "https://gatewayapi.eu") + "/rest/mtsms");
                                 break;
                         }
                         Request_EU.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(SMSSettings.ApiToken + ":")));
@@ -756,17 +756,17 @@ Else
 
         public async Task UpdateSMSLog_Success(string SMS_ID, DateTime WhenSent)
         {
-            await SQLCommand($"Update SMSLog Set WhenSentFromGateway = Convert(DateTime, '{WhenSent.ToString("dd-MM-yyyy HH:mm:ss")}', 105), Status = " + ((int)SMSStatus.Reached_Recipient_Phone).ToString() + @" Where (SMS_ID = @SMS_ID)", new SqlParameter("@SMS_ID", SMS_ID ?? ""));
+            await SQLCommand($"Update SMSLog Set WhenSentFromGateway = Convert(DateTime, '{WhenSent.ToString("dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture)}', 105), Status = " + ((int)SMSStatus.Reached_Recipient_Phone).ToString() + @" Where (SMS_ID = @SMS_ID)", new SqlParameter("@SMS_ID", SMS_ID ?? ""));
         }
 
         public async Task UpdateSMS2Log(long ID, string SMS_ID, DateTime WhenSent)
         {
-            await SQLCommand(@"Update SMSLog Set SMS_ID = @SMS_ID, WhenSent = Convert(datetime, '" + WhenSent.ToString("dd-MM-yyyy HH:mm:ss") + @"', 105) Where (ID = " + ID + ")", new SqlParameter("@SMS_ID", SMS_ID ?? ""));
+            await SQLCommand(@"Update SMSLog Set SMS_ID = @SMS_ID, WhenSent = Convert(datetime, '" + WhenSent.ToString("dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture) + @"', 105) Where (ID = " + ID + ")", new SqlParameter("@SMS_ID", SMS_ID ?? ""));
         }
 
         public async Task UpdateSMS2Log(long ID, SMSStatus Status, DateTime WhenSent)
         {
-            await SQLCommand(@"Update SMSLog Set SMS_ID = '-1', Status = " + ((int)Status).ToString() + ", WhenSent = Convert(datetime, '" + WhenSent.ToString("dd-MM-yyyy HH:mm:ss") + @"', 105) Where (ID = " + ID + ")");
+            await SQLCommand(@"Update SMSLog Set SMS_ID = '-1', Status = " + ((int)Status).ToString() + ", WhenSent = Convert(datetime, '" + WhenSent.ToString("dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture) + @"', 105) Where (ID = " + ID + ")");
         }
 
         public async Task UpdateSMS2LogStatus(string SMS_ID, SMSStatus Status)

@@ -103,7 +103,7 @@ Select Top 1 CustomerID From LicenseKeys
         private async Task SendMailAsyncGraph(MailMessage Email, MailAccount MailAccount, bool ThrowError)
         {
             // Create the client
-            ConnectionSettings connectionSettings = new() { ClientId = MailAccount.MailServerUserName, ClientSecret = MailAccount.MailServerPassword, TenantId = MailAccount.MailServer };
+            ConnectionSettings connectionSettings = new() { ClientId = MailAccount.MailServerUserName, ClientSecret = MailAccount.MailServerPassword, TenantId = MailAccount.MailServer, BaseUrl = Environment.GetEnvironmentVariable("GRAPH_BASE_URL") };
             GraphClient graphClient = new(connectionSettings);
 
             // User Interface

@@ -126,6 +126,9 @@ namespace Telerik.Documents.Fixed.Model.Editing.Tables
 
         public RgbColor Background { get; set; }
 
+        /// <summary>Columns the cell spans (HTML colspan).</summary>
+        internal int ColumnSpan { get; set; } = 1;
+
         public BlockCollection Blocks { get; } = new BlockCollection();
     }
 
@@ -144,7 +147,7 @@ namespace Telerik.Documents.Fixed.Model.Editing.Tables
             this.table = table;
             rows = table.Rows.ToList();
             Thickness padding = table.DefaultCellProperties.Padding;
-            int columns = rows.Count == 0 ? 0 : rows.Max(r => r.Cells.Count());
+            int columns = rows.Count == 0 ? 0 : rows.Max(r => r.Cells.Sum(c => c.ColumnSpan));
             Widths = new double[columns];
             var least = new double[columns];
             var preferred = new double?[columns];
@@ -153,6 +156,11 @@ namespace Telerik.Documents.Fixed.Model.Editing.Tables
                 int column = 0;
                 foreach (var cell in row.Cells)
                 {
+                    if (cell.ColumnSpan > 1)
+                    {
+                        column += cell.ColumnSpan;
+                        continue;
+                    }
                     preferred[column] ??= cell.PreferredWidth;
                     foreach (var block in cell.Blocks)
                     {
@@ -180,8 +188,19 @@ namespace Telerik.Documents.Fixed.Model.Editing.Tables
                     }
                 }
             }
-            Heights = rows.Select(row => row.Cells.Select((cell, column) => cell.Blocks.Sum(b => b.Measure(new Size(Widths[column] - padding.Left - padding.Right, double.PositiveInfinity), CancellationToken.None).Height))
+            Heights = rows.Select(row => CellWidths(row).Select((width, column) => row.Cells.ElementAt(column).Blocks.Sum(b => b.Measure(new Size(width - padding.Left - padding.Right, double.PositiveInfinity), CancellationToken.None).Height))
                 .DefaultIfEmpty(0).Max() + padding.Top + padding.Bottom).ToArray();
+        }
+
+        /// <summary>The width of each cell of the row: the columns it spans.</summary>
+        private IEnumerable<double> CellWidths(TableRow row)
+        {
+            int column = 0;
+            foreach (var cell in row.Cells)
+            {
+                yield return Widths.Skip(column).Take(cell.ColumnSpan).Sum();
+                column += cell.ColumnSpan;
+            }
         }
 
         public double[] Widths { get; }
@@ -194,10 +213,11 @@ namespace Telerik.Documents.Fixed.Model.Editing.Tables
             Thickness padding = table.DefaultCellProperties.Padding;
             TableCellBorders borders = table.DefaultCellProperties.Borders;
             double height = Heights[row];
+            var widths = CellWidths(rows[row]).ToList();
             int column = 0;
             foreach (var cell in rows[row].Cells)
             {
-                double width = Widths[column];
+                double width = widths[column];
                 if (cell.Background != null)
                 {
                     writer.FillRectangle(x, y, width, height, cell.Background.R, cell.Background.G, cell.Background.B);

@@ -207,6 +207,7 @@ namespace Telerik.Documents.Flow.Layout
                     {
                         var cellStyle = StyleOf(cell);
                         TableCell tableCell = tableRow.Cells.AddTableCell();
+                        tableCell.ColumnSpan = int.TryParse(Attribute(cell, "colspan"), out int span) && span > 1 ? span : 1;
                         tableCell.Background = Color(cellStyle) ?? Color(rowStyle);
                         var content = new Builder(rules);
                         content.Walk(cell, FontOf(cell, cellStyle, rowFont));

@@ -55,11 +55,6 @@ public class ReportsController : Controller
         System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("da-DK");
         System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("da-DK");
 
-        if (Settings.WebSettings[0].LanguageCenterFeatures == false)
-        {
-            return View();
-        }
-
         User thisUser = await SqlUtil.GetUser(this);
         User user = otherUsername == null ? thisUser : (await SqlUtil.GetUser(this, otherUsername));
 
@@ -522,7 +517,7 @@ SLI.ID In (Select ID From @IDs)
 
         if (string.IsNullOrWhiteSpace(input)) { return ""; }
 
-        byte[] bytes1 = System.Text.Encoding.Default.GetBytes(input);
+        byte[] bytes1 = System.Text.Encoding.GetEncoding("iso-8859-1").GetBytes(input);
         input = System.Text.Encoding.GetEncoding("iso-8859-1").GetString(bytes1);
 
         input = input.Trim().Replace("'", "''");
@@ -559,12 +554,12 @@ SLI.ID In (Select ID From @IDs)
         return new UMS.Data.Controllers.Absence.Generators.ReportsGenerator.GuardianStudentInfo()
         {
             SLI_ID = (int)reader["SLI_ID"],
-            MunicipalCode = UMS.Data.Controllers.SqlHandler.IsDBNull(reader, 0) ? null : (string)reader["MunicipalCode"],
-            StudentId = UMS.Data.Controllers.SqlHandler.IsDBNull(reader, 1) ? null : (string)reader["StudentId"],
-            StudentSsn = UMS.Data.Controllers.SqlHandler.IsDBNull(reader, 2) ? null : (string)reader["StudentSsn"],
-            StudentName = UMS.Data.Controllers.SqlHandler.IsDBNull(reader, 3) ? null : (string)reader["StudentName"],
-            CategoryCode = UMS.Data.Controllers.SqlHandler.IsDBNull(reader, 4) ? null : (string)reader["CategoryCode"],
-            ContactFullName = UMS.Data.Controllers.SqlHandler.IsDBNull(reader, 5) ? null : (string)reader["ContactFullName"]
+            MunicipalCode = UMS.Data.Controllers.SqlHandler.IsDBNull(reader, 1) ? null : (string)reader["MunicipalCode"],
+            StudentId = UMS.Data.Controllers.SqlHandler.IsDBNull(reader, 2) ? null : (string)reader["StudentId"],
+            StudentSsn = UMS.Data.Controllers.SqlHandler.IsDBNull(reader, 3) ? null : (string)reader["StudentSsn"],
+            StudentName = UMS.Data.Controllers.SqlHandler.IsDBNull(reader, 4) ? null : (string)reader["StudentName"],
+            CategoryCode = UMS.Data.Controllers.SqlHandler.IsDBNull(reader, 5) ? null : (string)reader["CategoryCode"],
+            ContactFullName = UMS.Data.Controllers.SqlHandler.IsDBNull(reader, 6) ? null : (string)reader["ContactFullName"]
         };
     }
 }

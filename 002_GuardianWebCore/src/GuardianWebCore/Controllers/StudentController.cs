@@ -495,20 +495,28 @@ And SLI_ID =  @SLI_ID
             return File(renderedPdf, "application/pdf", filename + "-ExtendedMA.pdf");
         }
 
-        private async void OnLoadStyleSheetFromUri(object sender, LoadStyleSheetFromUriEventArgs eventArgs)
+        private void OnLoadStyleSheetFromUri(object sender, LoadStyleSheetFromUriEventArgs eventArgs)
         {
             string styles = "";
             if (eventArgs.Uri.StartsWith("http", StringComparison.OrdinalIgnoreCase))
             {
-                using (var client = new HttpClient())
+                // The importer reads the style sheet as the event returns: fetch it before returning, and export without it when it can't be had.
+                try
                 {
-                    using (HttpResponseMessage result = await client.GetAsync(eventArgs.Uri))
+                    using (var client = new HttpClient { Timeout = TimeSpan.FromSeconds(5) })
                     {
-                        if (result.IsSuccessStatusCode)
+                        using (HttpResponseMessage result = client.GetAsync(eventArgs.Uri).GetAwaiter().GetResult())
                         {
-                            styles = await result.Content.ReadAsStringAsync();
+                            if (result.IsSuccessStatusCode)
+                            {
+                                styles = result.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                            }
                         }
                     }
+                }
+                catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
+                {
+                    _logger.LogWarning("Could not load the style sheet {uri}: {message}", eventArgs.Uri, ex.Message);
                 }
             }
             else
