@@ -35,17 +35,7 @@ namespace EnterpriseApplications.Tests
             return Convert.ToInt32(Scalar("SELECT ID FROM PAP_GroupingCodes WHERE Code = @p0", code));
         }
 
-        private object Scalar(string sql, params object[] values)
-        {
-            using var connection = new SqlConnection(site.Sql.ConnectionString);
-            connection.Open();
-            using var command = new SqlCommand(sql, connection);
-            for (int i = 0; i < values.Length; i++)
-            {
-                command.Parameters.AddWithValue("@p" + i, values[i]);
-            }
-            return command.ExecuteScalar();
-        }
+        private object Scalar(string query, params object[] values) => site.Sql.Scalar(query, values);
 
         private async Task<HttpClient> AdminAsync()
         {

@@ -18,26 +18,9 @@ namespace EnterpriseApplications.Tests
             this.sql = sql;
         }
 
-        private async Task<UserManagement.UserManagement> StartAsync()
-        {
-            File.WriteAllLines(Path.Combine(AppContext.BaseDirectory, "ImportAndInstances.ini"),
-                [$"SQLServer = {sql.Server}", $"DatabaseName = {sql.Database}", $"SQLUser = {sql.User}", $"SQLPassword = {sql.Password}"]);
-            var um = new UserManagement.UserManagement();
-            await um.Init("ImportAndInstances.ini");
-            return um;
-        }
+        private Task<UserManagement.UserManagement> StartAsync() => sql.StartUserManagementAsync("ImportAndInstances.ini");
 
-        private object Scalar(string query, params object[] values)
-        {
-            using var connection = new SqlConnection(sql.ConnectionString);
-            connection.Open();
-            using var command = new SqlCommand(query, connection);
-            for (int i = 0; i < values.Length; i++)
-            {
-                command.Parameters.AddWithValue("@p" + i, values[i]);
-            }
-            return command.ExecuteScalar();
-        }
+        private object Scalar(string query, params object[] values) => sql.Scalar(query, values);
 
         [Fact]
         public async Task GuestAndMultipleUsersAreStagedOnceAndExpiredOnesDeleted()

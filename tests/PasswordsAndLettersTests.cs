@@ -45,26 +45,9 @@ Adresse, PostNummer, City, SecretAddress, MobilePhone, PrivateMail, WorkMail, Un
             seeded = true;
         }
 
-        private async Task<UserManagement.UserManagement> StartAsync()
-        {
-            File.WriteAllLines(Path.Combine(AppContext.BaseDirectory, "PasswordsAndLetters.ini"),
-                [$"SQLServer = {sql.Server}", $"DatabaseName = {sql.Database}", $"SQLUser = {sql.User}", $"SQLPassword = {sql.Password}"]);
-            var um = new UserManagement.UserManagement();
-            await um.Init("PasswordsAndLetters.ini");
-            return um;
-        }
+        private Task<UserManagement.UserManagement> StartAsync() => sql.StartUserManagementAsync("PasswordsAndLetters.ini");
 
-        private object Scalar(string query, params object[] values)
-        {
-            using var connection = new SqlConnection(sql.ConnectionString);
-            connection.Open();
-            using var command = new SqlCommand(query, connection);
-            for (int i = 0; i < values.Length; i++)
-            {
-                command.Parameters.AddWithValue("@p" + i, values[i]);
-            }
-            return command.ExecuteScalar();
-        }
+        private object Scalar(string query, params object[] values) => sql.Scalar(query, values);
 
         private int LetterID(string description) => (int)Scalar("SELECT ID FROM ActivitiesWebMergeLists WHERE Description = @p0", description);
 

@@ -64,7 +64,12 @@ namespace EnterpriseApplications.Tests
         }
 
         /// <summary>Runs a statement (seed data), values given as parameters @p0, @p1, ….</summary>
-        public int Execute(string sql, params object[] values)
+        public int Execute(string sql, params object[] values) => Run(sql, values, command => command.ExecuteNonQuery());
+
+        /// <summary>The first column of the first row a query gives, values as in <see cref="Execute"/>.</summary>
+        public object Scalar(string sql, params object[] values) => Run(sql, values, command => command.ExecuteScalar());
+
+        private T Run<T>(string sql, object[] values, Func<SqlCommand, T> run)
         {
             using var connection = new SqlConnection(ConnectionString);
             connection.Open();
@@ -73,7 +78,17 @@ namespace EnterpriseApplications.Tests
             {
                 command.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
             }
-            return command.ExecuteNonQuery();
+            return run(command);
+        }
+
+        /// <summary>Starts UserManagement as a program does: an ini file naming this server beside the program, then Init.</summary>
+        public async Task<UserManagement.UserManagement> StartUserManagementAsync(string iniName)
+        {
+            File.WriteAllLines(Path.Combine(AppContext.BaseDirectory, iniName),
+                [$"SQLServer = {Server}", $"DatabaseName = {Database}", $"SQLUser = {User}", $"SQLPassword = {Password}"]);
+            var um = new UserManagement.UserManagement();
+            await um.Init(iniName);
+            return um;
         }
 
         public void Dispose()
