@@ -170,6 +170,9 @@ namespace SmsGatewayStandIn
             lock (messages) return messages.Where(s => s.Gateway == gateway && s.Id.ToString() == id).ToList();
         }
 
+        /// <summary>Completes when the host stops (Ctrl+C or SIGTERM).</summary>
+        public Task WaitForShutdownAsync() => app.WaitForShutdownAsync();
+
         public async ValueTask DisposeAsync() => await app.DisposeAsync();
     }
 }

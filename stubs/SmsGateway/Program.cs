@@ -1,4 +1,4 @@
-// Stand-in for the SMS gateways (Gateway.cs) as a program: listens on 127.0.0.1 until Ctrl+C.
+// Stand-in for the SMS gateways (Gateway.cs) as a program: listens on 127.0.0.1 until Ctrl+C or SIGTERM.
 //   dotnet run --project stubs/SmsGateway -- [--http-port 5091] [--https-port 5443]
 // Point SMSServerSettings.SMSGatewayDNS at the printed address (the DK gateway always goes over https),
 // SINCH_BASE_URL and GATEWAYAPI_BASE_URL at it for Sinch and GatewayAPI; GET /messages lists the SMS received.
@@ -20,9 +20,7 @@ namespace SmsGatewayStandIn
             }
             await using var gateway = await Gateway.StartAsync(httpPort, httpsPort);
             Console.WriteLine("SMS gateway stand-in listening on " + gateway.HttpUrl + " and " + gateway.HttpsUrl);
-            var stop = new TaskCompletionSource();
-            Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.TrySetResult(); };
-            await stop.Task;
+            await gateway.WaitForShutdownAsync();
         }
     }
 }

@@ -224,7 +224,7 @@ public static class Functions
 				return t.Size > 0 && r.Length > t.Size ? r.Substring(0, t.Size) : r;
 			}
 			if (t.Kind is Kind.DateTime or Kind.DateTime2 or Kind.Date or Kind.DateTimeOffset && v is string s && style >= 0
-				&& DateTime.TryParseExact(s.Trim(), StyleFormat(style), Inv, DateTimeStyles.None, out var parsed))
+				&& DateTime.TryParseExact(s.Trim(), [StyleFormat(style), StyleFormat(style) + " HH:mm:ss", StyleFormat(style) + " HH:mm:ss.fff"], Inv, DateTimeStyles.None, out var parsed))
 				v = parsed;
 			if (t.Kind == Kind.Time) return Values.ToDateTime(v is string ts && TimeSpan.TryParse(ts, Inv, out var tp) ? DateTime.MinValue.Add(tp) : v).ToString("HH:mm:ss.fffffff", Inv);
 			var c = Engine.Coerce(v, t);

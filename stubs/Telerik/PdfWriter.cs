@@ -220,6 +220,12 @@ namespace Telerik.Documents.Pdf
                 {
                     line.Pieces.RemoveAt(line.Pieces.Count - 1);
                 }
+                if (line.Pieces.Count > 0 && line.Pieces[^1].Text.EndsWith(' '))
+                {
+                    var last = line.Pieces[^1];
+                    string trimmed = last.Text.TrimEnd(' ');
+                    line.Pieces[^1] = (trimmed, last.Bold, last.FontSize, last.X, FontMetrics.Width(trimmed, last.Bold, last.FontSize));
+                }
                 line.Width = line.Pieces.Count == 0 ? 0 : line.Pieces[^1].X + line.Pieces[^1].Width;
                 line.Height = line.Pieces.Count == 0 ? FontMetrics.LineHeight(size) : line.Pieces.Max(p => FontMetrics.LineHeight(p.FontSize));
                 lines.Add(line);

@@ -88,7 +88,7 @@ namespace GuardianWebCore.Controllers
         /// <param name="showingOptions">Wheter to show students</param>
         /// <returns>The students' days serialized to JSON.</returns>
         [Authorize]
-        public async Task<JsonResult> GetOverview(string username, string activityType, ReportIntervalEnum? reportInterval, string fromDate, string toDate, string showingOptions = "0")
+        public async Task<JsonResult> GetOverview([FromQuery(Name = "otherUserName")] string username, string activityType, ReportIntervalEnum? reportInterval, string fromDate, string toDate, string showingOptions = "0")
         {
             User user = await SqlUtil.GetUser(this, username);
             WebsiteSettings guardianSettings = WebSettings[user.WebsiteID];
