@@ -56,10 +56,6 @@ namespace EnterpriseApplications.Tests
                     }
                 }
             }
-            // The site's lists are cached in statics for minutes; each test class has a database of its own.
-            typeof(UserProvider).GetField("_lastUpdate", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, DateTime.MinValue);
-            StudentsProvider.StudentsCache = new SimpleMemoryCache<List<Student>>();
-            StudentsProvider.StudentsCacheNoAbs = new SimpleMemoryCache<List<Student>>();
         }
 
         private async Task<HttpClient> LoggedInAsync()

@@ -2,8 +2,11 @@
 // Database/SampleData.sql (the user "admin" with the password "guardian"). UserManagement.ini beside the tests
 // points the site at the stand-in, as the ini beside the program does.
 using System.Net;
+using System.Reflection;
 using System.Text.RegularExpressions;
+using GuardianWebCore.Providers;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Caching.Memory;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -29,7 +32,24 @@ namespace EnterpriseApplications.Tests
             GuardianWebCore.Providers.SQLFunctions.SQLServerUser = Sql.User;
             GuardianWebCore.Providers.SQLFunctions.SQLServerPassword = Sql.Password;
             GuardianWebCore.Providers.SMSProvider.SMS = new SMSFunctions.SMSFunctionsNew(Sql.Server, Sql.Database, Sql.User, Sql.Password, false, false, true);
+            ClearSiteCaches();
             Factory = new WebApplicationFactory<Program>();
+        }
+
+        /// <summary>
+        /// The site keeps its look-ups (activity types, students, PAP users) in static caches for minutes, as one site
+        /// per process does; each site here has a database of its own.
+        /// </summary>
+        private static void ClearSiteCaches()
+        {
+            foreach (var field in typeof(Program).Assembly.GetTypes().SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)))
+            {
+                if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(SimpleMemoryCache<>))
+                {
+                    ((MemoryCache)field.FieldType.GetField("_cache", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(field.GetValue(null))).Clear();
+                }
+            }
+            typeof(UserProvider).GetField("_lastUpdate", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, DateTime.MinValue);
         }
 
         public HttpClient NewClient() => Factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
