@@ -37,12 +37,7 @@ namespace EnterpriseApplications.Tests
 
         private object Scalar(string query, params object[] values) => site.Sql.Scalar(query, values);
 
-        private async Task<HttpClient> AdminAsync()
-        {
-            var client = site.NewClient();
-            await WebSiteFixture.LoginAsync(client, "admin", "guardian");
-            return client;
-        }
+        private Task<HttpClient> AdminAsync() => site.AdminClientAsync();
 
         private static Task<HttpResponseMessage> PostAsync(HttpClient client, string url, params (string, string)[] form) =>
             client.PostAsync(url, new FormUrlEncodedContent(form.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2))));

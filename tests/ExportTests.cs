@@ -10,8 +10,13 @@ namespace EnterpriseApplications.Tests
     {
         public static readonly DateTime Day = DateTime.Today.AddDays(-3);
 
+        /// <summary>Seeds the site's database once.</summary>
         public static void Seed(SqlServerFixture sql)
         {
+            if (Convert.ToInt32(sql.Scalar("SELECT COUNT(*) FROM SLI")) > 0)
+            {
+                return;
+            }
             foreach (var (id, given, sur, cpr, municipal) in new[] { (501, "Åse", "Ørsted", "0101901234", "101"), (502, "Bo", "Æbelø", "0202921234", null), (503, "Carl", "Tom", "0303931234", null) })
             {
                 sql.Execute("INSERT INTO SLI (ID, GivenName, SurName, SLI_ID_Student, CPR) VALUES (@p0, @p1, @p2, @p3, @p4)", id, given, sur, "S" + id, cpr);
@@ -50,18 +55,10 @@ VALUES (1, @p0, @p1, 'DU', @p1, @p2, @p2, @p3, @p4)", lesson, "Hold " + lesson, 
         public ExportTests(WebSiteFixture site)
         {
             this.site = site;
-            if (Convert.ToInt32(site.Sql.Scalar("SELECT COUNT(*) FROM SLI")) == 0)
-            {
-                ExportData.Seed(site.Sql);
-            }
+            ExportData.Seed(site.Sql);
         }
 
-        private async Task<HttpClient> LoggedIn()
-        {
-            var client = site.NewClient();
-            await WebSiteFixture.LoginAsync(client, "admin", "guardian");
-            return client;
-        }
+        private Task<HttpClient> LoggedIn() => site.AdminClientAsync();
 
         [Fact]
         public async Task TheCsvHasAStatusForEveryCode()

@@ -58,12 +58,7 @@ namespace EnterpriseApplications.Tests
             }
         }
 
-        private async Task<HttpClient> LoggedInAsync()
-        {
-            var client = site.NewClient();
-            await WebSiteFixture.LoginAsync(client, "admin", "guardian");
-            return client;
-        }
+        private Task<HttpClient> LoggedInAsync() => site.AdminClientAsync();
 
         /// <summary>The student names of the home page's table, in order, and its "Viser … af …" line (all activity types unless asked).</summary>
         private async Task<(List<string> Names, string Showing, List<string> Percents)> HomeAsync(string query, string activityType = "All")

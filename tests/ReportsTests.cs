@@ -15,18 +15,10 @@ namespace EnterpriseApplications.Tests
         public ReportsTests(WebSiteFixture site)
         {
             this.site = site;
-            if (Convert.ToInt32(site.Sql.Scalar("SELECT COUNT(*) FROM SLI")) == 0)
-            {
-                ExportData.Seed(site.Sql);
-            }
+            ExportData.Seed(site.Sql);
         }
 
-        private async Task<HttpClient> LoggedIn()
-        {
-            var client = site.NewClient();
-            await WebSiteFixture.LoginAsync(client, "admin", "guardian");
-            return client;
-        }
+        private Task<HttpClient> LoggedIn() => site.AdminClientAsync();
 
         [Fact]
         public async Task TheDayToDayOverviewHasEachStudentsDays()

@@ -67,12 +67,7 @@ VALUES (1, @p0, 'DU3', 'DU', 'Dansk modul 3', @p1, @p1, @p2, @p3)", i + 1, Day, 
             return (T)Convert.ChangeType(command.ExecuteScalar(), typeof(T));
         }
 
-        private async Task<HttpClient> LoggedIn()
-        {
-            var client = site.NewClient();
-            await WebSiteFixture.LoginAsync(client, "admin", "guardian");
-            return client;
-        }
+        private Task<HttpClient> LoggedIn() => site.AdminClientAsync();
 
         [Fact]
         public async Task ThePageShowsTheStudentsAbsenceGradesAndWarnings()

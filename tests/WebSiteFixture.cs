@@ -54,6 +54,14 @@ namespace EnterpriseApplications.Tests
 
         public HttpClient NewClient() => Factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
 
+        /// <summary>A client logged in as the sample data's admin.</summary>
+        public async Task<HttpClient> AdminClientAsync()
+        {
+            var client = NewClient();
+            await LoginAsync(client, "admin", "guardian");
+            return client;
+        }
+
         /// <summary>Posts the login form as a browser does; returns the answer.</summary>
         public static async Task<HttpResponseMessage> LoginAsync(HttpClient client, string username, string password)
         {
