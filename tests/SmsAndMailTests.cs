@@ -172,6 +172,9 @@ namespace EnterpriseApplications.Tests
             var mail = Assert.Single(fixture.Mailbox.Messages, m => m.Message.To.ToString() == "mor@home.example");
             Assert.Equal(("guardian", "guardian@school.example", "Velkommen til Guardian"), (mail.User, mail.Message.From.ToString(), mail.Message.Subject));
             Assert.Matches(@"Din pinkode er: \d{4}", mail.Message.HtmlBody);
+
+            Assert.Contains("Din pinkode er sendt til mor@home.example", await SendPin(fixture.Site.NewClient(), "mor@home.example"));
+            Assert.Equal(2, fixture.Mailbox.Messages.Count(m => m.Message.To.ToString() == "mor@home.example"));
         }
 
         [Fact]

@@ -4,10 +4,17 @@
  * (input[data-role=datepicker]) answers $(input).data("kendoDatePicker").value() with the date of its
  * text; a scheduler (div[data-role=scheduler]) reads its events from its data source
  * (data-source-read-url, posted as Kendo's aspnetmvc-ajax transport does) and lists a week of them,
- * with buttons for the week before and after.
+ * with buttons for the week before and after. kendo.culture keeps the culture the page names.
  */
 (function () {
     window.kendo = window.kendo || { standIn: true };
+
+    // kendo.culture(name): the culture the page names for its date widgets; kendo.culture(): that culture.
+    var culture = { name: "en-US" };
+    kendo.culture = function (name) {
+        if (name) culture = { name: name };
+        return culture;
+    };
 
     function pad(n) { return (n < 10 ? "0" : "") + n; }
     function dateText(d) { return pad(d.getDate()) + "-" + pad(d.getMonth() + 1) + "-" + d.getFullYear(); }

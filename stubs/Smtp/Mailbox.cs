@@ -20,7 +20,7 @@ namespace SmtpStandIn
         public MimeMessage Message { get; init; }
     }
 
-    public sealed class Mailbox : MessageStore, IDisposable
+    public sealed class Mailbox : IDisposable
     {
         private readonly List<ReceivedMail> messages = new();
         private readonly CancellationTokenSource stop = new();
@@ -47,14 +47,14 @@ namespace SmtpStandIn
             var options = new SmtpServerOptionsBuilder().ServerName("localhost")
                 .Endpoint(e => e.Endpoint(new IPEndPoint(IPAddress.Loopback, port)).AllowUnsecureAuthentication(true)).Build();
             var services = new SmtpServer.ComponentModel.ServiceProvider();
-            services.Add(this);
+            services.Add(new Store(this));
             services.Add(new AnyLogin());
             _ = new SmtpServer.SmtpServer(options, services).StartAsync(stop.Token);
         }
 
         public event Action<ReceivedMail> Received;
 
-        public override async Task<SmtpResponse> SaveAsync(ISessionContext context, IMessageTransaction transaction, ReadOnlySequence<byte> buffer, CancellationToken cancellationToken)
+        private async Task<SmtpResponse> SaveAsync(ISessionContext context, IMessageTransaction transaction, ReadOnlySequence<byte> buffer, CancellationToken cancellationToken)
         {
             using var stream = new MemoryStream(buffer.ToArray());
             var mail = new ReceivedMail { User = context.Authentication.User, Message = await MimeMessage.LoadAsync(stream, cancellationToken) };
@@ -69,6 +69,13 @@ namespace SmtpStandIn
         }
 
         public void Dispose() => stop.Cancel();
+
+        // The server disposes its message store after each message, so the store is not the mailbox (whose Dispose stops the server).
+        private sealed class Store(Mailbox mailbox) : MessageStore
+        {
+            public override Task<SmtpResponse> SaveAsync(ISessionContext context, IMessageTransaction transaction, ReadOnlySequence<byte> buffer, CancellationToken cancellationToken)
+                => mailbox.SaveAsync(context, transaction, buffer, cancellationToken);
+        }
 
         private sealed class AnyLogin : UserAuthenticator
         {
