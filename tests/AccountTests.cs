@@ -1,4 +1,5 @@
 using System.Net;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace EnterpriseApplications.Tests
@@ -25,6 +26,25 @@ namespace EnterpriseApplications.Tests
             var logout = await client.GetAsync("/Account/Logout");
             Assert.Equal("/Account/Login", logout.Headers.Location.OriginalString);
             Assert.Equal(HttpStatusCode.Redirect, (await client.GetAsync("/")).StatusCode);
+        }
+
+        [Fact]
+        public async Task TheLayoutLinksOnlyTheScreensTheUserMayUse()
+        {
+            // Without LanguageCenter: no day-to-day overview or reports; account administration for admins alone.
+            site.Sql.Execute("INSERT INTO PAP_Users (UserName, IsAdmin, rfKey, rfSalt) SELECT 'karin', 0, rfKey, rfSalt FROM PAP_Users WHERE UserName = 'admin'");
+            var admin = await site.AdminClientAsync();
+            string adminPage = await admin.GetStringAsync("/");
+            var other = site.NewClient();
+            await WebSiteFixture.LoginAsync(other, "karin", "guardian");
+            string otherPage = await other.GetStringAsync("/");
+
+            Assert.All(new[] { adminPage, otherPage }, page => Assert.Contains("<a href=\"/\">Forside</a>", page));
+            Assert.Contains("href=\"/AccountAdmin\"", adminPage);
+            Assert.DoesNotContain("href=\"/AccountAdmin\"", otherPage);
+            Assert.All(new[] { adminPage, otherPage }, page => Assert.DoesNotContain("href=\"/DayToDayOverview\"", page));
+            Assert.All(new[] { adminPage, otherPage }, page => Assert.DoesNotContain("href=\"/Reports\"", page));
+            Assert.Equal(HttpStatusCode.OK, (await admin.GetAsync(Regex.Match(adminPage, "<img src=\"([^\"]+)\"").Groups[1].Value)).StatusCode);
         }
 
         [Fact]

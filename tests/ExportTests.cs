@@ -67,8 +67,8 @@ VALUES (1, @p0, @p1, 'DU', @p1, @p2, @p2, @p3, @p4)", lesson, "Hold " + lesson, 
             Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
             string[] lines = Encoding.Unicode.GetString(await answer.Content.ReadAsByteArrayAsync()).Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal("\"Navn\";\"Status\";\"Dato\";\"Tid\";\"Årsag\";\"Note\";\"Hold\"", lines[0]);
-            Assert.Equal($"\"Åse Ørsted\";\"Ulovligt fravær\";\"{ExportData.Day:dd-MM-yyyy}\";\"09:00 - 09:45\";\"\";\"\";\"Hold 2\"", lines[1]);
-            Assert.Equal($"\"Åse Ørsted\";\"Syg\";\"{ExportData.Day:dd-MM-yyyy}\";\"08:00 - 08:45\";\"Tandlæge på Ærø\";\"\";\"Hold 1\"", lines[2]);
+            Assert.Equal($"\"Åse Ørsted\";\"Ulovligt fravær\";\"{ExportData.Day:dd-MM-yyyy}\";\"09.00 - 09.45\";\"\";\"\";\"Hold 2\"", lines[1]);
+            Assert.Equal($"\"Åse Ørsted\";\"Syg\";\"{ExportData.Day:dd-MM-yyyy}\";\"08.00 - 08.45\";\"Tandlæge på Ærø\";\"\";\"Hold 1\"", lines[2]);
             Assert.Equal(3, lines.Length);
         }
 

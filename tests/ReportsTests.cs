@@ -10,11 +10,15 @@ namespace EnterpriseApplications.Tests
     {
         private readonly WebSiteFixture site;
         private static readonly string From = ExportData.Day.AddDays(-1).ToString("dd.MMMM.yyyy", new System.Globalization.CultureInfo("da-DK"));
+        // A month whose Danish name the invariant culture does not read.
+        private static readonly string OverviewFrom = new DateTime(ExportData.Day.Year - 1, 10, 1).ToString("dd.MMMM.yyyy", new System.Globalization.CultureInfo("da-DK"));
         private static readonly string To = DateTime.Today.ToString("dd.MMMM.yyyy", new System.Globalization.CultureInfo("da-DK"));
 
         public ReportsTests(WebSiteFixture site)
         {
             this.site = site;
+            // Read when the site starts: both pages belong to a language-centre site.
+            site.Sql.Execute("UPDATE PAP_Settings SET LanguageCenter = 1");
             ExportData.Seed(site.Sql);
         }
 
@@ -24,10 +28,13 @@ namespace EnterpriseApplications.Tests
         public async Task TheDayToDayOverviewHasEachStudentsDays()
         {
             var client = await LoggedIn();
+            string home = await client.GetStringAsync("/");
+            Assert.Contains("href=\"/DayToDayOverview\"", home);
+            Assert.Contains("href=\"/Reports\"", home);
             Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/DayToDayOverview/Index")).StatusCode);
 
             // As the page asks: the user in otherUserName, the dates as its date pickers write them.
-            using var days = JsonDocument.Parse(await client.GetStringAsync($"/DayToDayOverview/GetOverview?otherUserName=admin&activityType=All&reportInterval=0&fromDate={From}&toDate={To}"));
+            using var days = JsonDocument.Parse(await client.GetStringAsync($"/DayToDayOverview/GetOverview?otherUserName=admin&activityType=All&reportInterval=0&fromDate={OverviewFrom}&toDate={To}"));
             var students = days.RootElement.EnumerateArray().ToDictionary(s => s.GetProperty("Info").GetProperty("SLI_ID").GetInt32(), s => s.GetProperty("Days"));
             Assert.Equal(new[] { 501, 502, 503 }, students.Keys.Order());
             var day = Assert.Single(students[501].EnumerateArray());

@@ -80,7 +80,7 @@ VALUES (1, @p0, 'DU3', 'DU', 'Dansk modul 3', @p1, @p1, @p2, @p3)", i + 1, Day, 
             Assert.Contains("Tandlæge", page);
             Assert.Contains("Lovligt fravær", page);
             Assert.Contains("<td>10</td>", page);
-            Assert.Contains(Day.AddHours(12).ToString("dd-MM-yyyy HH:mm"), page);
+            Assert.Contains(Day.AddHours(12).ToString("dd-MM-yyyy HH:mm", new System.Globalization.CultureInfo("da-DK")), page);
             // The script's calls carry the student as the actions' SLI_ID, with plain & between values.
             Assert.Contains($"/student/CreateNote?SLI_ID={anna}&activityType=All'", page);
             Assert.Contains($"/Student/PieChartData?SLI_ID={anna}\"", page);

@@ -32,6 +32,8 @@ LanguageHelper.LoadWebTranslations(app.Logger);
 
 app.UseExceptionHandler("/Error");
 app.UseStatusCodePagesWithReExecute("/Error", "?ErrorMessage={0}");
+// The pages, and the dates they send back, are written for the Danish culture.
+app.UseRequestLocalization("da-DK");
 app.UseStaticFiles();
 app.UseRouting();
 app.UseAuthentication();

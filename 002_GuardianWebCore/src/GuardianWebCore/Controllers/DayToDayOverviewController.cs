@@ -23,6 +23,11 @@ namespace GuardianWebCore.Controllers
         {
             System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("da-DK");
             System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("da-DK");
+            if (!WebSettings[0].LanguageCenterFeatures)
+            {
+                return View();
+            }
+
             User thisUser = await SqlUtil.GetUser(this);
             User user = otherUsername == null ? thisUser : await SqlUtil.GetUser(this, otherUsername);
             ViewBag.User = user;

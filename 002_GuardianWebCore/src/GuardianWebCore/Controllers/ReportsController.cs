@@ -55,6 +55,11 @@ public class ReportsController : Controller
         System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("da-DK");
         System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("da-DK");
 
+        if (Settings.WebSettings[0].LanguageCenterFeatures == false)
+        {
+            return View();
+        }
+
         User thisUser = await SqlUtil.GetUser(this);
         User user = otherUsername == null ? thisUser : (await SqlUtil.GetUser(this, otherUsername));
 
