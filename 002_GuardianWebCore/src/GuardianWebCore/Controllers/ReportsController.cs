@@ -230,8 +230,8 @@ SLI.ID In (Select ID From @IDs)
         var cancelToken = cancelSource.Token;
 
         var culture = new System.Globalization.CultureInfo("da-DK");
-        System.Globalization.CultureInfo.CurrentCulture = culture;
-        System.Globalization.CultureInfo.CurrentUICulture = culture;
+        System.Globalization.CultureInfo.DefaultThreadCurrentCulture = culture;
+        System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = culture;
 
         var si = monthReportSettings.StudentInfo;
         var cpi = monthReportSettings.ContactPersonInfo;
