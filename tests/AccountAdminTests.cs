@@ -153,7 +153,7 @@ namespace EnterpriseApplications.Tests
             Assert.Contains("\"SLI_ID\":" + sli, await client.GetStringAsync($"/AccountAdmin/SearchStudent?Pap_UserID={id}&filter%5Bfilters%5D%5B0%5D%5Bvalue%5D=Sofus"));
             var connect = await PostAsync(client, "/AccountAdmin/ConnectStudentToPAP_User", ("SLI_ID", sli.ToString()), ("PAP_UserID", id.ToString()));
             Assert.Equal("{\"success\":true}", await connect.Content.ReadAsStringAsync());
-            Assert.Contains("Sofus Kursist", await client.GetStringAsync($"/AccountAdmin/GetConnectedStudents?PAP_UserID={id}"));
+            Assert.Contains("\"STUDIENR\":\"sofus\",\"FullName\":\"Sofus Kursist\"", await client.GetStringAsync($"/AccountAdmin/GetConnectedStudents?PAP_UserID={id}"));
             Assert.Equal("[]", await client.GetStringAsync($"/AccountAdmin/SearchStudent?Pap_UserID={id}&filter%5Bfilters%5D%5B0%5D%5Bvalue%5D=Sofus"));
             Assert.Equal("guardian1@example.dk", Scalar("SELECT eMail FROM PAP_Connections_log WHERE SLI_ID = @p0 AND PAP_Users_ID = @p1 AND EndDate IS NULL", sli, id));
 
@@ -162,6 +162,19 @@ namespace EnterpriseApplications.Tests
             Assert.DoesNotContain("Sofus", await client.GetStringAsync($"/AccountAdmin/GetConnectedStudents?PAP_UserID={id}"));
             Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM PAP_Connections_log WHERE SLI_ID = @p0", sli)));
             Assert.NotNull(Scalar("SELECT EndDate FROM PAP_Connections_log WHERE SLI_ID = @p0 AND PAP_Users_ID = @p1", sli, id));
+
+            // The student page's access history (a language centre's), as an admin connected to the student sees it.
+            site.Sql.Execute("INSERT INTO PAP_Users_Xref_SLI (PAP_Users_ID, SLI_ID) VALUES (1, @p0)", sli);
+            GuardianWebCore.Settings.WebSettings[0].LanguageCenterFeatures = true;
+            try
+            {
+                string page = System.Text.RegularExpressions.Regex.Replace(await client.GetStringAsync($"/Student/Index?SLI_ID={sli}"), @"\s+", " ");
+                Assert.Contains($"<td> Gurli Gris </td> <td> {DateTime.Today:dd-MM-yyyy} </td> <td> {DateTime.Today:dd-MM-yyyy} </td> <td> K1 </td>", page);
+            }
+            finally
+            {
+                GuardianWebCore.Settings.WebSettings[0].LanguageCenterFeatures = false;
+            }
         }
 
         [Fact]
@@ -174,7 +187,7 @@ namespace EnterpriseApplications.Tests
             site.Sql.Execute("INSERT INTO PAP_Users_Xref_SLI (PAP_Users_ID, SLI_ID, PAP_GroupingCodes_ID) VALUES (@p0, @p1, @p2), (@p0, @p3, NULL)", id, ofDropped, dropped, manual);
             var client = await AdminAsync();
 
-            Assert.Contains("Opdater kursister", await client.GetStringAsync($"/AccountAdmin/Update/{id}"));
+            Assert.Contains("<h1>Kursister for Gurli Gris (municipal)</h1>", await client.GetStringAsync($"/AccountAdmin/Update/{id}"));
             var answer = await PostAsync(client, $"/AccountAdmin/Update/{id}");
             Assert.Equal("/AccountAdmin", answer.Headers.Location.OriginalString);
 

@@ -113,6 +113,7 @@ VALUES (1, @p0, @p1, 'DU', @p1, @p2, @p2, @p3, @p4)", lesson, "Hold " + lesson, 
             string html = WebUtility.HtmlDecode(await (await LoggedIn()).GetStringAsync($"/Student/AbsenceTableHtml?SLI_ID=501&activityType=All&{Period}"));
             Assert.Contains("<td>Tandlæge på Ærø</td>", html);
             Assert.Contains("<td>Ulovligt fravær</td>", html);
+            Assert.Contains("<td>Syg</td>", html);
             Assert.DoesNotContain("<html", html);
         }
     }

@@ -37,6 +37,7 @@ namespace EnterpriseApplications.Tests
             using var days = JsonDocument.Parse(await client.GetStringAsync($"/DayToDayOverview/GetOverview?otherUserName=admin&activityType=All&reportInterval=0&fromDate={OverviewFrom}&toDate={To}"));
             var students = days.RootElement.EnumerateArray().ToDictionary(s => s.GetProperty("Info").GetProperty("SLI_ID").GetInt32(), s => s.GetProperty("Days"));
             Assert.Equal(new[] { 501, 502, 503 }, students.Keys.Order());
+            Assert.Equal("Åse Ørsted", days.RootElement.EnumerateArray().First(s => s.GetProperty("Info").GetProperty("SLI_ID").GetInt32() == 501).GetProperty("Info").GetProperty("Name").GetString());
             var day = Assert.Single(students[501].EnumerateArray());
             Assert.Equal((135, 90), (day.GetProperty("AvailableMinutes").GetInt32(), day.GetProperty("AbsenceMinutes").GetInt32()));
             Assert.Equal("Tandlæge på Ærø", day.GetProperty("StudentReasons")[0].GetString());
@@ -58,6 +59,7 @@ namespace EnterpriseApplications.Tests
             string aase = pdfs["0101901234.pdf"];
             Assert.Contains("Navn: Åse Ørsted", aase);
             Assert.Contains("Henviser: 101", aase);
+            Assert.Contains("Kategori: DU\n", aase);
             Assert.Contains($"{ExportData.Day:dd-MM-yyyy}\n3,00\n2,00\nTandlæge på Ærø", aase);
             Assert.Contains("Fraværende 66,67%", aase);
             Assert.Contains("Henviser:\nKontaktperson:", pdfs["0202921234.pdf"]);

@@ -29,6 +29,7 @@ namespace EnterpriseApplications.Tests
             Site.Sql.Execute("UPDATE SMSServerSettings SET SMSGatewayDNS = @p0", Gateway.HttpUrl);
             Site.Sql.Execute("UPDATE MailAccounts SET PortNumber = @p0", Mailbox.Port);
             Site.Sql.Execute("INSERT INTO MailAccounts (Description, MailAccountUserName, MailAccountPassword, MailAccountMailServer, MailAccountFrom, MailAccountTo, UseGraph) VALUES ('Office 365', 'app', 'secret', 'tenant', 'kontor@school.example', '', 1)");
+            Site.Sql.Execute("INSERT INTO SLI (ID, GivenName, SurName) VALUES (7, 'Eva', 'Elev')");
             Site.Sql.Execute("INSERT INTO Students (SLI_ID, StudieNr, MobilePhone, PrivateMail) VALUES (7, 'e7', '12 34 56 78', 'mor@home.example')");
             Site.NewClient();
         }
@@ -81,7 +82,9 @@ namespace EnterpriseApplications.Tests
             Assert.Equal(("UMSSMSServer", "guardian"), (sms.Gateway, sms.User));
             string pin = Regex.Match(sms.Text, @"Din pinkode er: (\d{4})").Groups[1].Value;
             Assert.Equal(0L, Convert.ToInt64(fixture.Site.Sql.Scalar("SELECT Status FROM SMSLog WHERE SMS_ID = @p0 AND SendToPhone = '12345678'", sms.Id.ToString())));
-            Assert.Equal(HttpStatusCode.Redirect, (await WebSiteFixture.LoginAsync(fixture.Site.NewClient(), "12345678", pin)).StatusCode);
+            var guardian = fixture.Site.NewClient();
+            Assert.Equal(HttpStatusCode.Redirect, (await WebSiteFixture.LoginAsync(guardian, "12345678", pin)).StatusCode);
+            Assert.Contains("Eva Elev", await guardian.GetStringAsync("/"));
 
             await SendPin(client, "12345678");
             Assert.Equal(2, fixture.Gateway.Messages.Count(m => m.To == "12345678"));
@@ -175,6 +178,10 @@ namespace EnterpriseApplications.Tests
 
             Assert.Contains("Din pinkode er sendt til mor@home.example", await SendPin(fixture.Site.NewClient(), "mor@home.example"));
             Assert.Equal(2, fixture.Mailbox.Messages.Count(m => m.Message.To.ToString() == "mor@home.example"));
+            string pin = Regex.Match(fixture.Mailbox.Messages.Last(m => m.Message.To.ToString() == "mor@home.example").Message.HtmlBody, @"Din pinkode er: (\d{4})").Groups[1].Value;
+            var guardian = fixture.Site.NewClient();
+            Assert.Equal(HttpStatusCode.Redirect, (await WebSiteFixture.LoginAsync(guardian, "mor@home.example", pin)).StatusCode);
+            Assert.Contains("Eva Elev", await guardian.GetStringAsync("/"));
         }
 
         [Fact]

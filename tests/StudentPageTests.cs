@@ -92,6 +92,30 @@ VALUES (1, @p0, 'DU3', 'DU', 'Dansk modul 3', @p1, @p1, @p2, @p3)", i + 1, Day, 
         }
 
         [Fact]
+        public async Task ALanguageCentreShowsTheDuDatesAndTheCurrentModule()
+        {
+            int id = Student(site.Sql, "Dorte", "Dam");
+            site.Sql.Execute("UPDATE Students SET StartDato = '01-08-2025', SlutDato = '31-07-2030' WHERE SLI_ID = @p0", id);
+            DateTime test = DateTime.Today.AddDays(7).AddHours(9);
+            site.Sql.Execute(@"INSERT INTO SkemaBrikkerNewEntries (SkemaBrikkerAdminServers_ID, SkemaBegivenhed_ID, Activity, ActivityType, ActivityDisplayName, ActivityDescription, RealStartDate, RealEndDate, RealStartDateTime, RealEndDateTime)
+VALUES (1, 90, 'MT3', 'Ludus ModuleTest', 'Modultest 3', 'Dansk', @p0, @p0, @p1, @p2)", test.Date, test, test.AddHours(2));
+            site.Sql.Execute("INSERT INTO SkemaBrikker_Students (SkemaBrikkerAdminServers_ID, SkemaBegivenhed_ID, SLI_ID) VALUES (1, 90, @p0)", id);
+            var settings = GuardianWebCore.Settings.WebSettings[0];
+            settings.LanguageCenterFeatures = true;
+            try
+            {
+                string page = Regex.Replace(WebUtility.HtmlDecode(await (await LoggedIn()).GetStringAsync($"/Student/Index?SLI_ID={id}")), @"\s+", " ");
+                Assert.Contains("Nuværende modul:</span> <span class=\"value\"> Modultest 3 </span>", page);
+                Assert.Contains("DU-ret slutdato:</span> <span class=\"value\"> 31-07-2030 </span>", page);
+                Assert.Contains("DU startdato:</span> <span class=\"value\"> 01-08-2025 </span>", page);
+            }
+            finally
+            {
+                settings.LanguageCenterFeatures = false;
+            }
+        }
+
+        [Fact]
         public async Task AStudentTheUserCannotSeeGivesTheErrorPage()
         {
             var answer = await (await LoggedIn()).GetAsync("/Student/Index?SLI_ID=99999");

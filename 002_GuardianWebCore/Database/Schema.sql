@@ -259,6 +259,7 @@ CREATE TABLE PAP_Connections_log (
 	CategoryCode nvarchar(100) NULL,
 	eMail nvarchar(200) NULL,
 	MobilePhone nvarchar(50) NULL,
+	StartDate datetime NOT NULL DEFAULT (GetDate()),
 	EndDate datetime NULL,
 	LastUpdated datetime NULL
 )

@@ -205,8 +205,9 @@ SLI.ID In (Select ID From @IDs)
                 activityTypes = (activityType != null && !activityType.Equals("all", StringComparison.OrdinalIgnoreCase))
                 ? studentActivities.Where(a => a.activityType.Equals(activityType, StringComparison.OrdinalIgnoreCase))
                                 .Select(a => a.activityType)
+                                .Distinct()
                                 .ToArray()
-                : studentActivities.Select(a => a.activityType).ToArray(),
+                : studentActivities.Select(a => a.activityType).Distinct().ToArray(),
                 categorycode = s.CategoryCode
             };
 

@@ -42,7 +42,7 @@ public static class StudentsProvider
         return students.Skip(skip).Take(pageSize).ToList();
     }
 
-    /// <summary>One of the user's students, with its absence in the period.</summary>
+    /// <summary>One of the user's students, with its absence in the period, its DU dates, current module and connection history.</summary>
     public static async Task<Student> GetStudentById(User user, int SLI_ID, string activityType, ReportInterval reportInterval)
     {
         var parameters = new List<SqlParameter>
@@ -51,7 +51,43 @@ public static class StudentsProvider
             new SqlParameter("@SLI_ID", SLI_ID)
         };
         string sql = InjectSettings(Properties.Resources.GetStudentById, user, parameters);
-        return (await ReadStudents(sql, parameters, activityType ?? "All", reportInterval)).FirstOrDefault();
+        Student student = (await ReadStudents(sql, parameters, activityType ?? "All", reportInterval)).FirstOrDefault();
+        if (student != null)
+        {
+            await ReadEnrolment(student);
+        }
+        return student;
+    }
+
+    /// <summary>
+    /// The DU dates (start and end of the student's DU activity in Students), the current module (the next module
+    /// test) and the PAP users the student has been connected to (PAP_Connections_log).
+    /// </summary>
+    private static async Task ReadEnrolment(Student student)
+    {
+        const string sql = @"
+Select Top 1 StartDato, SlutDato From Students Where (SLI_ID = @SLI_ID) And (UserTypes_ID = 1) And (ActivityType = 'DU') Order By ID
+
+Select PAP_Users_ID, StartDate, EndDate, IsNull(GivenName, '') + ' ' + IsNull(SurName, '') As FullName, CategoryCode
+From PAP_Connections_log
+Where SLI_ID = @SLI_ID
+Order By StartDate
+";
+        using SqlConnection conn = await SQLFunctions.Connect();
+        DataSet data = SqlHandler.ReadSqlDataset(conn, sql, new List<SqlParameter> { new SqlParameter("@SLI_ID", student.SLI_ID) });
+        DataRow du = data.Tables[0].Rows.Cast<DataRow>().FirstOrDefault();
+        student.DURetStartDate = du?.SafeGetString("StartDato") ?? "";
+        student.DURetEndDate = du?.SafeGetString("SlutDato") ?? "";
+        student.CurrentModule = ExtendedMunicipalityAccessGenerator.GetDanishEducationModuleTestStatus(conn, student.SLI_ID).NextModuleTest ?? "";
+        student.HistoryConnection = data.Tables[1].Rows.Cast<DataRow>().Select(row => new HistoryConnection
+        {
+            SLI_ID = student.SLI_ID,
+            Pap_Users_ID = Convert.ToInt32(row["PAP_Users_ID"]),
+            StartDate = Convert.ToDateTime(row["StartDate"]),
+            EndDate = row.IsNull("EndDate") ? null : Convert.ToDateTime(row["EndDate"]),
+            FullName = row.SafeGetString("FullName").Trim(),
+            CategoryCode = row.SafeGetString("CategoryCode")
+        }).ToList();
     }
 
     /// <summary>A student's name and personal data.</summary>

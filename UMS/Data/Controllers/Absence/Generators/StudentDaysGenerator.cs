@@ -1,3 +1,4 @@
+using System.Data;
 using System.Data.Common;
 using UMS.Data.Models.Absence.Students;
 
@@ -18,10 +19,15 @@ namespace UMS.Data.Controllers.Absence.Generators
         public static List<StudentAbsenceDaysInfo> GenerateStudentDays(DbConnection connection, List<int> SLI_IDs, DateTime fromDate, DateTime toDate, string sqlSentence)
         {
             List<StudentLessons.Lesson> lessons = StudentLessons.Read(connection, SLI_IDs, fromDate, toDate, sqlSentence, false, true);
+            Dictionary<int, string> names = StudentLessons.Query(connection, @"
+Select ID, IsNull(GivenName, '') + ' ' + IsNull(SurName, '') As Name
+From SLI
+Where ID In (Select ID From @IDs)
+", SLI_IDs).Rows.Cast<DataRow>().ToDictionary(row => Convert.ToInt32(row["ID"]), row => row["Name"].ToString().Trim());
 
             return SLI_IDs.Select(id => new StudentAbsenceDaysInfo
             {
-                Info = new StudentAbsenceDaysStudent { SLI_ID = id },
+                Info = new StudentAbsenceDaysStudent { SLI_ID = id, Name = names.GetValueOrDefault(id) },
                 Days = lessons.Where(l => l.SLI_ID == id).GroupBy(l => l.Start.Date).OrderBy(g => g.Key)
                     .Select(day => new StudentAbsenceDayWithReasons
                     {

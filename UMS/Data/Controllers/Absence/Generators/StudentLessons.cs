@@ -184,7 +184,7 @@ Order By Absence_Notes.createtime
             return value == DBNull.Value ? null : Convert.ToInt32(value);
         }
 
-        private static DataTable Query(DbConnection connection, string sql, List<int> SLI_IDs, params (string Name, object Value)[] values)
+        internal static DataTable Query(DbConnection connection, string sql, List<int> SLI_IDs, params (string Name, object Value)[] values)
         {
             using DbCommand command = connection.CreateCommand();
             command.CommandText = sql;

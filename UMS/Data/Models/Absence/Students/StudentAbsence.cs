@@ -29,6 +29,7 @@ namespace UMS.Data.Models.Absence.Students
     public class StudentAbsenceDaysStudent
     {
         public int SLI_ID { get; set; }
+        public string Name { get; set; }
     }
 
     /// <summary>A student's days in a period.</summary>
