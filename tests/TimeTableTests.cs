@@ -5,8 +5,12 @@ using Xunit;
 
 namespace EnterpriseApplications.Tests
 {
-    public class TimeTableTests
+    public class TimeTableTests : IClassFixture<SqlServerFixture>
     {
+        private readonly SqlServerFixture db;
+
+        public TimeTableTests(SqlServerFixture db) => this.db = db;
+
         [Fact]
         public void StudentSubjectTemplateGetsTheEventsDistinctValues()
         {
@@ -36,6 +40,25 @@ namespace EnterpriseApplications.Tests
             string[] activities = { "Idræt", "", "Musik" };
             Assert.Equal("Aktivitet: Idræt<br>Aktivitet: Musik<br>", TimeTableDLL.TimeTableDLL.ConcatBodyStr(activities, 3, BodyType.Activity, LanguageTypes.DanishLang, true));
             Assert.Equal("Idræt<br>Musik<br>", TimeTableDLL.TimeTableDLL.ConcatBodyStr(activities, 3, BodyType.Activity, LanguageTypes.EmtyLanguage, true));
+        }
+
+        [Fact]
+        public void AnEmployeesAndARoomsEventsComeFromTheirTimetableTables()
+        {
+            db.Execute("INSERT INTO TimeTableContentAndFormatSettings (LanguageID, EmployeeSubject, RoomSubject) VALUES (1, '<Course>', '<Course>')");
+            db.Execute("INSERT INTO SkemaBrikkerAdminServers (SkemaBrikkerAdminServers_ID, TimeTableContentAndFormatSettings_ID) VALUES (1, 1)");
+            foreach (var (id, course, initials, room) in new[] { (1, "Matematik", "AH", "R12"), (2, "Fysik", "AH", "R14"), (3, "Dansk", "BB", "R12") })
+            {
+                db.Execute(@"INSERT INTO SkemaBrikkerNewEntries (SkemaBrikkerAdminServers_ID, SkemaBegivenhed_ID, Description, Initialer, RoomNumber, RealStartDate, RealEndDate, RealStartDateTime, RealEndDateTime)
+VALUES (1, @p0, @p1, @p2, @p3, @p4, @p4, @p4, @p4)", id, course, initials, room, new DateTime(2026, 3, 1 + id, 8, 0, 0));
+                db.Execute("INSERT INTO SkemaBrikker_Teachers (SkemaBrikkerAdminServers_ID, SkemaBegivenhed_ID) VALUES (1, @p0)", id);
+                db.Execute("INSERT INTO SkemaBrikker_Rooms (SkemaBrikkerAdminServers_ID, SkemaBegivenhed_ID) VALUES (1, @p0)", id);
+            }
+
+            string[] Week(ObjectTypes type, string criteria) => new TimeTableDLL.TimeTableDLL(db.Server, db.Database, db.User, db.Password, false, false)
+                .TimeTable(new ControlOptions { ObjectType = type, SQLCriteria = criteria }).Select(x => x.Subject).ToArray();
+            Assert.Equal(["Matematik", "Fysik"], Week(ObjectTypes.Employee, "SkemaBrikkerNewEntries.Initialer = 'AH'"));
+            Assert.Equal(["Matematik", "Dansk"], Week(ObjectTypes.Room, "SkemaBrikkerNewEntries.RoomNumber = 'R12'"));
         }
     }
 }

@@ -84,6 +84,21 @@ namespace EnterpriseApplications.Tests
         }
 
         [Fact]
+        public async Task AStatusMailGoesToTheTemplatesMailAccount()
+        {
+            using var mailbox = new SmtpStandIn.Mailbox();
+            db.Execute("INSERT INTO MailAccounts (Description, MailAccountMailServer, MailAccountFrom, MailAccountTo, PortNumber) VALUES ('u17 status', '127.0.0.1', 'ums@u17.example', 'drift@u17.example', @p0)", mailbox.Port);
+            db.Execute("INSERT INTO ConfigurationTable (Template, Mail_ID) SELECT 'u17status', Mail_ID FROM MailAccounts WHERE Description = 'u17 status'");
+            db.Execute("IF NOT EXISTS (SELECT 1 FROM LicenseKeys) INSERT INTO LicenseKeys (CompanyName, CustomerID) VALUES ('u17', 1717)");
+            var um = await StartAsync("u17 status");
+
+            await um.SendStatusMail("u17status", "Import", "120 elever");
+            var mail = Assert.Single(mailbox.Messages).Message;
+            Assert.Equal(("ums@u17.example", "drift@u17.example", $"Import - {Row("SELECT TOP 1 CustomerID FROM LicenseKeys")[0]}"), (mail.From.ToString(), mail.To.ToString(), mail.Subject));
+            um.CloseSQLConnections();
+        }
+
+        [Fact]
         public async Task SqlPlumbingInsertsUpdatesAndReportsMessages()
         {
             var um = await StartAsync("u17 sql");

@@ -4,7 +4,8 @@
 CREATE TABLE LicenseKeys (
 	ID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	CompanyName nvarchar(200) NOT NULL DEFAULT (''),
-	LicenseKey nvarchar(max) NULL
+	LicenseKey nvarchar(max) NULL,
+	CustomerID int NOT NULL DEFAULT (0)
 )
 GO
 
@@ -79,7 +80,8 @@ CREATE TABLE ConfigurationTable (
 	ActivitySettings_ID int NULL,
 	AddFirstChar2Path bit NOT NULL DEFAULT (0),
 	AddLastChar2Path bit NOT NULL DEFAULT (0),
-	ADAttributes_ID int NULL
+	ADAttributes_ID int NULL,
+	Mail_ID int NULL
 )
 GO
 
@@ -335,7 +337,8 @@ CREATE TABLE Table_DatabaseInformation (
 	EncryptionSalt nvarchar(200) NOT NULL DEFAULT (''),
 	DatabaseVersion nvarchar(50) NULL,
 	UseSLI nvarchar(10) NULL,
-	SLI_Employee_And_Student_Account nvarchar(10) NULL
+	SLI_Employee_And_Student_Account nvarchar(10) NULL,
+	GlobalMailAddress int NULL
 )
 GO
 
@@ -487,6 +490,32 @@ CREATE TABLE SkemaBrikker_Students (
 	StartTime datetime NULL,
 	EndTime datetime NULL,
 	Excluded bit NOT NULL DEFAULT (0)
+)
+GO
+
+-- The events of an employee, a room, an activity and a subject (ObjectTypes Employee, Room, Activity, Subject):
+-- 001 joins them to SkemaBrikkerNewEntries on the event's two keys.
+CREATE TABLE SkemaBrikker_Teachers (
+	SkemaBrikkerAdminServers_ID int NOT NULL,
+	SkemaBegivenhed_ID int NOT NULL
+)
+GO
+
+CREATE TABLE SkemaBrikker_Rooms (
+	SkemaBrikkerAdminServers_ID int NOT NULL,
+	SkemaBegivenhed_ID int NOT NULL
+)
+GO
+
+CREATE TABLE SkemaBrikker_Activities (
+	SkemaBrikkerAdminServers_ID int NOT NULL,
+	SkemaBegivenhed_ID int NOT NULL
+)
+GO
+
+CREATE TABLE SkemaBrikker_Skolefag (
+	SkemaBrikkerAdminServers_ID int NOT NULL,
+	SkemaBegivenhed_ID int NOT NULL
 )
 GO
 
