@@ -1,4 +1,5 @@
 using System.Data;
+using System.Text.RegularExpressions;
 using TimeTableDLL;
 using UMS.Common;
 using Xunit;
@@ -59,6 +60,24 @@ VALUES (1, @p0, @p1, @p2, @p3, @p4, @p4, @p4, @p4)", id, course, initials, room,
                 .TimeTable(new ControlOptions { ObjectType = type, SQLCriteria = criteria }).Select(x => x.Subject).ToArray();
             Assert.Equal(["Matematik", "Fysik"], Week(ObjectTypes.Employee, "SkemaBrikkerNewEntries.Initialer = 'AH'"));
             Assert.Equal(["Matematik", "Dansk"], Week(ObjectTypes.Room, "SkemaBrikkerNewEntries.RoomNumber = 'R12'"));
+        }
+
+        [Fact]
+        public void TheAbsenceTimetableKeepsAnAfternoonLessonsTimes()
+        {
+            db.Execute(@"INSERT INTO TimeTableContentAndFormatSettings (LanguageID, EmployeeSubject, RoomSubject) VALUES (1, '<Course>', '<Course>')
+INSERT INTO SkemaBrikkerAdminServers (SkemaBrikkerAdminServers_ID, TimeTableContentAndFormatSettings_ID) VALUES (2, SCOPE_IDENTITY())");
+            // The absence copies of the timetable tables, made as the schema makes the originals.
+            string schema = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Database", "Schema.sql"));
+            db.Execute(Regex.Match(schema, @"CREATE TABLE SkemaBrikkerNewEntries \(.*?\n\)", RegexOptions.Singleline).Value.Replace("SkemaBrikkerNewEntries", "Absence_TimetableNewEntries"));
+            db.Execute("CREATE TABLE Absence_Timetable_Teachers (SkemaBrikkerAdminServers_ID int NOT NULL, SkemaBegivenhed_ID int NOT NULL)");
+            db.Execute(@"INSERT INTO Absence_TimetableNewEntries (SkemaBrikkerAdminServers_ID, SkemaBegivenhed_ID, Description, Initialer, RealStartDate, RealEndDate, RealStartDateTime, RealEndDateTime)
+VALUES (2, 9, 'Kemi', 'CC', @p0, @p0, @p0, @p1)", new DateTime(2026, 3, 4, 13, 15, 0), new DateTime(2026, 3, 4, 14, 0, 0));
+            db.Execute("INSERT INTO Absence_Timetable_Teachers (SkemaBrikkerAdminServers_ID, SkemaBegivenhed_ID) VALUES (2, 9)");
+
+            var lesson = Assert.Single(new TimeTableDLL.TimeTableDLL(db.Server, db.Database, db.User, db.Password, false, false)
+                .TimeTable(new ControlOptions { ObjectType = ObjectTypes.Employee, SQLCriteria = "SkemaBrikkerNewEntries.Initialer = 'CC'", UseAbsence_TimeTable = true }));
+            Assert.Equal(("Kemi", "13:15", "14:00"), (lesson.Subject, lesson.StartTime, lesson.EndTime));
         }
     }
 }

@@ -3676,19 +3676,19 @@ Where
                 // Check om hvis absence data er true, så skal vi bruge fraværs tabellen
                 if (Options.UseAbsence_TimeTable)
                 {
-                    SQL = SQL.ToLower().Replace("SkemaBrikker_Teachers".ToLower(), "Absence_Timetable_Teachers".ToLower());
-                    SQL = SQL.ToLower().Replace("SkemaBrikker_Students".ToLower(), "Absence_Timetable_Students".ToLower());
-                    SQL = SQL.ToLower().Replace("SkemaBrikkerNewEntries".ToLower(), "Absence_TimetableNewEntries".ToLower());
+                    SQL = SQL.Replace("SkemaBrikker_Teachers", "Absence_Timetable_Teachers", StringComparison.OrdinalIgnoreCase);
+                    SQL = SQL.Replace("SkemaBrikker_Students", "Absence_Timetable_Students", StringComparison.OrdinalIgnoreCase);
+                    SQL = SQL.Replace("SkemaBrikkerNewEntries", "Absence_TimetableNewEntries", StringComparison.OrdinalIgnoreCase);
 
 
                 }
 
                 if (Options.UseAbsence_Stat_TimeTable)
                 {
-                    SQL = SQL.ToLower().Replace("SkemaBrikker_Teachers".ToLower(), "Absence_Stat_Timetable_Teachers".ToLower());
-                    SQL = SQL.ToLower().Replace("SkemaBrikker_Students".ToLower(), "Absence_Stat_Timetable_Students".ToLower());
-                    SQL = SQL.ToLower().Replace("SkemaBrikkerNewEntries".ToLower(), "Absence_Stat_TimetableNewEntries".ToLower());
-                    SQL = SQL.ToLower().Replace("Absence_TimetableNewEntries".ToLower(), "Absence_Stat_TimetableNewEntries".ToLower());
+                    SQL = SQL.Replace("SkemaBrikker_Teachers", "Absence_Stat_Timetable_Teachers", StringComparison.OrdinalIgnoreCase);
+                    SQL = SQL.Replace("SkemaBrikker_Students", "Absence_Stat_Timetable_Students", StringComparison.OrdinalIgnoreCase);
+                    SQL = SQL.Replace("SkemaBrikkerNewEntries", "Absence_Stat_TimetableNewEntries", StringComparison.OrdinalIgnoreCase);
+                    SQL = SQL.Replace("Absence_TimetableNewEntries", "Absence_Stat_TimetableNewEntries", StringComparison.OrdinalIgnoreCase);
                 }
 
                 SqlCommand Command = new SqlCommand(SQL, LocalSQLDBConnection) { CommandTimeout = CommandTimeOut };
