@@ -232,7 +232,7 @@ namespace AspNetCoreGeneratedDocument
             if (text) {
                 if (text.value !== """") {
                     location.href = '");
-                Write(Url.Action("CreateNote", "student", new { sli_ID = Model.Student.SLI_ID, activityType = ViewBag.SelectedActivityType }));
+                WriteLiteral(System.Text.Encodings.Web.JavaScriptEncoder.Default.Encode(Url.Action("CreateNote", "student", new { sli_ID = Model.Student.SLI_ID, activityType = ViewBag.SelectedActivityType }) ?? string.Empty));
                 WriteLiteral(@"' + '&message=' + encodeURIComponent(text.value);
                 } else {
                     $(""#NoteCreateWarning"").show();
@@ -245,7 +245,7 @@ namespace AspNetCoreGeneratedDocument
         function DeleteNote(id) {
             if (id) {
                 location.href = '");
-                Write(Url.Action("DeleteNote", "student", new { sli_ID = Model.Student.SLI_ID, activityType = ViewBag.SelectedActivityType }));
+                WriteLiteral(System.Text.Encodings.Web.JavaScriptEncoder.Default.Encode(Url.Action("DeleteNote", "student", new { sli_ID = Model.Student.SLI_ID, activityType = ViewBag.SelectedActivityType }) ?? string.Empty));
                 WriteLiteral(@"' + '&id=' + id;
             }
         }
