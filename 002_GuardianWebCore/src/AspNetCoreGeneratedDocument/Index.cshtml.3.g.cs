@@ -655,7 +655,7 @@ using UMS.Data.Controllers.Net5.ViewModels.School;
 #line 61 "Views\Student\Index.cshtml"
  Html.Kendo().Scheduler<UMS.Data.Models.Net5.TbStudentMaster>()
             .Name("calendar")
-            .Date(new DateTime(2026, 05, 08))
+            .Date(DateTime.Today)
             .StartTime(new DateTime(2026, 05, 20, 07, 00, 00))
             .EndTime(new DateTime(2026, 05, 20, 22, 00, 00))
             .Height(750)
