@@ -442,7 +442,7 @@ Write(__tagHelperExecutionContext.Output);
 #line default
 #line hidden
 #nullable disable
-				WriteLiteral("\")\r\n                $(\'#dvCustomInterval\').show();\r\n        }\r\n        else\r\n            onParamsChange();\r\n    }\r\n\r\n    function onParamsChange() {\r\n        var otherUserName = document.getElementById(\"userpicker\").value;\r\n        var activityType = document.getElementById(\"ActivityType\").value;\r\n        var categoryCode = document.getElementById(\"CategoryCode\").value;\r\n        var reportInterval = document.getElementById(\"ReportInterval\").value;\r\n        var fromDate = document.getElementById(\"fromDate\").value;\r\n        var toDate = document.getElementById(\"toDate\").value;\r\n        var url = \"");
+				WriteLiteral("\")\r\n                $(\'#dvCustomInterval\').show();\r\n            else\r\n                onParamsChange();\r\n        }\r\n        else\r\n            onParamsChange();\r\n    }\r\n\r\n    function onParamsChange() {\r\n        var otherUserName = document.getElementById(\"userpicker\").value;\r\n        var activityType = document.getElementById(\"ActivityType\").value;\r\n        var categoryCode = document.getElementById(\"CategoryCode\").value;\r\n        var reportInterval = document.getElementById(\"ReportInterval\").value;\r\n        var fromDate = document.getElementById(\"fromDate\").value;\r\n        var toDate = document.getElementById(\"toDate\").value;\r\n        var url = \"");
 #nullable restore
 #line 275 "D:\guardian-repo2\Guardian\GuardianWebCore\Views\Reports\Index.cshtml"
          Write(Url.Action("Index", "Reports"));
