@@ -913,7 +913,7 @@ __Kendo_Mvc_TagHelpers_DatePickerTagHelper.Value = ((DateTime)ViewBag.IntervalTo
              // shown.
              if (GuardianWebCore.Settings.WebSettings[0].LanguageCenterFeatures)
             {
-                await Html.PartialAsync("_ModuleTestsTable", Model.ModuleTests);
+                Write(await Html.PartialAsync("_ModuleTestsTable", Model.ModuleTests));
                 var original = false;
 
                 // When ViewBag.OriginalUser is set, it is used instead of ViewBag.User, so the
