@@ -128,9 +128,11 @@ namespace GuardianWebCore.Controllers
 
             var connCreator = new SqlUtil.ConnectionCreator();
             var sqlSentence = StudentsProvider.InjectActivityTypeFilterInline(guardianSettings.SQLSentence, activityType);
-            var conn = await connCreator.GetConnection();
-            var allStudentDays = StudentDaysGenerator.GenerateStudentDays(conn, students.Select(x => x.SLI_ID).ToList(), _reportInterval.FromDate, _reportInterval.ToDate, sqlSentence);
-            return Json(allStudentDays);
+            using (var conn = await connCreator.GetConnection())
+            {
+                var allStudentDays = StudentDaysGenerator.GenerateStudentDays(conn, students.Select(x => x.SLI_ID).ToList(), _reportInterval.FromDate, _reportInterval.ToDate, sqlSentence);
+                return Json(allStudentDays);
+            }
         }
     }
 }
