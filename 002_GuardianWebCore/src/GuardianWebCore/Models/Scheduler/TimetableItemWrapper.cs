@@ -43,12 +43,12 @@ public class TimetableItemWrapper : ISchedulerEvent
     public string StartTimezone 
     {
         get => "Europe/Copenhagen";
-        set => TimetableItem.StartTime = value; 
+        set { }
     }
     public string EndTimezone 
     { 
         get => "Europe/Copenhagen"; 
-        set => TimetableItem.EndTime = value; 
+        set { }
     }
 
     public string Body => TimetableItem.Body;
