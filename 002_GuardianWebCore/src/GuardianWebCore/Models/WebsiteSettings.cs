@@ -228,10 +228,16 @@ public class WebsiteSettings
             ReportIntervalEnum.Last7Days => ReportIntervalGenerator.Last7Days,
             ReportIntervalEnum.Last30Days => ReportIntervalGenerator.Last30Days,
             ReportIntervalEnum.Last8Weeks => ReportIntervalGenerator.Last8Weeks,
-            ReportIntervalEnum.EducationPeriodLearninggroup => ReportIntervalGenerator.EducationPeriod(await SQLFunctions.Connect(), user),
-            ReportIntervalEnum.SchoolPeriod => ReportIntervalGenerator.SchoolPeriod(await SQLFunctions.Connect(), user),
-            ReportIntervalEnum.CurrentSemester => ReportIntervalGenerator.CurrentSemester(await SQLFunctions.Connect()),
+            ReportIntervalEnum.EducationPeriodLearninggroup => await WithConnection(c => ReportIntervalGenerator.EducationPeriod(c, user)),
+            ReportIntervalEnum.SchoolPeriod => await WithConnection(c => ReportIntervalGenerator.SchoolPeriod(c, user)),
+            ReportIntervalEnum.CurrentSemester => await WithConnection(c => ReportIntervalGenerator.CurrentSemester(c)),
             _ => ReportIntervalGenerator.Last30Days,
         };
+    }
+
+    private static async Task<ReportInterval> WithConnection(Func<SqlConnection, ReportInterval> generate)
+    {
+        await using var sqlc = await SQLFunctions.Connect();
+        return generate(sqlc);
     }
 }
