@@ -69,6 +69,10 @@ public static class SMSProvider
                 sms.Status = SMSStatus.SentToGateway;
                 await SMS.WriteSMS2Log(SMSSettings, sms);
             }
+            else
+            {
+                throw;
+            }
         }
         catch (Exception)
         {
