@@ -30,7 +30,15 @@ public static class SQLFunctions
 			connstring += ";Trusted_Connection=Yes";
 		}
 		localSQLConnection.ConnectionString = connstring;
-		await localSQLConnection.OpenAsync();
+		try
+		{
+			await localSQLConnection.OpenAsync();
+		}
+		catch
+		{
+			localSQLConnection.Dispose();
+			throw;
+		}
 		return localSQLConnection;
 	}
 
@@ -43,13 +51,20 @@ public static class SQLFunctions
 			languageString = new List<LanguageString>();
 			_cache.Set(cacheKey, languageString);
 		}
-		LanguageString li = languageString.FirstOrDefault(p => p.id == id);
+		LanguageString li;
+		lock (languageString)
+		{
+			li = languageString.FirstOrDefault(p => p.id == id);
+		}
 		if (li == null)
 		{
 			li =  await GetLanguageStringFromDB(id);
 			if (li != null)
 			{
-				languageString.Add(li);
+				lock (languageString)
+				{
+					languageString.Add(li);
+				}
 				_cache.Set(cacheKey, languageString);
 			}
 		}
