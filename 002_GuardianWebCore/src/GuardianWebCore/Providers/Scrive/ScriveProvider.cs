@@ -73,9 +73,9 @@ Select @PAPID As PAPID
                 cmd.Parameters.AddWithValue("CPR", CPR);
                 cmd.Parameters.AddWithValue("MitID", ID);
 
-                var res = await cmd.ExecuteNonQueryAsync();
+                var res = await cmd.ExecuteScalarAsync();
 
-                if (res <= 0)
+                if (res == null || res == DBNull.Value)
                 {
                     throw new UMSException("No users found with that CPR number!", UMSExceptionCode.UserNotFound);
                 }
