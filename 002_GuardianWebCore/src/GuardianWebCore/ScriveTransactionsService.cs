@@ -44,25 +44,36 @@ namespace GuardianWebCore
             await CleanUp();
             if (guid == default(Guid)) throw new ArgumentNullException(nameof(guid));
 
-            return ScriveTransactionRequests.FirstOrDefault(x => x.Guid == guid) ?? throw new UMSException("Scrive Request not found", UMSExceptionCode.WebSettingsNotFound);
+            ScriveTransactionRequest FoundRequest;
+            await RequestAsyncLock.WaitAsync();
+            try
+            {
+                FoundRequest = ScriveTransactionRequests.FirstOrDefault(x => x.Guid == guid);
+            }
+            finally
+            {
+                RequestAsyncLock.Release();
+            }
+
+            return FoundRequest ?? throw new UMSException("Scrive Request not found", UMSExceptionCode.WebSettingsNotFound);
         }
 
         public async Task DeleteRequest(Guid guid)
         {
             await CleanUp();
-            var FoundRequest = ScriveTransactionRequests.FirstOrDefault(x => x.Guid == guid);
-
-            if (FoundRequest != null)
+            await RequestAsyncLock.WaitAsync();
+            try
             {
-                await RequestAsyncLock.WaitAsync();
-                try
+                var FoundRequest = ScriveTransactionRequests.FirstOrDefault(x => x.Guid == guid);
+
+                if (FoundRequest != null)
                 {
                     ScriveTransactionRequests.Remove(FoundRequest);
                 }
-                finally
-                {
-                    RequestAsyncLock.Release();
-                }
+            }
+            finally
+            {
+                RequestAsyncLock.Release();
             }
         }
 
