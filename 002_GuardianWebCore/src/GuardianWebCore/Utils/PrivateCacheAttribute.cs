@@ -16,7 +16,7 @@ namespace GuardianWebCore.Utils
             headers.CacheControl = new CacheControlHeaderValue
             {
                 Private = true,
-                NoStore = true,
+                NoStore = false,
                 MustRevalidate = true
             };
             headers.Expires = DateTimeOffset.UtcNow.AddDays(1);
