@@ -203,7 +203,7 @@ namespace GuardianWebCore.Utils
                 case SqlDbType.Xml:
                 case SqlDbType.Time:
                 case SqlDbType.DateTimeOffset:
-                    retval = "'" + sp.Value.ToString().Replace("'", "''") + "'";
+                    retval = "'" + Convert.ToString(sp.Value).Replace("'", "''") + "'";
                     break;
                 case SqlDbType.Bit:
                     retval = Convert.ToBoolean(sp.Value) ? "1" : "0";
@@ -230,7 +230,7 @@ namespace GuardianWebCore.Utils
             switch (sp.SqlDbType)
             {
                 case SqlDbType.NVarChar:
-                    retval = sp.SqlDbType.ToString() + " (" + sp.Value.ToString().Length.ToString() + ")";
+                    retval = sp.SqlDbType.ToString() + " (" + Convert.ToString(sp.Value).Length.ToString() + ")";
                     break;
                 default:
                     retval = sp.SqlDbType.ToString();
