@@ -286,10 +286,19 @@ namespace dalleFen.Helper.Setup
             }
 
             // Show the form
-            if (owner != null)
-                form.ShowDialog(owner);
-            else
-                form.ShowDialog();
+            System.Drawing.Font headerFont = header.Font;
+            try
+            {
+                if (owner != null)
+                    form.ShowDialog(owner);
+                else
+                    form.ShowDialog();
+            }
+            finally
+            {
+                form.Dispose();
+                headerFont.Dispose();
+            }
 
             return result;
         }
