@@ -202,7 +202,14 @@ namespace Graph.API
             {
                 string Id = group.Id;
                 group.Id = null;
-                await graphClient.Groups[Id].PatchAsync(group);
+                try
+                {
+                    await graphClient.Groups[Id].PatchAsync(group);
+                }
+                finally
+                {
+                    group.Id = Id;
+                }
             }
             catch (ODataError e)
             {
