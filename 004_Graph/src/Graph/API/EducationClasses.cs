@@ -306,7 +306,7 @@ namespace Graph.API
                   throw new UMSException(uMSExceptionCode: UMSExceptionCode.SchoolClassNotFound);
                 }
 
-                SchoolClass = SchoolClasses.Value.FirstOrDefault(x => x.MailNickname.Equals(mailNickname, StringComparison.OrdinalIgnoreCase));
+                SchoolClass = SchoolClasses.Value.FirstOrDefault(x => x.MailNickname == null || x.MailNickname.Equals(mailNickname, StringComparison.OrdinalIgnoreCase));
                 if (SchoolClass == null) {
                   throw new UMSException(uMSExceptionCode: UMSExceptionCode.SchoolClassNotFound);
                 }
@@ -325,7 +325,7 @@ namespace Graph.API
                 if (SchoolClasses == null || SchoolClasses.Value.Count == 0) {
                 throw new UMSException(uMSExceptionCode: UMSExceptionCode.SchoolClassNotFound);
               }
-                SchoolClass = SchoolClasses.Value.FirstOrDefault(x => x.ExternalId.Equals(ExternalId, StringComparison.OrdinalIgnoreCase));
+                SchoolClass = SchoolClasses.Value.FirstOrDefault(x => x.ExternalId == null || x.ExternalId.Equals(ExternalId, StringComparison.OrdinalIgnoreCase));
                 if (SchoolClass == null) {
                   throw new UMSException(uMSExceptionCode: UMSExceptionCode.SchoolClassNotFound);
                 }
