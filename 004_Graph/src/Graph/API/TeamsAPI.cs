@@ -311,6 +311,7 @@ namespace Graph.API
                         {
                             throw new UMSException(UMSExceptionCode.NOT_FOUND);
                         }
+                        throw;
                     }
                     throw new UMSException("No Team is added to group.", teamError, UMSExceptionCode.NOT_FOUND_TEAM);
 
@@ -348,7 +349,8 @@ namespace Graph.API
             {
                 var id = team.Id;
                 team.Id = null;
-                await graphClient.Teams[id].PatchAsync(team);
+                try { await graphClient.Teams[id].PatchAsync(team); }
+                finally { team.Id = id; }
             }
             catch (ODataError teamsError)
             {
@@ -801,11 +803,12 @@ namespace Graph.API
                     if (entry.Value.Value.StatusCode == System.Net.HttpStatusCode.NotFound)
                     {
                         await GetGroupAsync(GroupID);
-                        return;
+                        break;
                     }
                 }
 
-                var errors = requests.Where(x => ((int)x.Value.Value.StatusCode < 200 || (int)x.Value.Value.StatusCode > 299)).Select(x => x.Value.Key).Distinct().ToList();
+                var errors = requests.Where(x => x.Value.Value.StatusCode != System.Net.HttpStatusCode.NotFound && ((int)x.Value.Value.StatusCode < 200 || (int)x.Value.Value.StatusCode > 299)).Select(x => x.Value.Key).Distinct().ToList();
+                if (errors.Count == 0) return;
 
                 throw new HttpRequestException(string.Join(Environment.NewLine, errors));
             }
