@@ -220,6 +220,7 @@ namespace EnterpriseApplications.Tests
             const string template = "{\"DisplayName\":\"Timetable\",\"Configuration\":{\"EntityId\":\"${AppId}-${TeamId}\",\"ContentUrl\":\"https://timetable.example/?c=$enc{ChannelId}\"}}";
             string tabId = await apps.AddAppTabToTeamAsync(group.Id, appId, template);
             Assert.Equal(tabId, await apps.AddAppTabToTeamAsync(group.Id, appId, template));
+            Assert.Equal(tabId, await apps.AddAppTabToTeamAsync(group.Id, appId, "{\"displayName\":\"Timetable\",\"configuration\":{\"entityId\":\"${AppId}-${TeamId}\"}}"));
             var channel = await client.Teams[group.Id].PrimaryChannel.GetAsync();
             var tab = Assert.Single((await client.Teams[group.Id].Channels[channel.Id].Tabs.GetAsync()).Value);
             Assert.Equal(appId + "-" + group.Id, tab.Configuration.EntityId);

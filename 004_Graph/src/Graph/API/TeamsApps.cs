@@ -124,7 +124,7 @@ namespace Graph.API
             }
 
             json = ReplaceVariablesInJson(json, appId, TeamId, channel.Id);
-            var newtab = System.Text.Json.JsonSerializer.Deserialize<TeamsTab>(json);
+            var newtab = System.Text.Json.JsonSerializer.Deserialize<TeamsTab>(json, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
 
             var tabs = (await graphClient.Teams[TeamId].Channels[channel.Id].Tabs.GetAsync()).Value;
             TeamsTab tab = tabs.FirstOrDefault(x => (x.Configuration.EntityId) == newtab.Configuration.EntityId);
