@@ -299,6 +299,9 @@ namespace EnterpriseApplications.Tests
             Assert.Equal("Maths", Assert.Single(week).Subject);
             Assert.Equal("Maths", Assert.Single(week[0].SingleValueExtendedProperties).Value);
             Assert.Equal("Music", Assert.Single(await calendar.GetEvents(user.Id, lessons.Id, new DateTime(2026, 9, 1), new DateTime(2026, 9, 30))).Subject);
+            await calendar.CreateEvent(user.Id, lessons.Id, Lesson("Art", 22));
+            var filtered = await calendar.GetEvents(user.Id, lessons.Id, new DateTime(2026, 9, 1), new DateTime(2026, 9, 14), queryOptions: [new("Filter", "subject eq 'Art' or subject eq 'Music'")]);
+            Assert.Equal("Music", Assert.Single(filtered).Subject);
             Assert.Equal("Maths", Assert.Single((await calendar.GetEvent(user.Id, maths.Id)).SingleValueExtendedProperties).Value);
             var extension = await calendar.GetEventExtension(user.Id, maths.Id, "ums.lesson");
             Assert.Equal("B12", extension.AdditionalData["room"].ToString());

@@ -315,7 +315,7 @@ namespace Graph.API
                             requestConfiguration.QueryParameters.Filter = Filter.Value;
                         }
                         string filterString = $"start/dateTime ge '{StartDatime.Value.ToString("yyyy-MM-ddTHH:mm", System.Globalization.CultureInfo.InvariantCulture)}' and start/dateTime le '{EndDatime.Value.ToString("yyyy-MM-ddTHH:mm", System.Globalization.CultureInfo.InvariantCulture)}'";
-                        requestConfiguration.QueryParameters.Filter += (String.IsNullOrWhiteSpace(requestConfiguration.QueryParameters.Filter) ? "" : " and ") + filterString;
+                        requestConfiguration.QueryParameters.Filter = (String.IsNullOrWhiteSpace(requestConfiguration.QueryParameters.Filter) ? "" : "(" + requestConfiguration.QueryParameters.Filter + ") and ") + filterString;
 
                         var Select = allqueryOptions.FirstOrDefault(x => x.Key.Equals("Select", StringComparison.OrdinalIgnoreCase));
                         if (Select.Key is not null)
