@@ -37,7 +37,8 @@ namespace Microsoft.Graph
                     if (value.Error.Code.Equals(ErrorCodes.BadGateway.ToString(), StringComparison.OrdinalIgnoreCase)) return true;
                     break;
                 case ErrorCodes.Forbidden:
-                    return true;
+                    if (value.Error.Code.Equals(ErrorCodes.Forbidden.ToString(), StringComparison.OrdinalIgnoreCase)) return true;
+                    break;
                 default:
                     if (value.Error.Code.Equals(ErrorCode.ToString(), StringComparison.OrdinalIgnoreCase)) return true;
                     break;
