@@ -36,26 +36,28 @@ namespace UserManagement
 
 		public static Image GetPictureAsImage(PictureLibrary PictureLibrary, PictureLibrary.FileInf Picture, UMS.Common.Impersonation.LogonType dwLogonType = UMS.Common.Impersonation.LogonType.Interactive, UMS.Common.Impersonation.LogonProvider dwLogonProvider = UMS.Common.Impersonation.LogonProvider.WinNT50)
 		{
-			var safeAccessTokenHandle = GetSafeAccessTokenHandle(PictureLibrary.Username, PictureLibrary.Password, PictureLibrary.Domain, dwLogonType, dwLogonProvider);
-
-			var Picture2Return = WindowsIdentity.RunImpersonated(safeAccessTokenHandle, () =>
+			using (var safeAccessTokenHandle = GetSafeAccessTokenHandle(PictureLibrary.Username, PictureLibrary.Password, PictureLibrary.Domain, dwLogonType, dwLogonProvider))
 			{
-				return Image.FromFile(Picture.FullName);
-			});
+				var Picture2Return = WindowsIdentity.RunImpersonated(safeAccessTokenHandle, () =>
+				{
+					return Image.FromFile(Picture.FullName);
+				});
 
-			return Picture2Return;
+				return Picture2Return;
+			}
 		}
 
 		public static byte[] GetPictureAsBytes(PictureLibrary PictureLibrary, PictureLibrary.FileInf Picture, UMS.Common.Impersonation.LogonType dwLogonType = UMS.Common.Impersonation.LogonType.Interactive, UMS.Common.Impersonation.LogonProvider dwLogonProvider = UMS.Common.Impersonation.LogonProvider.WinNT50)
 		{
-			var safeAccessTokenHandle = GetSafeAccessTokenHandle(PictureLibrary.Username, PictureLibrary.Password, PictureLibrary.Domain, dwLogonType, dwLogonProvider);
-
-			var Picture2Return = WindowsIdentity.RunImpersonated(safeAccessTokenHandle, () =>
+			using (var safeAccessTokenHandle = GetSafeAccessTokenHandle(PictureLibrary.Username, PictureLibrary.Password, PictureLibrary.Domain, dwLogonType, dwLogonProvider))
 			{
-				return System.IO.File.ReadAllBytes(Picture.FullName);
-			});
+				var Picture2Return = WindowsIdentity.RunImpersonated(safeAccessTokenHandle, () =>
+				{
+					return System.IO.File.ReadAllBytes(Picture.FullName);
+				});
 
-			return Picture2Return;
+				return Picture2Return;
+			}
 		}
 	}
 }
