@@ -205,6 +205,7 @@ Order By UserName
 				safeAccessTokenHandle = WindowsIdentity.GetCurrent().AccessToken;
 			}
 
+			using (safeAccessTokenHandle)
 			WindowsIdentity.RunImpersonated(safeAccessTokenHandle, () =>
 			{
 				List<string> FilesNames = new List<string>();
