@@ -41,6 +41,11 @@ namespace UserManagement
 			Assembly assembly = Assembly.GetCallingAssembly();
 			using (var stream = assembly.GetManifestResourceStream(resourceName))
 			{
+				if (stream == null)
+				{
+					throw new InvalidOperationException("Resource not found: " + resourceName);
+				}
+
 				using (MemoryStream ms = new MemoryStream())
 				{
 					byte[] buffer = new byte[512];
