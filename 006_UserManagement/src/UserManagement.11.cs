@@ -82,7 +82,7 @@ namespace UserManagement
             {
                 string SQLStr = Str.ToString();
                 if (UseTransaction)
-                    SQLStr = "BEGIN TRANSACTION " + Environment.NewLine + SQLStr + Environment.NewLine + " If (@@ERROR <> 0) Begin ROLLBACK TRANSACTION Return End COMMIT;";
+                    SQLStr = "BEGIN TRY BEGIN TRANSACTION " + Environment.NewLine + SQLStr + Environment.NewLine + "; COMMIT TRANSACTION; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 ROLLBACK TRANSACTION; THROW; END CATCH;";
                 SqlCommand SQLCmd = new SqlCommand(SQLStr, LocalSQLDBConnection) {CommandTimeout = CommandTimeOut};
                 await SQLCmd.ExecuteNonQueryAsync();
             }
@@ -290,7 +290,7 @@ If @@RowCount = 0
         {
             string SQLStr = "Select * From SMSServerSettings";
             SqlCommand SQLCmd = new SqlCommand(SQLStr, SQLDBConnection);
-            SqlDataReader myReader = await SQLCmd.ExecuteReaderAsync();
+            using SqlDataReader myReader = await SQLCmd.ExecuteReaderAsync();
             if (!myReader.HasRows)
             {
                 myReader.Close();
@@ -477,7 +477,9 @@ If @@RowCount = 0
             
             FromUser = FromUser.Contains("@") ? FromUser[..FromUser.IndexOf('@')] : FromUser;
 
-			FromUser = GetEMailFromAD(FromUser, Domain, AD);
+			string ADMail = GetEMailFromAD(FromUser, Domain, AD);
+			if (!string.IsNullOrWhiteSpace(ADMail))
+				FromUser = ADMail;
 			if (!FromUser.Contains("@"))
 			{
 				if (!Domain.StartsWith("@"))
