@@ -122,6 +122,8 @@ namespace UserManagement
         {
             using var LocalSQLDBConnection = await Connect2SQLServerNoErrorHandlingAsync("");
             List<UserInfo> users = new List<UserInfo> { };
+            if (UserName.Count == 0)
+                return users;
 
             // This is a fallback when Microsoft Graph is for some reason not working, so we use our databasse instead, this may not be complete.
             string strSQL = $@"
@@ -169,8 +171,8 @@ Set @counter += @@ROWCOUNT
 IF IsNull(@MobileNumber, '') = '' Or IsNull(@Email, '') = ''
 Begin
     SELECT Top 1
-    @MobileNumber = (Case When PhoneNumber = '' Then @MobileNumber Else PhoneNumber End)
-    , @Email = (Case When Email = '' Then @Email Else Email End)
+    @MobileNumber = (Case When IsNull(PhoneNumber, '') = '' Then @MobileNumber Else PhoneNumber End)
+    , @Email = (Case When IsNull(Email, '') = '' Then @Email Else Email End)
     , @DeniedSMS = NeverReceiveSMS 
     FROM ActivitiesSMSPhoneNumbers
     Where 
@@ -290,8 +292,10 @@ Or (Replace(InternalPhone, ' ', '') In (@MobileNumber, @StrippedPhoneNumber, @Co
             if (DomainAccount != null)
             {
                 var Context = new System.DirectoryServices.ActiveDirectory.DirectoryContext(System.DirectoryServices.ActiveDirectory.DirectoryContextType.Domain, DomainAccount.Domain, DomainAccount.Domain + @"\" + DomainAccount.Username, DomainAccount.Password);
-                var DomainObject = System.DirectoryServices.ActiveDirectory.Domain.GetDomain(Context);
-                return DomainObject.Forest.RootDomain.Name;
+                using var DomainObject = System.DirectoryServices.ActiveDirectory.Domain.GetDomain(Context);
+                using var ForestObject = DomainObject.Forest;
+                using var RootDomainObject = ForestObject.RootDomain;
+                return RootDomainObject.Name;
             }
             else
                 throw new UMS.UMSException("No service account for this domain " + DomainDNS, UMS.UMSExceptionCode.NoServiceAccountForDomain);
@@ -389,13 +393,13 @@ Or (Replace(InternalPhone, ' ', '') In (@MobileNumber, @StrippedPhoneNumber, @Co
         // Get the current installed version of the UMS Backend
         private string GetUMSBackendInstalledVersion(String RegPath)
         {
-            RegistryKey hklmKey = Registry.LocalMachine.OpenSubKey(RegPath);
+            using RegistryKey hklmKey = Registry.LocalMachine.OpenSubKey(RegPath);
             if (hklmKey != null)
             {
                 String[] subKeyNames = hklmKey.GetSubKeyNames();
                 foreach (String subKeyName in subKeyNames)
                 {
-                    RegistryKey subKey = hklmKey.OpenSubKey(subKeyName);
+                    using RegistryKey subKey = hklmKey.OpenSubKey(subKeyName);
                     object DisplayName = subKey.GetValue("DisplayName");
                     String PublisherName = Convert.ToString(subKey.GetValue("Publisher"));
                     if (Convert.ToString(DisplayName).Equals("user management system", StringComparison.OrdinalIgnoreCase) && PublisherName.Equals("dallefen", StringComparison.OrdinalIgnoreCase))
@@ -423,13 +427,13 @@ Or (Replace(InternalPhone, ' ', '') In (@MobileNumber, @StrippedPhoneNumber, @Co
         // Get the installation date for the UMS Backend
         private DateTime? GETUMSBackendInstalledDate(String RegPath)
         {
-            RegistryKey hklmKey = Registry.LocalMachine.OpenSubKey(RegPath);
+            using RegistryKey hklmKey = Registry.LocalMachine.OpenSubKey(RegPath);
             if (hklmKey != null)
             {
                 String[] subKeyNames = hklmKey.GetSubKeyNames();
                 foreach (String subKeyName in subKeyNames)
                 {
-                    RegistryKey subKey = hklmKey.OpenSubKey(subKeyName);
+                    using RegistryKey subKey = hklmKey.OpenSubKey(subKeyName);
                     object DisplayName = subKey.GetValue("DisplayName");
                     String PublisherName = Convert.ToString(subKey.GetValue("Publisher"));
                     if (Convert.ToString(DisplayName).Equals("user management system", StringComparison.OrdinalIgnoreCase) && PublisherName.Equals("dallefen", StringComparison.OrdinalIgnoreCase))
@@ -471,13 +475,13 @@ Or (Replace(InternalPhone, ' ', '') In (@MobileNumber, @StrippedPhoneNumber, @Co
         // Get the current installed version of the UMS Frontend
         private string GetUMSFrontendInstalledVersion(String RegPath)
         {
-            RegistryKey hklmKey = Registry.LocalMachine.OpenSubKey(RegPath);
+            using RegistryKey hklmKey = Registry.LocalMachine.OpenSubKey(RegPath);
             if (hklmKey != null)
             {
                 String[] subKeyNames = hklmKey.GetSubKeyNames();
                 foreach (String subKeyName in subKeyNames)
                 {
-                    RegistryKey subKey = hklmKey.OpenSubKey(subKeyName);
+                    using RegistryKey subKey = hklmKey.OpenSubKey(subKeyName);
                     string DisplayName = subKey.GetValue("DisplayName")?.ToString();
                     string PublisherName = subKey.GetValue("Publisher")?.ToString();
                     if ((DisplayName != null) && (PublisherName != null))
@@ -508,13 +512,13 @@ Or (Replace(InternalPhone, ' ', '') In (@MobileNumber, @StrippedPhoneNumber, @Co
         // Get the installation date for the UMS Frontend
         private DateTime? GETUMSFrontendInstalledDate(String RegPath)
         {
-            RegistryKey hklmKey = Registry.LocalMachine.OpenSubKey(RegPath);
+            using RegistryKey hklmKey = Registry.LocalMachine.OpenSubKey(RegPath);
             if (hklmKey != null)
             {
                 String[] subKeyNames = hklmKey.GetSubKeyNames();
                 foreach (String subKeyName in subKeyNames)
                 {
-                    RegistryKey subKey = hklmKey.OpenSubKey(subKeyName);
+                    using RegistryKey subKey = hklmKey.OpenSubKey(subKeyName);
                     object DisplayName = subKey.GetValue("DisplayName");
                     String PublisherName = Convert.ToString(subKey.GetValue("Publisher"));
                     if (Convert.ToString(DisplayName).Equals("ums academic web", StringComparison.OrdinalIgnoreCase) && PublisherName.Equals("dallefen", StringComparison.OrdinalIgnoreCase))
@@ -554,13 +558,13 @@ Or (Replace(InternalPhone, ' ', '') In (@MobileNumber, @StrippedPhoneNumber, @Co
         // Get the current installed version of the UMS Guardian
         private string GetUMSGuardianInstalledVersion(String RegPath)
         {
-            RegistryKey hklmKey = Registry.LocalMachine.OpenSubKey(RegPath);
+            using RegistryKey hklmKey = Registry.LocalMachine.OpenSubKey(RegPath);
             if (hklmKey != null)
             {
                 String[] subKeyNames = hklmKey.GetSubKeyNames();
                 foreach (String subKeyName in subKeyNames)
                 {
-                    RegistryKey subKey = hklmKey.OpenSubKey(subKeyName);
+                    using RegistryKey subKey = hklmKey.OpenSubKey(subKeyName);
                     string DisplayName = subKey.GetValue("DisplayName")?.ToString();
                     string PublisherName = subKey.GetValue("Publisher")?.ToString();
                     if ((DisplayName != null) && (PublisherName != null))
@@ -591,13 +595,13 @@ Or (Replace(InternalPhone, ' ', '') In (@MobileNumber, @StrippedPhoneNumber, @Co
         // Get the installation date for the UMS Guardian
         private DateTime? GETUMSGuardianInstalledDate(String RegPath)
         {
-            RegistryKey hklmKey = Registry.LocalMachine.OpenSubKey(RegPath);
+            using RegistryKey hklmKey = Registry.LocalMachine.OpenSubKey(RegPath);
             if (hklmKey != null)
             {
                 String[] subKeyNames = hklmKey.GetSubKeyNames();
                 foreach (String subKeyName in subKeyNames)
                 {
-                    RegistryKey subKey = hklmKey.OpenSubKey(subKeyName);
+                    using RegistryKey subKey = hklmKey.OpenSubKey(subKeyName);
                     object DisplayName = subKey.GetValue("DisplayName");
                     String PublisherName = Convert.ToString(subKey.GetValue("Publisher"));
                     if (Convert.ToString(DisplayName).Equals("UMS Guardian Websetup", StringComparison.OrdinalIgnoreCase) && PublisherName.Equals("dallefen", StringComparison.OrdinalIgnoreCase))
