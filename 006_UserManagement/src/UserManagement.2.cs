@@ -193,7 +193,7 @@ DEALLOCATE Fields_Cursor
 
         public async Task<Boolean> DoesUserDefinedFunctionExistAsync(String FunctionName)
         {
-            String SQLStr = "SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(@ObjectName, 'TF')";
+            String SQLStr = "SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(@ObjectName) AND type IN ('FN', 'IF', 'TF')";
             SqlCommand SQLCmd = new SqlCommand(SQLStr, this.SQLDBConnection);
             SQLCmd.Parameters.AddWithValue("@ObjectName", FunctionName ?? "");
 
@@ -594,6 +594,11 @@ where
             }
 
             myReader.Read();
+            if (myReader["MaxLastModified"] == DBNull.Value)
+            {
+                myReader.Close();
+                return DateTime.MinValue;
+            }
             DateTime MaxLastModified = (DateTime)myReader["MaxLastModified"];
             myReader.Close();
 
