@@ -204,7 +204,7 @@ Where
 
         public string ImageToBase64(string PicturePath)
         {
-            System.Drawing.Image image = System.Drawing.Image.FromFile(PicturePath);
+            using System.Drawing.Image image = System.Drawing.Image.FromFile(PicturePath);
             return ImageToBase64(image, image.RawFormat);
         }
 
@@ -226,7 +226,7 @@ Where
 
         public byte[] ImageToByteArray(string PicturePath)
         {
-            System.Drawing.Image image = System.Drawing.Image.FromFile(PicturePath);
+            using System.Drawing.Image image = System.Drawing.Image.FromFile(PicturePath);
             return ImageToByteArray(image, image.RawFormat);
         }
 
@@ -235,8 +235,8 @@ Where
             using (var image = System.Drawing.Image.FromFile(fileName))
             {
                 // Prepare a bitmap, clear it and set quality options
-                System.Drawing.Bitmap Thumbnail = new System.Drawing.Bitmap(width, height, image.PixelFormat);
-                System.Drawing.Graphics Graphic = System.Drawing.Graphics.FromImage(Thumbnail);
+                using System.Drawing.Bitmap Thumbnail = new System.Drawing.Bitmap(width, height, (image.PixelFormat & System.Drawing.Imaging.PixelFormat.Indexed) != 0 ? System.Drawing.Imaging.PixelFormat.Format32bppArgb : image.PixelFormat);
+                using System.Drawing.Graphics Graphic = System.Drawing.Graphics.FromImage(Thumbnail);
                 Graphic.CompositingQuality = CompositingQuality.HighQuality;
                 Graphic.SmoothingMode = SmoothingMode.HighQuality;
                 Graphic.InterpolationMode = InterpolationMode.HighQualityBicubic;
