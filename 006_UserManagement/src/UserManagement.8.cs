@@ -24,7 +24,7 @@ public partial class UserManagement
         {
             case ConnectionType.Oracle_Standard:
                 ConnectionString = $@"
-Data Source=(DESCRIPTION=(ADDRESS_LIST=(
+Data Source=(DESCRIPTION=(ADDRESS_LIST=
 (ADDRESS = (PROTOCOL = TCP)(HOST = {Server})(PORT = {PortNumber})))
 (CONNECT_DATA=(SERVICE_NAME={SID})));
 User Id={UserName};Password={Password};Validate Connection=true;
@@ -80,6 +80,8 @@ User Id={UserName};Password={Password};Validate Connection=true;
             return Context.Passwords;
         }
         Context.LocalSQLDBConnection2 = LocalSQLDBConnection ?? await this.Connect2SQLServerNoErrorHandlingAsync();
+        try
+        {
         var SQLStr = $@"
 Select Distinct PrimaryTemplate, StudieNr As Username, InitialPassword
 From Students
@@ -155,11 +157,15 @@ Where
             await Task.WhenAll(TaskList);
         }
 
+        return Context.Passwords;
+        }
+        finally
+        {
         if (LocalSQLDBConnection == null)
         {
             Context.LocalSQLDBConnection2.Close();
         }
-        return Context.Passwords;
+        }
     }
 
     /// <summary>
@@ -170,6 +176,8 @@ Where
     public async Task<string> GeneratePassword(string UserName, string InitialPassword, string Template, bool ResetPassword, SqlConnection LocalSQLDBConnection = null)
     {
         var LocalSQLDBConnection2 = LocalSQLDBConnection ?? await this.Connect2SQLServerNoErrorHandlingAsync();
+        try
+        {
         var SQLStr = $@"
 Select IsNull(PasswordSettings.PasswordPreTextBox, '') As PasswordPreTextBox
 , IsNull(PasswordSettings.PasswordComboBox, '') As PasswordComboBox
@@ -236,11 +244,15 @@ Where
         Table.Rows.Add(TableRow);
         var Password = await CreatePassword(TempDataset.Tables[0].Rows[0], Table, ResetPassword, LocalSQLDBConnection2);
 
+        return Password;
+        }
+        finally
+        {
         if (LocalSQLDBConnection == null)
         {
             LocalSQLDBConnection2.Close();
         }
-        return Password;
+        }
     }
 
     /// <summary>
@@ -347,6 +359,8 @@ Where
     public async Task SaveInitialPassword(string UserName, string Password, SqlConnection LocalSQLDBConnection = null)
     {
         var LocalSQLDBConnection2 = LocalSQLDBConnection ?? await Connect2SQLServerNoErrorHandlingAsync();
+        try
+        {
         var SQLStr = @"
 Delete UserInitialPasswords Where (UserName = @UserName)
 Insert Into UserInitialPasswords (UserName, Password) Values (@UserName, @Password)
@@ -359,10 +373,14 @@ Update Students Set InitialPassword = @Password Where (StudieNr = @UserName)
         SQLCmd.Parameters.Add("@UserName", SqlDbType.NVarChar).Value = (object)UserName ?? DBNull.Value;
         SQLCmd.Parameters.Add("@Password", SqlDbType.NVarChar).Value = (object)Password ?? DBNull.Value;
         await SQLCmd.ExecuteNonQueryAsync();
+        }
+        finally
+        {
         
         if (LocalSQLDBConnection == null)
         {
             LocalSQLDBConnection2.Close();
+        }
         }
     }
 
@@ -605,6 +623,7 @@ SELECT Convert(int, SCOPE_IDENTITY()) As ID
             };
             PIDs_SelectList.Add(iMacro);
         }
+        myReader.Close();
         return PIDs_SelectList;
     }
 
@@ -688,7 +707,7 @@ SELECT Convert(int, SCOPE_IDENTITY()) As ID
         {
             myProcess.ArgumentList.Add(argument);
         }
-        var proc = System.Diagnostics.Process.Start(myProcess);
+        using var proc = System.Diagnostics.Process.Start(myProcess);
         proc.ErrorDataReceived += ErrorDataHandler;
         proc.OutputDataReceived += OutputDataHandler;
         proc.BeginOutputReadLine();
