@@ -80,7 +80,7 @@ Select Top 1 CustomerID From LicenseKeys
             }
             else
             {
-                SmtpClient Client = new();
+                using SmtpClient Client = new();
                 try
                 {
                     Client.Port = MailAccount.PortNumber;
@@ -139,7 +139,10 @@ Select Top 1 CustomerID From LicenseKeys
                     var file = new FileAttachment
                     {
                         OdataType = "#microsoft.graph.fileAttachment",
-                        Name = LinkedResourceItem.ContentId
+                        Name = LinkedResourceItem.ContentId,
+                        ContentId = LinkedResourceItem.ContentId,
+                        ContentType = LinkedResourceItem.ContentType?.MediaType,
+                        IsInline = true
                     };
                     using (MemoryStream memoryStream = new())
                     {
@@ -172,8 +175,9 @@ Select Top 1 CustomerID From LicenseKeys
             // Get Machine Name
             string MachineName = "";
             string Domain = "";
-            ManagementObjectSearcher searcher = new("root\\CIMV2", "SELECT Name, Domain FROM Win32_ComputerSystem");
-            foreach (ManagementBaseObject queryObj in searcher.Get())
+            using ManagementObjectSearcher searcher = new("root\\CIMV2", "SELECT Name, Domain FROM Win32_ComputerSystem");
+            using ManagementObjectCollection queryResults = searcher.Get();
+            foreach (ManagementBaseObject queryObj in queryResults)
             {
                 MachineName = queryObj["Name"].ToString().ToLower();
                 Domain = queryObj["Domain"].ToString().ToLower();
