@@ -452,6 +452,10 @@ Order By Priority
                                 case AdminSystems.Aladdin:
                                     switch (ColumnName)
                                     {
+                                        case "fornavne" when Value is null:
+                                        case "efternavn" when Value is null:
+                                            break;
+
                                         case "fornavne":
                                             Value = Value.Trim(' ');
                                             if (Value.Contains(' '))
