@@ -170,11 +170,12 @@ SLI.ID In (Select ID From @IDs)
 
         string sqlInject = StudentsProvider.InjectActivityTypeFilterInline(guardianSettings.SQLSentence, activityType);
 
-        List<UMS.Data.Controllers.Absence.Generators.ReportsGenerator.GuardianStudentInfo> studentInfo = UMS.Data.Controllers.SqlHandler.ReadToModelList(await SQLFunctions.Connect(), sql, parameters, ReaderToStudentInfo);
+        using SqlConnection conn = await SQLFunctions.Connect();
+        List<UMS.Data.Controllers.Absence.Generators.ReportsGenerator.GuardianStudentInfo> studentInfo = UMS.Data.Controllers.SqlHandler.ReadToModelList(conn, sql, parameters, ReaderToStudentInfo);
 
-        List<UMS.Data.Models.Absence.Students.StudentAbsencePrActivity> activities = UMS.Data.Controllers.Absence.Generators.StudentAbsenceGenerator.GenerateStudentAbsencePrActivity(await SQLFunctions.Connect(), SLI_IDs, _reportInterval1.FromDate, _reportInterval1.ToDate, sqlInject);
+        List<UMS.Data.Models.Absence.Students.StudentAbsencePrActivity> activities = UMS.Data.Controllers.Absence.Generators.StudentAbsenceGenerator.GenerateStudentAbsencePrActivity(conn, SLI_IDs, _reportInterval1.FromDate, _reportInterval1.ToDate, sqlInject);
         IEnumerable<string> activitieTypes = activities.Select(a => a.activity).Where(a => !string.IsNullOrEmpty(a));
-        List<UMS.Data.Models.Absence.Students.StudentAbsenceDaysInfo> daysGrouping = UMS.Data.Controllers.Absence.Generators.StudentDaysGenerator.GenerateStudentDays(await SQLFunctions.Connect(), SLI_IDs, _reportInterval1.FromDate, _reportInterval1.ToDate, sqlInject);
+        List<UMS.Data.Models.Absence.Students.StudentAbsenceDaysInfo> daysGrouping = UMS.Data.Controllers.Absence.Generators.StudentDaysGenerator.GenerateStudentDays(conn, SLI_IDs, _reportInterval1.FromDate, _reportInterval1.ToDate, sqlInject);
 
         studentInfo.ForEach(s =>
         {

@@ -972,9 +972,10 @@ AND SkemaBrikkerNewEntries.ActivityType IN ('" + activityType.Replace("'", "''")
 
             List<StudentAbsenceDaysInfo> studentAbsenceDaysInfo = new List<StudentAbsenceDaysInfo>();
 
+            using var conn = await dbConnection.GetConnection();
             studentAbsenceDaysInfo.Add
                 (UMS.Data.Controllers.Absence.Generators.StudentDaysGenerator.GenerateStudentDays
-                (await dbConnection.GetConnection(), students.First().SLI_ID, _reportInterval.FromDate, _reportInterval.ToDate, sqlSentence));
+                (conn, students.First().SLI_ID, _reportInterval.FromDate, _reportInterval.ToDate, sqlSentence));
             
             return Json(studentAbsenceDaysInfo);
         }

@@ -23,7 +23,7 @@ namespace GuardianWebCore.Providers
         (Settings.WebSettings[0].LanguageCenterFeatures ? "And ActivityType in ('FVU', 'KURSUS', 'DU', 'OBU')" : "") + @"
     Order By ActivityType
     ";
-                var conn = await SQLFunctions.Connect();
+                using var conn = await SQLFunctions.Connect();
                 return SqlHandler.ReadToModelList<ActivityTypeModel>(conn, sql, null, ReaderToActivityType);
 
             });

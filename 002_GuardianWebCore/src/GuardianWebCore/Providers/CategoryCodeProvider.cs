@@ -21,7 +21,7 @@ namespace GuardianWebCore.Providers
     And (Internship_CategoryCode <> '')
     Order By Internship_CategoryCode
     ";
-                var conn = await SQLFunctions.Connect();
+                using var conn = await SQLFunctions.Connect();
                 return SqlHandler.ReadToModelList<string>(conn, sql, null, ReaderToCategoryCode);
             });
             return data;

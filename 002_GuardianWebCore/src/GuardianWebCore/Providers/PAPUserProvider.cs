@@ -55,7 +55,7 @@ public static class PAPUserProvider
 	public static async Task<IEnumerable<User>> GetAllPAPUsers()
 	{
 		string sqlq = "Select * From PAP_Users";
-		SqlConnection sql = await SQLFunctions.Connect();
+		using SqlConnection sql = await SQLFunctions.Connect();
 		List<User> result = SqlHandler.ReadToModelList(sql, sqlq, null, ReaderToPAPUser).ToList();
 		return result;
 	}
@@ -67,7 +67,7 @@ public static class PAPUserProvider
 		{
 			new SqlParameter("Id", PAPUserID)
 		};
-		SqlConnection sql = await SQLFunctions.Connect();
+		using SqlConnection sql = await SQLFunctions.Connect();
 		User result = SqlHandler.ReadToModelList(sql, sqlq, parameters, ReaderToPAPUser).FirstOrDefault();
 		return result;
 	}
@@ -119,7 +119,7 @@ public static class PAPUserProvider
 		{
 			new SqlParameter("Id", PAP_UserID)
 		};
-		SqlConnection sql = await SQLFunctions.Connect();
+		using SqlConnection sql = await SQLFunctions.Connect();
 		List<Student> result = SqlHandler.ReadToModelList(sql, sqlq, parameters, ReaderToConnectedStudent).ToList();
 		return result;
 	}
