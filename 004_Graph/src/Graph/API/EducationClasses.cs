@@ -181,7 +181,8 @@ namespace Graph.API
                 var ID = EducationClass.Id;
                 EducationClass.Id = null;
 
-                await graphClient.Education.Classes[ID].PatchAsync(EducationClass);
+                try { await graphClient.Education.Classes[ID].PatchAsync(EducationClass); }
+                finally { EducationClass.Id = ID; }
             }
             catch (ODataError ex)
             {

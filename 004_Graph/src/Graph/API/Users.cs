@@ -546,7 +546,7 @@ namespace Graph.API
                 using (var request = new HttpRequestMessage(HttpMethod.Put, Common.GetBaseURL(graphClient) + action))
                 {
                     request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", authenticationResult.AccessToken);
-                    System.Drawing.Image img = System.Drawing.Image.FromFile(filePath);
+                    using System.Drawing.Image img = System.Drawing.Image.FromFile(filePath);
                     byte[] imageData;
                     using (MemoryStream ms = new MemoryStream())
                     {
