@@ -262,6 +262,7 @@ public partial class Engine : IDisposable
 				var vals = r.Args.Select(a => Eval(a, scope)).ToList();
 				if (r.Throw)
 				{
+					if (vals.Count == 0 && scope.Vars.TryGetValue("@@error_message", out var caught)) throw new SqlError(Convert.ToInt32(scope.Vars["@@error_number"].Value), Values.ToText(caught.Value));
 					if (vals.Count < 2) throw new SqlError(40000, "THROW without arguments is not supported by the stand-in.");
 					throw new SqlError(Convert.ToInt32(vals[0]), Values.ToText(vals[1]));
 				}
