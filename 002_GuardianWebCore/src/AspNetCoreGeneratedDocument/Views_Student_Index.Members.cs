@@ -3,7 +3,7 @@
  * helpers read, the tag helper runner, the injected Url and Html helpers, the ContentScope whose
  * callbacks give the tag helpers and the Scripts section their content, and the members of the
  * nested eb class. The scheduler's content is its data source: it reads Student/Read for this
- * student, and its schema fields are the ones Views_Student_Index.3.cs writes. The assembly
+ * student, and its schema fields are the ones Views_Student_Index.SchemaFields.cs writes. The assembly
  * attributes let MVC find the three compiled pages by their view paths.
  */
 #pragma warning disable 1591
