@@ -2,7 +2,7 @@
  * The part of the student page that none of its other files declares: the attribute values its tag
  * helpers read, the tag helper runner, the injected Url and Html helpers, the ContentScope whose
  * callbacks give the tag helpers and the Scripts section their content, and the members of the
- * nested eb class. The scheduler's content is its data source: it reads Student/Read for this
+ * nested SchemaModelFieldsWriter class. The scheduler's content is its data source: it reads Student/Read for this
  * student, and its schema fields are the ones Views_Student_Index.SchemaFields.cs writes. The assembly
  * attributes let MVC find the three compiled pages by their view paths.
  */
@@ -133,18 +133,18 @@ namespace AspNetCoreGeneratedDocument
                 {
                     __Kendo_Mvc_TagHelpers_SchedulerDataSourceSchemaModelSettingsTagHelper = CreateTagHelper<global::Kendo.Mvc.TagHelpers.SchedulerDataSourceSchemaModelSettingsTagHelper>();
                     __Kendo_Mvc_TagHelpers_SchedulerDataSourceSchemaModelSettingsTagHelper.Id = "id";
-                    await WriteTagHelperElementAsync("scheduler-model", "student-scheduler-model", () => new eb(this).RenderSchemaModelFieldsAsync(), __Kendo_Mvc_TagHelpers_SchedulerDataSourceSchemaModelSettingsTagHelper);
+                    await WriteTagHelperElementAsync("scheduler-model", "student-scheduler-model", () => new SchemaModelFieldsWriter(this).RenderSchemaModelFieldsAsync(), __Kendo_Mvc_TagHelpers_SchedulerDataSourceSchemaModelSettingsTagHelper);
                 }, __Kendo_Mvc_TagHelpers_SchedulerDataSourceSchemaSettingsTagHelper = CreateTagHelper<global::Kendo.Mvc.TagHelpers.SchedulerDataSourceSchemaSettingsTagHelper>());
             }, __Kendo_Mvc_TagHelpers_SchedulerDataSourceTagHelper);
         }
 
         /// <summary>Writes the scheduler model's fields element, whose content is the field list.</summary>
-        private sealed partial class eb
+        private sealed partial class SchemaModelFieldsWriter
         {
             private readonly Views_Student_Index page;
             private Func<Task> fieldsChildContent;
 
-            internal eb(Views_Student_Index page)
+            internal SchemaModelFieldsWriter(Views_Student_Index page)
             {
                 this.page = page;
             }

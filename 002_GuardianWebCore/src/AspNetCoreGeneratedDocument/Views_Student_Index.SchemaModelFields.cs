@@ -9,7 +9,7 @@ namespace AspNetCoreGeneratedDocument
     [Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Student/Index.cshtml")]
     internal sealed partial class Views_Student_Index : Microsoft.AspNetCore.Mvc.Razor.RazorPage<GuardianWebCore.ViewModels.StudentViewModel>
     {
-        private sealed partial class eb
+        private sealed partial class SchemaModelFieldsWriter
         {
             internal async Task RenderSchemaModelFieldsAsync()
             {
