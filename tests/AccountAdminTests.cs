@@ -57,7 +57,9 @@ namespace EnterpriseApplications.Tests
         [Fact]
         public async Task ANonAdminIsRefused()
         {
-            AddUser("plain", "secret");
+            int plain = AddUser("plain", "secret");
+            int kept = AddStudent("Karl"), other = AddStudent("Olga");
+            site.Sql.Execute("INSERT INTO PAP_Users_Xref_SLI (PAP_Users_ID, SLI_ID) VALUES (@p0, @p1)", plain, kept);
             var client = site.NewClient();
             await WebSiteFixture.LoginAsync(client, "plain", "secret");
 
@@ -66,6 +68,12 @@ namespace EnterpriseApplications.Tests
             Assert.Equal(HttpStatusCode.InternalServerError, (await PostAsync(client, "/AccountAdmin/Edit/1", ("Username", "plain"), ("IsAdmin", "true"))).StatusCode);
             Assert.Null(Scalar("SELECT ID FROM PAP_Users WHERE UserName = 'intruder'"));
             Assert.Equal(0, Convert.ToInt32(Scalar("SELECT IsAdmin FROM PAP_Users WHERE UserName = 'plain'")));
+
+            // Nor may a non-admin see, add or remove the students connected to an account.
+            Assert.Equal(HttpStatusCode.InternalServerError, (await client.GetAsync($"/AccountAdmin/GetConnectedStudents?PAP_UserID={plain}")).StatusCode);
+            Assert.Equal(HttpStatusCode.InternalServerError, (await PostAsync(client, "/AccountAdmin/ConnectStudentToPAP_User", ("SLI_ID", other.ToString()), ("PAP_UserID", plain.ToString()))).StatusCode);
+            Assert.Equal(HttpStatusCode.InternalServerError, (await PostAsync(client, "/AccountAdmin/DeleteConnectedStudent", ("SLI_ID", kept.ToString()), ("PAP_UserID", plain.ToString()))).StatusCode);
+            Assert.Equal(kept, Convert.ToInt32(Scalar("SELECT SLI_ID FROM PAP_Users_Xref_SLI WHERE PAP_Users_ID = @p0", plain)));
         }
 
         [Fact]

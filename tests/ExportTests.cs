@@ -105,6 +105,9 @@ VALUES (1, @p0, @p1, 'DU', @p1, @p2, @p2, @p3, @p4)", lesson, "Hold " + lesson, 
             var answer = await (await LoggedIn()).GetAsync("/Student/ExtendedMaDownloadPdf?SLI_ID=501&filename=aase");
             Assert.Equal("aase-ExtendedMA.pdf", answer.Content.Headers.ContentDisposition.FileName);
             Assert.Contains("Kommune\nKommune 101", ExportData.PdfText(await answer.Content.ReadAsByteArrayAsync()));
+
+            var outsider = await site.OutsiderClientAsync("outsider");
+            Assert.Equal(HttpStatusCode.InternalServerError, (await outsider.GetAsync("/Student/ExtendedMaDownloadPdf?SLI_ID=501&filename=aase")).StatusCode);
         }
 
         [Fact]

@@ -125,6 +125,19 @@ VALUES (1, 90, 'MT3', 'Ludus ModuleTest', 'Modultest 3', 'Dansk', @p0, @p0, @p1,
         }
 
         [Fact]
+        public async Task AUserNotConnectedToTheStudentGetsNoExportAndDeletesNoNote()
+        {
+            int note = Scalar<int>(site.Sql, "SELECT ID FROM Absence_Notes WHERE SLI_ID = @p0 AND notetype = 4", anna);
+            var outsider = await site.OutsiderClientAsync("outsider");
+
+            Assert.Equal(HttpStatusCode.InternalServerError, (await outsider.GetAsync($"/Student/DownloadCsv?SLI_ID={anna}&activityType=All")).StatusCode);
+            Assert.Equal(HttpStatusCode.InternalServerError, (await outsider.GetAsync($"/student/DeleteNote?SLI_ID={anna}&id={note}")).StatusCode);
+            // A note is deleted only under the student it belongs to.
+            await (await LoggedIn()).GetAsync($"/student/DeleteNote?SLI_ID={bo}&id={note}");
+            Assert.Equal(1, Scalar<int>(site.Sql, "SELECT COUNT(*) FROM Absence_Notes WHERE ID = @p0", note));
+        }
+
+        [Fact]
         public async Task TheChartsGetTheMinutesByStatus()
         {
             var client = await LoggedIn();

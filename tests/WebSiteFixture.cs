@@ -62,6 +62,16 @@ namespace EnterpriseApplications.Tests
             return client;
         }
 
+        /// <summary>A client logged in as a new user, not an admin and connected to no student.</summary>
+        public async Task<HttpClient> OutsiderClientAsync(string userName)
+        {
+            var keyAndSalt = GuardianWebCore.Utils.OldPasswordUtil.GenerateKeyAndSalt("pw");
+            Sql.Execute("INSERT INTO PAP_Users (UserName, IsAdmin, rfKey, rfSalt) VALUES (@p0, 0, @p1, @p2)", userName, keyAndSalt.key, keyAndSalt.salt);
+            var client = NewClient();
+            await LoginAsync(client, userName, "pw");
+            return client;
+        }
+
         /// <summary>Posts the login form as a browser does; returns the answer.</summary>
         public static async Task<HttpResponseMessage> LoginAsync(HttpClient client, string username, string password)
         {

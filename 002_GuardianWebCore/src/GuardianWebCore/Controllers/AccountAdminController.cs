@@ -637,6 +637,7 @@ PAP_Users.ID = @Id
         [Authorize]
         public async Task<JsonResult> GetConnectedStudents(int PAP_UserID)
         {
+            CheckForAccess(await SqlUtil.GetUser(this));
             IEnumerable<Student> students = await PAPUserProvider.GetConnectedStudents(PAP_UserID);
 
             return Json(new { success = true, students = students });
@@ -646,6 +647,7 @@ PAP_Users.ID = @Id
         [Authorize]
         public async Task<JsonResult> ConnectStudentToPAP_User(string SLI_ID, int PAP_UserID)
         {
+            CheckForAccess(await SqlUtil.GetUser(this));
             User user = await PAPUserProvider.GetPAPUserByID(PAP_UserID);
             int newID = await PAPUserProvider.ConnectStudentToPAPUser(SLI_ID, PAP_UserID);
 
@@ -668,6 +670,7 @@ PAP_Users.ID = @Id
         [Authorize]
         public async Task<JsonResult> DeleteConnectedStudent(int PAP_UserID, int SLI_ID)
         {
+            CheckForAccess(await SqlUtil.GetUser(this));
             User user = await PAPUserProvider.GetPAPUserByID(PAP_UserID);
             int deleted = await PAPUserProvider.DeleteConnectedStudent(PAP_UserID, SLI_ID);
 
@@ -689,6 +692,7 @@ PAP_Users.ID = @Id
         [Authorize]
         public async Task<JsonResult> SearchStudent(int Pap_UserID)
         {
+            CheckForAccess(await SqlUtil.GetUser(this));
             try
             {
                 List<Student> students = new List<Student>();

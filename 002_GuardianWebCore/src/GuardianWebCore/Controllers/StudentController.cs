@@ -128,7 +128,7 @@ And Exists (
 
                 if(string.IsNullOrWhiteSpace(otherUserName))
                 {
-                    UpdateLastSeen(thisUser.ID, student.SLI_ID);
+                    await UpdateLastSeen(thisUser.ID, student.SLI_ID, thisUser.WebsiteID);
                 }
 
                 ViewBag.Logo = Settings.WebSettings[thisUser.WebsiteID].LogoFileName;
@@ -309,9 +309,9 @@ Order By SentDate Desc
                 }
             }
         }
-        static async void UpdateLastSeen( int PapUserID, int SLI_ID)
+        static async Task UpdateLastSeen( int PapUserID, int SLI_ID, int WebsiteID)
         {
-            if(Settings.WebSettings[0].LanguageCenterFeatures)
+            if(Settings.WebSettings[WebsiteID].LanguageCenterFeatures)
             {
                 string sqlq =
                 @"
@@ -333,9 +333,20 @@ And SLI_ID =  @SLI_ID
             }
         }
 
+        /// <summary>Throws, as Index does, when the signed-in user may not see the student.</summary>
+        private async Task CheckForAccess(int SLI_ID)
+        {
+            User user = await SqlUtil.GetUser(this);
+            if (await StudentsProvider.GetStudentById(user, SLI_ID, null, new ReportInterval { FromDate = DateTime.Today, ToDate = DateTime.Today }) == null)
+            {
+                throw new ArgumentException("User = " + user.Username + Environment.NewLine + "Requesting illegal student" + Environment.NewLine + "SLI ID = " + SLI_ID);
+            }
+        }
+
         [HttpGet]
         public async Task<ActionResult> PieChartData(int SLI_ID, string activityType, ReportIntervalEnum? reportInterval, string fromDate, string toDate)
         {
+            await CheckForAccess(SLI_ID);
             Thread.CurrentThread.CurrentCulture = new CultureInfo("da-DK");
             Thread.CurrentThread.CurrentUICulture = new CultureInfo("da-DK");
 
@@ -387,6 +398,7 @@ And SLI_ID =  @SLI_ID
         }
         public async Task<FileResult> DownloadCsv(int SLI_ID, DateTime? startTime, DateTime? endTime, string activityType)
         {
+            await CheckForAccess(SLI_ID);
             var customReportInterval = new ReportInterval
             {
                 FromDate = startTime ?? DateTime.Today.AddMonths(-1),
@@ -434,6 +446,7 @@ And SLI_ID =  @SLI_ID
         /// <summary>Generate i PDF med fragværsskema</summary>
         public async Task<FileResult> AbsenceEventsDownloadPdf(int SLI_ID, string filename, DateTime? startTime, DateTime? endTime, string activityType)
         {
+            await CheckForAccess(SLI_ID);
             HtmlFormatProvider htmlProvider = new HtmlFormatProvider();
             htmlProvider.ImportSettings.LoadStyleSheetFromUri += OnLoadStyleSheetFromUri;
 
@@ -461,6 +474,7 @@ And SLI_ID =  @SLI_ID
 
         public async Task<FileResult> ModuleTestsDownloadPdf(int SLI_ID, string filename, DateTime? startTime, DateTime? endTime, string activityType)
         {
+            await CheckForAccess(SLI_ID);
             HtmlFormatProvider htmlProvider = new HtmlFormatProvider();
             htmlProvider.ImportSettings.LoadStyleSheetFromUri += OnLoadStyleSheetFromUri;
 
@@ -479,6 +493,7 @@ And SLI_ID =  @SLI_ID
 
         public async Task<FileResult> ExtendedMaDownloadPdf(int SLI_ID, string filename)
         {
+            await CheckForAccess(SLI_ID);
             HtmlFormatProvider htmlProvider = new HtmlFormatProvider();
             htmlProvider.ImportSettings.LoadStyleSheetFromUri += OnLoadStyleSheetFromUri;
 
@@ -729,6 +744,7 @@ And SLI_ID =  @SLI_ID
         }
         public async Task<ActionResult> AbsenceTableHtml(int SLI_ID, DateTime? startTime, DateTime? endTime, string activityType)
         {
+            await CheckForAccess(SLI_ID);
             string htmlResult = await RenderAbsenceTableToHtml(SLI_ID, startTime, endTime, false, activityType);
 
             return Content(htmlResult);
@@ -769,6 +785,7 @@ And SLI_ID =  @SLI_ID
         [HttpGet]
         public async Task<ActionResult> BarChartData(int SLI_ID, string activityType, ReportIntervalEnum? reportInterval, string fromDate, string toDate)
         {
+            await CheckForAccess(SLI_ID);
             Thread.CurrentThread.CurrentCulture = new CultureInfo("da-DK");
             Thread.CurrentThread.CurrentUICulture = new CultureInfo("da-DK");
 
@@ -889,12 +906,13 @@ And SLI_ID =  @SLI_ID
         /// <summary>
         /// Reads the studnets time table.
         /// </summary>
-        public virtual JsonResult Read([DataSourceRequest] DataSourceRequest request, int SLI_ID, string activityType)
+        public virtual async Task<JsonResult> Read([DataSourceRequest] DataSourceRequest request, int SLI_ID, string activityType)
         {
             if(SLI_ID == 0)
             {
                 return Json(new List<TimetableItemWrapper>().ToDataSourceResult(request));
             }
+            await CheckForAccess(SLI_ID);
 
             string sql = $"SkemaBrikker_Students.SLI_ID = {SLI_ID}";
 
@@ -981,6 +999,7 @@ AND SkemaBrikkerNewEntries.ActivityType IN ('" + activityType.Replace("'", "''")
         }
         public async Task<ActionResult> CreateNote(int SLI_ID, string message, string activityType)
         {
+            await CheckForAccess(SLI_ID);
             User user = await SqlUtil.GetUser(this);
 
             string sqlq =
@@ -1007,11 +1026,13 @@ VALUES
         }
         public async Task<ActionResult> DeleteNote(int SLI_ID, string id, string activityType)
         {
+            await CheckForAccess(SLI_ID);
             string sqlq =
             @"
 DELETE FROM Absence_Notes
 WHERE
 ID = @ID
+And SLI_ID = @SLI_ID
 ";
 
             using (SqlConnection LocalSQLDBConnection = await SQLFunctions.Connect())
@@ -1020,6 +1041,7 @@ ID = @ID
                 {
                     // Define parameters used in query
                     SQLCmd.Parameters.AddWithValue("@id", id);
+                    SQLCmd.Parameters.AddWithValue("@SLI_ID", SLI_ID);
 
                     SQLCmd.ExecuteNonQuery();
 
