@@ -41,7 +41,8 @@ Adresse, PostNummer, City, SecretAddress, MobilePhone, PrivateMail, WorkMail, Un
             sql.Execute(@"INSERT INTO ActivitiesWebMergeLists (Description, CanBeUsedOnUserType, HTMLCode) VALUES
 ('u18 welcome', 0, '<h1>Welcome <Name></h1><p><Address>, <Postal code> <City></p><p>User <Username> password <Password></p><p>SSN <SSN> UniLogin <UniLogin> template <PrimaryTemplate></p>'),
 ('u18 labels', 0, '<Labels Rows=1 Columns=2><b><Firstname></b> <Username></Labels><p>Printed <RowCount></p>'),
-('u18 list', 0, '<p>Class</p><List Rows=1><li><RowCounter> <Name></li></List><p>End</p>')");
+('u18 list', 0, '<p>Class</p><List Rows=1><li><RowCounter> <Name></li></List><p>End</p>'),
+('u18 students', 2, '<p><Name></p>')");
             seeded = true;
         }
 
@@ -121,6 +122,9 @@ Adresse, PostNummer, City, SecretAddress, MobilePhone, PrivateMail, WorkMail, Un
                 letters);
             Assert.Equal("", await um.GenerateWelcomeLetterV2(["u18nobody"], LetterID("u18 welcome"), "", false, false, false, false, false, 1, "", "",
                 SortOrder.NameSorted, new UMS.Common.MergeLetterOptions()));
+            // A letter for students only: the employee Bo, last in name order, gets none.
+            Assert.Equal("<p>Anna Berg</p>", await um.GenerateWelcomeLetterV2(Users, LetterID("u18 students"), "", false, false, false, false, false, 1, "", "",
+                SortOrder.NameSorted, new UMS.Common.MergeLetterOptions()));
         }
 
         [Fact]
@@ -185,6 +189,7 @@ Adresse, PostNummer, City, SecretAddress, MobilePhone, PrivateMail, WorkMail, Un
             }
             Assert.Contains("If ($Retrycount -eq 3)", script);
             Assert.DoesNotContain("-Credential", um.BuildExchangeConnectionString("", "", "", "exchange.u18.example"));
+            Assert.Contains("ConvertTo-SecureString -String 'Pa$$\"wo''rd' -AsPlainText", um.BuildExchangeConnectionString("svc-exchange", "Pa$$\"wo'rd", "u18.example", "exchange.u18.example"));
         }
     }
 }

@@ -241,6 +241,15 @@ INSERT INTO ConfigurationTable (Template, Number, ADAttributes_ID) VALUES ('Stud
             Assert.Equal(new Tuple<string, string>("u17look", "u17.example"), await um.GetUsernameAndDomainFromMobilePhoneNumber("37061234567"));
             Assert.Equal("Vilnius", await um.GetValueFromStudentsTable("u17look", "City", UserTypes.Student));
             Assert.Equal("Ona", (await um.GetAllUsersInformationFromStudentsTable(UserTypes.Student, UMSPrograms.UMS, "u17look")).Single().FirstName);
+            db.Execute("INSERT INTO Students (StudieNr, UserTypes_ID, Fornavne) VALUES (NULL, 1, 'u17unnamed')");
+            try
+            {
+                Assert.Contains("u17look", (await um.GetAllUsersInformationFromStudentsTable(UserTypes.Student, UMSPrograms.UMS)).Select(x => x.UserName));
+            }
+            finally
+            {
+                db.Execute("DELETE FROM Students WHERE Fornavne = 'u17unnamed'");
+            }
 
             AD_Attribute attribute = await um.GetADAttributeFromDB("u17look", "u17l", "user");
             Assert.Equal(("u17l", "City: Viln", "City"), (attribute.Name, attribute.Value, attribute.DBField));

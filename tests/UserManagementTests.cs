@@ -87,6 +87,15 @@ namespace EnterpriseApplications.Tests
         public void DelimitersInsideQualifiersDoNotSplit()
         {
             Assert.Equal(["a", "\"b;c\"", "", "d"], NewUserManagement().SplitLine("a;\"b;c\";;d", ";", "\"", false));
+            Assert.Null(NewUserManagement().SplitLine("", ";", "\"", false));
+        }
+
+        [Fact]
+        public void ACustomBindingOverHttpGetsTheLargeMessageLimits()
+        {
+            var binding = new System.ServiceModel.Channels.CustomBinding(new System.ServiceModel.Channels.TextMessageEncodingBindingElement(), new System.ServiceModel.Channels.HttpTransportBindingElement());
+            NewUserManagement().UpdateEndPointSettings(new System.ServiceModel.Description.ServiceEndpoint(new System.ServiceModel.Description.ContractDescription("Exchange"), binding, null), 5);
+            Assert.Equal(int.MaxValue, binding.Elements.Find<System.ServiceModel.Channels.HttpTransportBindingElement>().MaxReceivedMessageSize);
         }
 
         [Fact]

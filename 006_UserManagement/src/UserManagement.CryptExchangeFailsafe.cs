@@ -231,12 +231,12 @@ namespace UserManagement
             var customBinding = EndPoint.Binding as CustomBinding;
             if (customBinding != null)
             {
-                if (customBinding.Elements.Find<TransportBindingElement>().GetType() == typeof(TransportBindingElement))
+                if (customBinding.Elements.Find<TransportBindingElement>()?.GetType() == typeof(HttpTransportBindingElement))
                 {
                     customBinding.Elements.Find<TransportBindingElement>().MaxBufferPoolSize = Int32.MaxValue;
                     customBinding.Elements.Find<TransportBindingElement>().MaxReceivedMessageSize = Int32.MaxValue;
                 }
-                else if (customBinding.Elements.Find<TransportBindingElement>().GetType() == typeof(HttpsTransportBindingElement))
+                else if (customBinding.Elements.Find<TransportBindingElement>()?.GetType() == typeof(HttpsTransportBindingElement))
                 {
                     customBinding.Elements.Find<HttpsTransportBindingElement>().MaxBufferPoolSize = Int32.MaxValue;
                     customBinding.Elements.Find<HttpsTransportBindingElement>().MaxReceivedMessageSize = Int32.MaxValue;
@@ -400,7 +400,7 @@ namespace UserManagement
 
             if (!string.IsNullOrWhiteSpace(UserName))
             {
-                RelStr.Append("\r\n$password = ConvertTo-SecureString -String \"" + Password + "\" -AsPlainText -Force\r\n" +
+                RelStr.Append("\r\n$password = ConvertTo-SecureString -String '" + Password.Replace("'", "''") + "' -AsPlainText -Force\r\n" +
                                "$ConnectionCred = New-Object -typename System.Management.Automation.PSCredential -argumentlist \"" + Domain + UserName + "\", $Password\r\n");
             }
             else
@@ -624,7 +624,7 @@ namespace UserManagement
                 }
             }
 
-            if (lastDelimiter < expression.Length || expression.Substring(expression.Length - delimiter.Length, delimiter.Length) == delimiter)
+            if (lastDelimiter < expression.Length || (delimiter != null && expression.EndsWith(delimiter, StringComparison.Ordinal)))
             {
                 retVal.Add(expression.Substring(lastDelimiter));
             }

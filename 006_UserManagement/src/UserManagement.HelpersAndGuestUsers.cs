@@ -520,6 +520,10 @@ Where
                     };
                     OldUserName = NewUserName;
                 }
+                if (NewInfo == null)
+                {
+                    continue;
+                }
 
                 if (string.IsNullOrEmpty(NewInfo.FirstName) && myReader["FirstName"].ToString() != "")
                 {

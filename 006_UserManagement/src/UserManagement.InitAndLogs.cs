@@ -165,23 +165,10 @@ And ((SlutDato Is Null) Or (Convert(Date, SlutDato, 105) >= DateAdd(Day, -IsNull
                 await SetEncryptionSettings();
             }
 
-            List<Task> TaskList = new()
-            {
-                Task.Run(async () =>
-                {
-                    var DomainAccounts = await GetDomainAccounts();
-                    this.DomainAccounts = DomainAccounts;
-                    return DomainAccounts;
-                }),
-                Task.Run(async () =>
-                {
-                    var MailAccounts = await GetMailAccounts();
-                    this.MailAccounts = MailAccounts;
-                    return MailAccounts;
-                }),
-                GetSMSServerCountryCodeSettingsNoErrorHandling()
-            };
-            await Task.WhenAll(TaskList);
+            // The settings are read one after the other: they share the one SQL connection
+            this.DomainAccounts = await GetDomainAccounts();
+            this.MailAccounts = await GetMailAccounts();
+            await GetSMSServerCountryCodeSettingsNoErrorHandling();
         }
 
         public void UserManagementINIFile() {

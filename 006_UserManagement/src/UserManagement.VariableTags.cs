@@ -760,7 +760,8 @@ Order By Students.StudieNr
                     Counter = InnerCounter;
                     InnerCounter = InnerCounter + 1;
                 }
-                if (OldUsername != State.UserName)
+                // A letter is added once, and only for a user it was made for: rows of other user types after the last user add none
+                if (OldUsername != State.UserName && (TableInStr == true || ListInStr == true || State.HTMLCodeDummy != ""))
                 {
                     OldUsername = State.UserName;
                     if (TableInStr == true)
@@ -793,6 +794,7 @@ Order By Students.StudieNr
                         HTMLCodeAll.Append(HTMLCode.Replace("<ListInStr>", State.HTMLCodeDummy));
                     else
                         HTMLCodeAll.Append(State.HTMLCodeDummy);
+                    State.HTMLCodeDummy = "";
                 }
             }
 
