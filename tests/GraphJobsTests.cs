@@ -104,6 +104,12 @@ namespace EnterpriseApplications.Tests
             stored = await users.GetUserAsync(user.Id);
             Assert.Equal(Utils.Base64Encode("anchor-2"), stored.OnPremisesImmutableId);
             Assert.Equal(user.UserPrincipalName, stored.UserPrincipalName);
+            // The principal name given in other letter casing finds the same user.
+            await users.SetImmutableIdByUserPrincipalNameAsync(user.UserPrincipalName.ToUpperInvariant(), "anchor-3", "");
+            Assert.Equal("anchor-3", (await users.GetUserAsync(user.Id)).OnPremisesImmutableId);
+            await users.ChangeImmutableIdByUserPrincipalNameAsync(user.UserPrincipalName.ToUpperInvariant(), "anchor-4", "school.example");
+            stored = await users.GetUserAsync(user.Id);
+            Assert.Equal(("anchor-4", user.UserPrincipalName), (stored.OnPremisesImmutableId, stored.UserPrincipalName));
 
             byte[] photo = { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3 };
             await users.UploadPictureAsync(user.Id, photo);

@@ -41,17 +41,20 @@ namespace EnterpriseApplications.Tests
             Directory.Delete(registry, true);
         }
 
-        // Runs the check for channel 8.0 with the given bundle installed; the example closes the window after 2 s.
-        private (int ExitCode, string Output) RunCheck(string installedVersion)
+        // Runs the check for channel 8.0 with the given bundles installed; the example closes the window after 2 s.
+        private (int ExitCode, string Output) RunCheck(params string[] installedVersions)
         {
-            string key = Path.Combine(registry, "LocalMachine", "software", "microsoft", "windows", "currentversion", "uninstall", "hostingbundle");
-            Directory.CreateDirectory(key);
-            File.WriteAllText(Path.Combine(key, "values.xml"), $"""
-                <values>
-                <value name="DisplayName" type="string">Microsoft .NET {installedVersion} - Windows Server Hosting</value>
-                <value name="DisplayVersion" type="string">{installedVersion}</value>
-                </values>
-                """);
+            for (int i = 0; i < installedVersions.Length; i++)
+            {
+                string key = Path.Combine(registry, "LocalMachine", "software", "microsoft", "windows", "currentversion", "uninstall", "hostingbundle" + i);
+                Directory.CreateDirectory(key);
+                File.WriteAllText(Path.Combine(key, "values.xml"), $"""
+                    <values>
+                    <value name="DisplayName" type="string">Microsoft .NET {installedVersions[i]} - Windows Server Hosting</value>
+                    <value name="DisplayVersion" type="string">{installedVersions[i]}</value>
+                    </values>
+                    """);
+            }
             var start = new ProcessStartInfo("xvfb-run", ["-a", "mono", Path.Combine(exampleDir, "SetupCheckExample.exe"), "Guardian Web", "8.0", "2"])
             {
                 RedirectStandardOutput = true,
@@ -70,6 +73,14 @@ namespace EnterpriseApplications.Tests
             var (exitCode, output) = RunCheck("8.0.22");
             Assert.Equal(0, exitCode);
             Assert.DoesNotContain("Window closed", output);
+        }
+
+        [Fact]
+        public void AnOlderPatchBesideTheNewestPasses()
+        {
+            // Both orders, as the registry lists its keys in an order of its own.
+            Assert.Equal(0, RunCheck("8.0.4", "8.0.22").ExitCode);
+            Assert.Equal(0, RunCheck("8.0.22", "8.0.4").ExitCode);
         }
 
         [Fact]

@@ -102,18 +102,19 @@ namespace EnterpriseApplications.Tests
         }
 
         [Theory]
-        [InlineData(SMSGateWaySolution.UMSSMSServer, ModemTypes.SMSGatewayDK, "UMSSMSServer", "23456789")]
-        [InlineData(SMSGateWaySolution.Batchsms, ModemTypes.SMSGatewayDK, "DK", "4523456789")]
-        [InlineData(SMSGateWaySolution.Batchsms, ModemTypes.SMSGatewayUS, "Sinch", "23456789")]
-        [InlineData(SMSGateWaySolution.Batchsms, ModemTypes.SMSGatewayEU, "GatewayAPI", "23456789")]
-        public async Task EachGatewayTakesTheSmsAndAnswersItsStatus(SMSGateWaySolution solution, ModemTypes modem, string gateway, string received)
+        [InlineData(SMSGateWaySolution.UMSSMSServer, ModemTypes.SMSGatewayDK, "UMSSMSServer", "23456789", "23456789")]
+        [InlineData(SMSGateWaySolution.Batchsms, ModemTypes.SMSGatewayDK, "DK", "23456789", "4523456789")]
+        [InlineData(SMSGateWaySolution.Batchsms, ModemTypes.SMSGatewayDK, "DK", "+4523456789", "+4523456789")]
+        [InlineData(SMSGateWaySolution.Batchsms, ModemTypes.SMSGatewayUS, "Sinch", "23456789", "23456789")]
+        [InlineData(SMSGateWaySolution.Batchsms, ModemTypes.SMSGatewayEU, "GatewayAPI", "23456789", "23456789")]
+        public async Task EachGatewayTakesTheSmsAndAnswersItsStatus(SMSGateWaySolution solution, ModemTypes modem, string gateway, string phone, string received)
         {
             var settings = new SMSSettings
             {
                 GateWaySolution = solution, ModemType = modem, SMSGatewayUserName = "guardian", SMSGatewayPassword = "pw", ApiToken = "token",
                 SMSGatewayDNS = modem == ModemTypes.SMSGatewayDK ? fixture.Gateway.HttpsUrl : fixture.Gateway.HttpUrl, CountryCode = "45", LocalNumberLength = 8
             };
-            var sms = new SMS { SendToPhone = "23456789", Message = "Hej æøå" + Environment.NewLine + "linje 2" };
+            var sms = new SMS { SendToPhone = phone, Message = "Hej æøå" + Environment.NewLine + "linje 2" };
 
             string id = await SMSProvider.SMS.SendSMS2User(settings, sms);
             var got = Assert.Single(fixture.Gateway.Messages, m => m.Id.ToString() == id);

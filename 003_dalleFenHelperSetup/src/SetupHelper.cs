@@ -102,10 +102,10 @@ namespace dalleFen.Helper.Setup
         }
 
         /// <summary>
-        /// Scans uninstall entries under HKLM in both registry views and returns the DisplayVersion
-        /// of the first entry whose name contains "Microsoft .NET {Version}" and ends with " -
-        /// Windows Server Hosting". Returns "" when nothing matches, or null when the entry has no
-        /// DisplayVersion.
+        /// Scans uninstall entries under HKLM in both registry views and returns the newest
+        /// DisplayVersion of the entries whose name contains "Microsoft .NET {Version}" and ends with
+        /// " - Windows Server Hosting" (side-by-side patches each have one). Returns "" when nothing
+        /// matches, or null when no matching entry has a DisplayVersion.
         /// </summary>
         private static string GetDotNetWindowsServerHostingVersionInstalled(string Version)
         {
@@ -113,6 +113,7 @@ namespace dalleFen.Helper.Setup
                 @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall",            // 64-bit machines
                 @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall" // 32-bit machines on 64-bit OS
             };
+            string newestVersion = "";
 
             foreach (var path in pathsToSearch)
             {
@@ -126,12 +127,16 @@ namespace dalleFen.Helper.Setup
                         RegistryKey subKey = parentKey.OpenSubKey(subKeyName);
                         string displayName = subKey.GetValue("DisplayName")?.ToString();
                         if ((displayName != null) && (displayName.IndexOf($"Microsoft .NET {Version}", StringComparison.OrdinalIgnoreCase) >=0) && (displayName.EndsWith(" - Windows Server Hosting", StringComparison.OrdinalIgnoreCase)))
-                            return subKey.GetValue("DisplayVersion")?.ToString();
+                        {
+                            string displayVersion = subKey.GetValue("DisplayVersion")?.ToString();
+                            if (string.IsNullOrEmpty(newestVersion) || (System.Version.TryParse(displayVersion, out var found) && System.Version.TryParse(newestVersion, out var newest) && found > newest))
+                                newestVersion = displayVersion;
+                        }
                     }
                 }
             }
 
-            return "";
+            return newestVersion;
         }
     }
 }

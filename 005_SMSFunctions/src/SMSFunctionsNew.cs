@@ -678,7 +678,7 @@ Else
                         HttpRequestMessage request = new()
                         {
                             Method = HttpMethod.Get,
-                            RequestUri = new Uri($"{SMSSettings.SMSGatewayDNS}/source/send_sms.php?username={HttpUtility.UrlEncode(SMSSettings.SMSGatewayUserName)}&pwd={HttpUtility.UrlEncode(SMSSettings.SMSGatewayPassword)}&from=ums&to={SMS.SendToPhone}&message={Message}")
+                            RequestUri = new Uri($"{SMSSettings.SMSGatewayDNS}/source/send_sms.php?username={HttpUtility.UrlEncode(SMSSettings.SMSGatewayUserName)}&pwd={HttpUtility.UrlEncode(SMSSettings.SMSGatewayPassword)}&from=ums&to={HttpUtility.UrlEncode(SMS.SendToPhone)}&message={Message}")
                         };
                         HttpClient client = new();
                         string response = "";

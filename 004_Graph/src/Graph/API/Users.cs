@@ -117,7 +117,7 @@ namespace Graph.API
                      });
                 if (users != null && users.Value.Count > 0)
                 {
-                    currentUser = users.Value.FirstOrDefault(x => x.UserPrincipalName == upn);
+                    currentUser = users.Value.FirstOrDefault(x => string.Equals(x.UserPrincipalName, upn, StringComparison.OrdinalIgnoreCase));
                 }
                 else
                 {
@@ -582,7 +582,7 @@ namespace Graph.API
                     });
                 if (users != null)
                 {
-                    currentUser = users.Value.FirstOrDefault(x => x.UserPrincipalName == upn);
+                    currentUser = users.Value.FirstOrDefault(x => string.Equals(x.UserPrincipalName, upn, StringComparison.OrdinalIgnoreCase));
                 }
                 else
                 {
