@@ -131,6 +131,7 @@ VALUES (1, 90, 'MT3', 'Ludus ModuleTest', 'Modultest 3', 'Dansk', @p0, @p0, @p1,
             var outsider = await site.OutsiderClientAsync("outsider");
 
             Assert.Equal(HttpStatusCode.InternalServerError, (await outsider.GetAsync($"/Student/DownloadCsv?SLI_ID={anna}&activityType=All")).StatusCode);
+            Assert.Equal(HttpStatusCode.InternalServerError, (await outsider.GetAsync($"/Student/GetOverview?username=admin&activityType=All&reportInterval=1&SLI_ID={anna}")).StatusCode);
             Assert.Equal(HttpStatusCode.InternalServerError, (await outsider.GetAsync($"/student/DeleteNote?SLI_ID={anna}&id={note}")).StatusCode);
             // A note is deleted only under the student it belongs to.
             await (await LoggedIn()).GetAsync($"/student/DeleteNote?SLI_ID={bo}&id={note}");

@@ -953,6 +953,7 @@ AND SkemaBrikkerNewEntries.ActivityType IN ('" + activityType.Replace("'", "''")
         [HttpGet]
         public async Task<JsonResult> GetOverview(string username, string activityType, ReportIntervalEnum? reportInterval, string fromDate, string toDate, int SLI_ID, string showingOptions = "0")
         {
+            await CheckForAccess(SLI_ID);
             Thread.CurrentThread.CurrentCulture = new CultureInfo("da-DK");
             Thread.CurrentThread.CurrentUICulture = new CultureInfo("da-DK");
 
