@@ -42,7 +42,9 @@ Adresse, PostNummer, City, SecretAddress, MobilePhone, PrivateMail, WorkMail, Un
 ('u18 welcome', 0, '<h1>Welcome <Name></h1><p><Address>, <Postal code> <City></p><p>User <Username> password <Password></p><p>SSN <SSN> UniLogin <UniLogin> template <PrimaryTemplate></p>'),
 ('u18 labels', 0, '<Labels Rows=1 Columns=2><b><Firstname></b> <Username></Labels><p>Printed <RowCount></p>'),
 ('u18 list', 0, '<p>Class</p><List Rows=1><li><RowCounter> <Name></li></List><p>End</p>'),
-('u18 students', 2, '<p><Name></p>')");
+('u18 students', 2, '<p><Name></p>'),
+('u18 activity', 0, '<p><Name>: <Activity></p>'),
+('u18 labels without spaces', 0, '<Labels Rows=1 Columns=2><b><Firstname></b><br><Username></Labels>')");
             seeded = true;
         }
 
@@ -125,6 +127,10 @@ Adresse, PostNummer, City, SecretAddress, MobilePhone, PrivateMail, WorkMail, Un
             // A letter for students only: the employee Bo, last in name order, gets none.
             Assert.Equal("<p>Anna Berg</p>", await um.GenerateWelcomeLetterV2(Users, LetterID("u18 students"), "", false, false, false, false, false, 1, "", "",
                 SortOrder.NameSorted, new UMS.Common.MergeLetterOptions()));
+            // Each user's letter names the user's own activity.
+            sql.Execute("UPDATE Students SET Aktivitet = CASE StudieNr WHEN 'u18anna' THEN 'Dansk 1' ELSE 'Personale' END WHERE StudieNr IN ('u18anna', 'u18bo')");
+            Assert.Equal("<p>Anna Berg: Dansk 1</p><p>Bo Dahl: Personale</p>", await um.GenerateWelcomeLetterV2(Users, LetterID("u18 activity"), "", false, false, false, false, false, 1, "", "",
+                SortOrder.NameSorted, new UMS.Common.MergeLetterOptions()));
         }
 
         [Fact]
@@ -136,6 +142,8 @@ Adresse, PostNummer, City, SecretAddress, MobilePhone, PrivateMail, WorkMail, Un
                 SortOrder.NameSorted, new UMS.Common.MergeLetterOptions());
 
             Assert.Equal("<table style=\"width:100%;\" > <tr><td style=\"width:50%;\"><b>Anna</b> u18anna</td><td style=\"width:50%;\"><b>Bo</b> u18bo</td></tr></table><p>Printed 2</p>", letters);
+            Assert.Equal("<table style=\"width:100%;\" > <tr><td style=\"width:50%;\"><b>Anna</b><br>u18anna</td><td style=\"width:50%;\"><b>Bo</b><br>u18bo</td></tr></table>",
+                await um.GenerateWelcomeLetterV2(Users, LetterID("u18 labels without spaces"), "", false, false, false, false, false, 1, "", "", SortOrder.NameSorted, new UMS.Common.MergeLetterOptions()));
         }
 
         [Fact]
@@ -168,6 +176,12 @@ Adresse, PostNummer, City, SecretAddress, MobilePhone, PrivateMail, WorkMail, Un
             var guardians = await um.GenerateSMS("", "Besked om <First name>", Users, "", new Utilities.GenerateSMSOptions { SendToGuardian = true });
             Assert.Equal([("40506070", ""), ("", "mor@home.example")], guardians.Select(x => (x.PhoneNumber, x.EMail)));
             Assert.All(guardians, x => Assert.Equal(("u18anna", "Besked om Anna"), (x.Username, x.Message)));
+
+            // Two users of one name, each on two activities, get one text each.
+            sql.Execute(@"INSERT INTO Students (UserTypes_ID, StudieNr, TemplateNumber, PrimaryTemplateNumber, FullName, Aktivitet, MobilePhone) VALUES
+(1, 'u18mads1', 1801, 1801, 'Mads Jensen', 'A', '11111111'), (1, 'u18mads2', 1801, 1801, 'Mads Jensen', 'A', '22222222'),
+(1, 'u18mads1', 1801, 1801, 'Mads Jensen', 'B', '11111111'), (1, 'u18mads2', 1801, 1801, 'Mads Jensen', 'B', '22222222')");
+            Assert.Equal(["u18mads1", "u18mads2"], (await um.GenerateSMS("", "Hej <Username>", ["u18mads1", "u18mads2"], "", new Utilities.GenerateSMSOptions())).Select(x => x.Username));
         }
 
         [Fact]

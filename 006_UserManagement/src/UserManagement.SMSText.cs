@@ -295,8 +295,8 @@ And (Students.StudieNr In (
                     }
                 }
 
-                // Order the result
-                SQLStr += "Order By FullName";
+                // Order the result, each user's rows together
+                SQLStr += "Order By FullName, Students.StudieNr";
 
                 // Get the mail text and use date time in order to restrict when user mail messages are send.
                 SqlCommand SQLCmd = new SqlCommand(SQLStr, LocalSQLDBConnection)

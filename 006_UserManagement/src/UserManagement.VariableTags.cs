@@ -226,7 +226,7 @@ And (Students.Aktivitet = '" + Aktivitet.Replace("'", "''") + @"')
                 DummyStr = HTMLCode.Substring(HTMLCode.IndexOf("Columns="));
 
                 String SplitterStr = ">";
-                if (DummyStr.IndexOf(">") + 1 > DummyStr.IndexOf(" ") + 1)
+                if ((DummyStr.IndexOf(" ") >= 0) && (DummyStr.IndexOf(">") > DummyStr.IndexOf(" ")))
                     SplitterStr = " ";
 
                 TableColumns = Convert.ToInt32(DummyStr.Substring("Columns=".Length, DummyStr.IndexOf(SplitterStr) + 1 - "Columns=".Length - 1).Trim());
@@ -469,13 +469,16 @@ Order By Students.StudieNr
                             ListStrAfter = ListStrAfter.Replace("<Activity StartDate>", !string.IsNullOrWhiteSpace(ActivityStartDate) ? ActivityStartDate : State.ReplaceWithEmptyString);
                             ListStrAfter = ListStrAfter.Replace("<Activity EndDate>", !string.IsNullOrWhiteSpace(ActivityEndDate) ? ActivityEndDate : State.ReplaceWithEmptyString);
 
-
-                            HTMLCode = HTMLCode.Replace("<Date>", DateTime.Now.Date.ToShortDateString());
-                            HTMLCode = HTMLCode.Replace("<Activity>", !string.IsNullOrWhiteSpace(Activity) ? Activity : State.ReplaceWithEmptyString);
-                            HTMLCode = HTMLCode.Replace("<Activity description>", !string.IsNullOrWhiteSpace(ActivityDescription) ? ActivityDescription : State.ReplaceWithEmptyString);
-                            HTMLCode = HTMLCode.Replace("<Activity short description>", !string.IsNullOrWhiteSpace(ActivityShortDescription) ? ActivityShortDescription : State.ReplaceWithEmptyString);
-                            HTMLCode = HTMLCode.Replace("<Activity StartDate>", !string.IsNullOrWhiteSpace(ActivityStartDate) ? ActivityStartDate : State.ReplaceWithEmptyString);
-                            HTMLCode = HTMLCode.Replace("<Activity EndDate>", !string.IsNullOrWhiteSpace(ActivityEndDate) ? ActivityEndDate : State.ReplaceWithEmptyString);
+                            // The text around labels or a list takes the activity once; a letter of its own is copied from HTMLCode for each user
+                            if ((TableInStr == true) || (ListInStr == true))
+                            {
+                                HTMLCode = HTMLCode.Replace("<Date>", DateTime.Now.Date.ToShortDateString());
+                                HTMLCode = HTMLCode.Replace("<Activity>", !string.IsNullOrWhiteSpace(Activity) ? Activity : State.ReplaceWithEmptyString);
+                                HTMLCode = HTMLCode.Replace("<Activity description>", !string.IsNullOrWhiteSpace(ActivityDescription) ? ActivityDescription : State.ReplaceWithEmptyString);
+                                HTMLCode = HTMLCode.Replace("<Activity short description>", !string.IsNullOrWhiteSpace(ActivityShortDescription) ? ActivityShortDescription : State.ReplaceWithEmptyString);
+                                HTMLCode = HTMLCode.Replace("<Activity StartDate>", !string.IsNullOrWhiteSpace(ActivityStartDate) ? ActivityStartDate : State.ReplaceWithEmptyString);
+                                HTMLCode = HTMLCode.Replace("<Activity EndDate>", !string.IsNullOrWhiteSpace(ActivityEndDate) ? ActivityEndDate : State.ReplaceWithEmptyString);
+                            }
 
                             if ((PictureInStr == true) || (PictureSmallInStr == true) || (PictureMediumInStr == true) || (PictureLargeInStr == true))
                             {
