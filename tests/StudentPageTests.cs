@@ -54,7 +54,7 @@ VALUES (1, @p0, 'DU3', 'DU', 'Dansk modul 3', @p1, @p1, @p2, @p3)", i + 1, Day, 
             sql.Execute("INSERT INTO Absence_Notes (createtime, SLI_ID, note, notetype, SkemaBegivenhed_ID, SkemaBrikkerAdminServers_ID) VALUES (@p0, @p1, 'Tandlæge', 1, 3, 1)", Day, id);
             sql.Execute("INSERT INTO Absence_Notes (createtime, SLI_ID, note, notedate, notetype, SkemaBegivenhed_ID, SkemaBrikkerAdminServers_ID, Pap_Users_ID) VALUES (@p0, @p1, 'Ringet hjem', @p0, 4, 0, 0, 1)", Day, id);
             sql.Execute("INSERT INTO Grades (SLI_ID, GradeDate, Subject, GradeType, Grade) VALUES (@p0, @p1, 'Dansk', 'Modultest', '10')", id, Day);
-            sql.Execute("INSERT INTO Absence_Reports_WarningsLog (SLI_ID, EntryID, SentDate) VALUES (@p0, 1, @p1)", id, new DateTimeOffset(Day.AddHours(12)));
+            sql.Execute("INSERT INTO Absence_Reports_WarningsLog (SLI_ID, EntryID, SentDate) VALUES (@p0, 1, @p1), (@p0, 1, @p2)", id, new DateTimeOffset(Day.AddHours(12)), new DateTimeOffset(DateTime.Today.AddMinutes(1)));
             return id;
         }
 
@@ -81,6 +81,8 @@ VALUES (1, @p0, 'DU3', 'DU', 'Dansk modul 3', @p1, @p1, @p2, @p3)", i + 1, Day, 
             Assert.Contains("Lovligt fravær", page);
             Assert.Contains("<td>10</td>", page);
             Assert.Contains(Day.AddHours(12).ToString("dd-MM-yyyy HH:mm", new System.Globalization.CultureInfo("da-DK")), page);
+            // A warning sent on the period's last day is in the period.
+            Assert.Contains(DateTime.Today.AddMinutes(1).ToString("dd-MM-yyyy HH:mm", new System.Globalization.CultureInfo("da-DK")), page);
             // The script's calls carry the student as the actions' SLI_ID, with plain & between values.
             Assert.Contains($"/student/CreateNote?SLI_ID={anna}&activityType=All'", page);
             Assert.Contains($"/Student/PieChartData?SLI_ID={anna}\"", page);
@@ -100,6 +102,10 @@ VALUES (1, @p0, 'DU3', 'DU', 'Dansk modul 3', @p1, @p1, @p2, @p3)", i + 1, Day, 
             site.Sql.Execute(@"INSERT INTO SkemaBrikkerNewEntries (SkemaBrikkerAdminServers_ID, SkemaBegivenhed_ID, Activity, ActivityType, ActivityDisplayName, ActivityDescription, RealStartDate, RealEndDate, RealStartDateTime, RealEndDateTime)
 VALUES (1, 90, 'MT3', 'Ludus ModuleTest', 'Modultest 3', 'Dansk', @p0, @p0, @p1, @p2)", test.Date, test, test.AddHours(2));
             site.Sql.Execute("INSERT INTO SkemaBrikker_Students (SkemaBrikkerAdminServers_ID, SkemaBegivenhed_ID, SLI_ID) VALUES (1, 90, @p0)", id);
+            // A later module test without a description.
+            site.Sql.Execute(@"INSERT INTO SkemaBrikkerNewEntries (SkemaBrikkerAdminServers_ID, SkemaBegivenhed_ID, Activity, ActivityType, ActivityDisplayName, RealStartDate, RealEndDate, RealStartDateTime, RealEndDateTime)
+VALUES (1, 91, 'MT4', 'Ludus ModuleTest', 'Modultest 4', @p0, @p0, @p1, @p1)", test.Date.AddDays(7), test.AddDays(7));
+            site.Sql.Execute("INSERT INTO SkemaBrikker_Students (SkemaBrikkerAdminServers_ID, SkemaBegivenhed_ID, SLI_ID) VALUES (1, 91, @p0)", id);
             var settings = GuardianWebCore.Settings.WebSettings[0];
             settings.LanguageCenterFeatures = true;
             try

@@ -249,8 +249,8 @@ And GivenName is not null And SurName is not null
         {
             ModuleTest moduleTest = new ModuleTest();
 
-            moduleTest.ModuleName = (string)row["ActivityDisplayName"];
-            moduleTest.ModuleSubject = (string)row["ActivityDescription"];
+            moduleTest.ModuleName = row.SafeGetString("ActivityDisplayName");
+            moduleTest.ModuleSubject = row.SafeGetString("ActivityDescription");
             moduleTest.Date = (DateTime)row["RealStartDateTime"];
 
             return moduleTest;
@@ -278,7 +278,7 @@ Order By SentDate Desc
                 SQLCmd = new SqlCommand(sqlq, LocalSQLDBConnection);
 
                 SQLCmd.Parameters.AddWithValue("from", selectedReportInterval.FromDate);
-                SQLCmd.Parameters.AddWithValue("to", selectedReportInterval.ToDate);
+                SQLCmd.Parameters.AddWithValue("to", selectedReportInterval.ToDate.Date.AddDays(1));
                 SQLCmd.Parameters.AddWithValue("SLI_ID", SLI_ID);
 
                 using (SqlDataReader reader = await SQLCmd.ExecuteReaderAsync())
